@@ -1,8 +1,56 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace Lib.Localization
 {
+    public static class ObjectHelper
+    {
+        /// <summary>
+        /// Turns the values given to a text lookup into named parameters: null gives an empty set,
+        /// an array is keyed by index, a dictionary by its keys and any other object by its public
+        /// properties (also by index when addWithIndex is set).
+        /// </summary>
+        public static ParameterSet ParamsToParameterSet(object data, bool addWithIndex = false)
+        {
+            if (data is string)
+                throw new ArgumentException("A string cannot be turned into parameters.", nameof(data));
+
+            if (data is ParameterSet set)
+                return set;
+
+            if (data is IDictionary<string, object> dict)
+                return new DicitionaryParameterSet(dict);
+
+            var result = new DicitionaryParameterSet();
+
+            if (data is object[] array)
+            {
+                for (int i = 0; i < array.Length; i++)
+                    result.SetObject(i.ToString(), array[i]);
+            }
+            else if (data != null)
+            {
+                int index = 0;
+
+                foreach (var property in data.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
+                {
+                    if (!property.CanRead || property.GetIndexParameters().Length > 0)
+                        continue;
+
+                    var value = property.GetValue(data);
+
+                    result.SetObject(property.Name, value);
+
+                    if (addWithIndex)
+                        result.SetObject((index++).ToString(), value);
+                }
+            }
+
+            return result;
+        }
+    }
+
     /// <summary>
     /// Keys are lowercased on get and set, so parameter names match case-insensitively.
     /// </summary>
