@@ -168,15 +168,15 @@ namespace PromotionBackend
             // ---- account
             On("account/register", false, c =>
             {
-                var name = c.Str("Name", "FirstName");
-                if (name == null) return Text("Укажите имя", 400);
-                if (CheckCredentials(c.Str("Email"), c.Str("Password")) is string bad) return Text(bad, 400);
-                if (c.S.ByEmail(c.Str("Email")) != null) return Text("Пользователь с таким email уже зарегистрирован", 409);
+                var d = c.As<RegisterDto>();
+                if (string.IsNullOrWhiteSpace(d.Name)) return Text("Укажите имя", 400);
+                if (CheckCredentials(d.Email, d.Password) is string bad) return Text(bad, 400);
+                if (c.S.ByEmail(d.Email) != null) return Text("Пользователь с таким email уже зарегистрирован", 409);
                 Account parent = null;
-                if (c.Str("ReferralCode") is string code && (parent = c.S.ByCode(code)) == null) return Text("Промокод не найден", 404);
-                var a = c.S.NewAccount(name, "");
-                a.Email = c.Str("Email");
-                a.PasswordHash = Store.Hash(c.Str("Password"));
+                if (!string.IsNullOrWhiteSpace(d.ReferralCode) && (parent = c.S.ByCode(d.ReferralCode)) == null) return Text("Промокод не найден", 404);
+                var a = c.S.NewAccount(d.Name.Trim(), "");
+                a.Email = d.Email.Trim();
+                a.PasswordHash = Store.Hash(d.Password);
                 if (parent == null) return Text("Регистрация прошла успешно! Теперь вы можете войти с вашим email и паролем.");
                 a.ParentId = parent.Id;
                 c.S.Credit(a, Store.PromoCodeCoins, DepositReason.PromoCode);
@@ -184,9 +184,10 @@ namespace PromotionBackend
             });
             On("account/authorization", false, c =>
             {
-                if (c.Str("Email") == null || c.Str("Password") == null) return Text("Укажите email и пароль", 400);
-                var a = c.S.ByEmail(c.Str("Email"));
-                if (a == null || !Store.Verify(c.Str("Password"), a.PasswordHash)) return Text("Неверный email или пароль", 401);
+                var d = c.As<RegisterDto>();
+                if (string.IsNullOrWhiteSpace(d.Email) || string.IsNullOrEmpty(d.Password)) return Text("Укажите email и пароль", 400);
+                var a = c.S.ByEmail(d.Email);
+                if (a == null || !Store.Verify(d.Password, a.PasswordHash)) return Text("Неверный email или пароль", 401);
                 return Json(UserDto(a, c.S.IssueToken(a)));
             });
             routes["account/SignInWithVk"] = (false, async c =>
@@ -240,10 +241,11 @@ namespace PromotionBackend
             });
             On("account/ChangePassword", false, c =>
             {
-                var a = c.User ?? c.S.ByEmail(c.Str("Email"));
-                if (a == null || !Store.Verify(c.Str("OldPassword", "Password"), a.PasswordHash)) return Text("Неверный текущий пароль", 401);
-                if (CheckCredentials(a.Email, c.Str("NewPassword")) is string bad) return Text(bad, 400);
-                a.PasswordHash = Store.Hash(c.Str("NewPassword"));
+                var d = c.As<ChangePasswordDto>();
+                var a = c.User ?? c.S.ByEmail(d.Email);
+                if (a == null || !Store.Verify(d.OldPassword, a.PasswordHash)) return Text("Неверный текущий пароль", 401);
+                if (CheckCredentials(a.Email, d.NewPassword) is string bad) return Text(bad, 400);
+                a.PasswordHash = Store.Hash(d.NewPassword);
                 return Text("Пароль изменён");
             });
             On("account/PrivacyPolicy", false, c => Results.Content("<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>Политика конфиденциальности</title></head><body>" +
@@ -343,7 +345,7 @@ namespace PromotionBackend
             On("userapi/GetNotifications", true, c =>
             {
                 var list = c.S.Notifications.Where(x => x.UserId == c.User.Id && !x.Launch).OrderByDescending(x => x.Id).ToList();
-                var answer = JsonConvert.SerializeObject(list.Select(x => new { x.Id, x.Title, x.Detail, x.Text, x.DateCreated }));
+                var answer = JsonConvert.SerializeObject(list.Select(x => new NotificationDto { Id = x.Id, Title = x.Title, Detail = x.Detail, Text = x.Text, DateCreated = x.DateCreated }));
                 list.ForEach(x => x.Read = true);
                 return Results.Content(answer, "application/json", Encoding.UTF8);
             });
@@ -516,7 +518,7 @@ namespace PromotionBackend
             {
                 var text = c.Str("Message");
                 if (text == null) return Text("Пустое сообщение", 400);
-                var m = new ChatMessage { Id = c.S.Chat.Count + 1, SenderId = c.User.Id, SenderName = $"{c.User.FirstName} {c.User.LastName}".Trim(), Message = text, DateCreated = DateTimeOffset.UtcNow };
+                var m = new ChatMessageDto { Id = c.S.Chat.Count + 1, SenderId = c.User.Id, SenderName = $"{c.User.FirstName} {c.User.LastName}".Trim(), Message = text, DateCreated = DateTimeOffset.UtcNow };
                 c.S.Chat.Add(m);
                 return Json(m);
             });

@@ -82,15 +82,6 @@ namespace PromotionBackend
         public bool Launch { get; set; }
     }
 
-    public class ChatMessage
-    {
-        public int Id { get; set; }
-        public string SenderId { get; set; }
-        public string SenderName { get; set; }
-        public string Message { get; set; }
-        public DateTimeOffset DateCreated { get; set; }
-    }
-
     /// <summary>A complaint or skip: Kind is "offer" (Reason set), "user" (TargetId = executor) or "message" (TargetId = message id).</summary>
     public class Complaint
     {
@@ -124,7 +115,7 @@ namespace PromotionBackend
         public List<Deposit> Deposits { get; set; } = new();
         public List<Purchase> Purchases { get; set; } = new();
         public List<Notification> Notifications { get; set; } = new();
-        public List<ChatMessage> Chat { get; set; } = new();
+        public List<ChatMessageDto> Chat { get; set; } = new();
         public List<Complaint> Complaints { get; set; } = new();
         public List<CommentModerationDto> Moderation { get; set; } = new();
         public List<Mail> Mails { get; set; } = new();
