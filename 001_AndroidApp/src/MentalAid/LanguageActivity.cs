@@ -4,10 +4,9 @@ using Android.Widget;
 using Android.Content;
 
 using MentalAid.Activities;
-using MentalAid.Lib.ViewModels;
-using MentalAid.Lib.Localization;
+using Lib.ViewModels;
+using Lib.Localization;
 using Android.Views;
-using MentalAid.Lib.Presenters;
 using System;
 using System.Globalization;
 

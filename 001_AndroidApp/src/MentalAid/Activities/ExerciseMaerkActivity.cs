@@ -6,10 +6,10 @@ using Android.Views;
 using Android.Content.PM;
 using Android.Content.Res;
 
-using MentalAid.Lib.ViewModels;
+using Lib.ViewModels;
 using System;
 using System.Threading;
-using MentalAid.Lib.Localization;
+using Lib.Localization;
 using System.Globalization;
 
 namespace MentalAid.Activities

@@ -7,12 +7,12 @@ using Android.Hardware;
 using Java.Net;
 using Java.IO;
 
-using MentalAid.Lib.ViewModels;
+using Lib.ViewModels;
 using Android.Text;
 using Android.Text.Style;
 using Android.Graphics;
 using System;
-using MentalAid.Lib.Localization;
+using Lib.Localization;
 
 namespace MentalAid.Activities
 {
