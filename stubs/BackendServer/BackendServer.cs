@@ -89,6 +89,7 @@ namespace PromotionBackend
             try { return await r.run(call); }
             catch (VkException e) { return Text("VK отказал в запросе: " + e.Message, 502); }
             catch (HttpRequestException) { return Text("Сервис VK недоступен, попробуйте позже", 502); }
+            catch (Exception e) when (e is JsonException or FormatException or OverflowException or ArgumentException) { return Text("Неверный формат запроса", 400); }
         }
 
         static IResult Text(string text, int status = 200) => Results.Content(text, "text/plain", Encoding.UTF8, status);
@@ -468,10 +469,14 @@ namespace PromotionBackend
                     o = c.S.Offers.FirstOrDefault(x => x.Id == offerId);
                     if (CannotClaim(c.S, c.User, o) is string why) return Json(Refused(why));
                 }
-                if (token == null || (long?)(await c.Vk.TokenOwner(token))?["id"] != c.User.VkId)
-                    return Json(Refused("Войдите в тот VK, что привязан к аккаунту"));
-                if (!await c.Vk.IsDone(o.Type, o.TargetObjId, o.Link, token, c.User.VkId))
-                    return Json(Refused("Задание не выполнено: выполните действие во ВКонтакте и вернитесь"));
+                try
+                {
+                    if (token == null || (long?)(await c.Vk.TokenOwner(token))?["id"] != c.User.VkId)
+                        return Json(Refused("Войдите в тот VK, что привязан к аккаунту"));
+                    if (!await c.Vk.IsDone(o.Type, o.TargetObjId, o.Link, token, c.User.VkId))
+                        return Json(Refused("Задание не выполнено: выполните действие во ВКонтакте и вернитесь"));
+                }
+                catch (VkException e) { return Json(Refused("Не удалось проверить выполнение во ВКонтакте: " + e.Message)); }
                 return Locked(c, () =>
                 {
                     if (CannotClaim(c.S, c.User, o) is string why) return Json(Refused(why));

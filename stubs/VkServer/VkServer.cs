@@ -95,13 +95,15 @@ namespace VkStandIn
                     if (save) state.Save();
                     return new { response };
                 }
-                catch (VkError e)
+                catch (Exception e) when (e is VkError or FormatException or OverflowException)
                 {
+                    var code = (e as VkError)?.Code ?? 100;
+                    var message = e is VkError ? e.Message : "One of the parameters specified was missing or invalid";
                     return new
                     {
                         error = new
                         {
-                            error_code = e.Code, error_msg = e.Message,
+                            error_code = code, error_msg = message,
                             request_params = p.Where(kv => kv.Key != "access_token").Select(kv => new { key = kv.Key, value = kv.Value })
                         }
                     };
