@@ -399,7 +399,7 @@ namespace PromotionBackend
                 return Locked(c, () =>
                 {
                     var budget = count * price;
-                    if (c.User.InApp < budget) return Text($"Недостаточно монет: заказ стоит {budget}, на балансе {c.User.InApp}. Пополните баланс или уменьшите заказ.");
+                    if (c.User.InApp < budget) return Text($"Недостаточно монет: заказ стоит {budget:0.##}, на балансе {c.User.InApp:0.##}. Пополните баланс или уменьшите заказ.");
                     var o = new Offer
                     {
                         Id = c.S.Offers.Count + 1, CreatorId = c.User.Id, Type = type, Link = link, TargetObjId = target, RequestedCount = count, PricePerExe = price,
@@ -409,7 +409,7 @@ namespace PromotionBackend
                     c.S.Offers.Add(o);
                     c.User.InApp -= budget;
                     c.User.Reserved += budget;
-                    return Text($"Заказ №{o.Id} запущен! В резерв переведено {budget} монет.");
+                    return Text($"Заказ №{o.Id} запущен! В резерв переведено {budget:0.##} монет.");
                 });
             });
             On("userapi/GetOffers", true, c =>
@@ -493,7 +493,7 @@ namespace PromotionBackend
                         Close(c.S, o, Store.Done);
                         c.S.Notify(o.CreatorId, $"Заказ №{o.Id} выполнен", $"Заказ №{o.Id} выполнен: {o.CountOfCompleted} из {o.RequestedCount}.");
                     }
-                    return Json(new CompletionResultDto { Result = CompletionResult.CompletedSuccessfuly, Message = $"Начислено {o.Reward} монет" });
+                    return Json(new CompletionResultDto { Result = CompletionResult.CompletedSuccessfuly, Message = $"Начислено {o.Reward:0.##} монет" });
                 });
             });
             On("userapi/SendOnModeration", true, c =>
