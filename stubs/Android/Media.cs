@@ -9,9 +9,6 @@ namespace Android.Media
     {
         enum State { Idle, Initialized, Prepared, Started, Paused, Stopped, Completed, End }
 
-        /// <summary>The player the phone's speaker is playing now.</summary>
-        internal static MediaPlayer Playing;
-
         State mState;
         IOnCompletionListener mCompletion;
         DeviceTimer mTimer;
@@ -54,7 +51,7 @@ namespace Android.Media
             if (mState == State.Completed) mPosition = TimeSpan.Zero;
             mState = State.Started;
             mStartedAt = Phone.Current.Now;
-            Playing = this;
+            Phone.Current.Speaker = this;
             mTimer = Phone.Current.Schedule(TimeSpan.FromMilliseconds(Duration) - mPosition, Complete);
         }
 
@@ -63,7 +60,7 @@ namespace Android.Media
             if (mState != State.Started) return;
             mPosition = TimeSpan.FromMilliseconds(Duration);
             mState = State.Completed;
-            if (Playing == this) Playing = null;
+            if (Phone.Current.Speaker == this) Phone.Current.Speaker = null;
             mCompletion?.OnCompletion(this);
         }
 
@@ -73,7 +70,7 @@ namespace Android.Media
             mTimer.Cancel();
             mPosition += Phone.Current.Now - mStartedAt;
             mState = State.Paused;
-            if (Playing == this) Playing = null;
+            if (Phone.Current.Speaker == this) Phone.Current.Speaker = null;
         }
 
         /// <summary>Stop before any data source is set is ignored (Android logs it).</summary>
@@ -81,7 +78,7 @@ namespace Android.Media
         {
             if (mState == State.End) throw new Java.Lang.IllegalStateException("stop called after release");
             mTimer?.Cancel();
-            if (Playing == this) Playing = null;
+            if (Phone.Current.Speaker == this) Phone.Current.Speaker = null;
             if (mState != State.Idle && mState != State.Initialized) mState = State.Stopped;
         }
 
@@ -95,7 +92,7 @@ namespace Android.Media
         public void Release()
         {
             mTimer?.Cancel();
-            if (Playing == this) Playing = null;
+            if (Phone.Current.Speaker == this) Phone.Current.Speaker = null;
             mState = State.End;
         }
 

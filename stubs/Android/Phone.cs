@@ -66,6 +66,8 @@ namespace Android.Emulator
         public int Orientation { get; private set; }
         public Android.App.Application Application { get; private set; }
         internal ResourceTable Res { get; }
+        /// <summary>The media player the speaker is playing now.</summary>
+        internal Android.Media.MediaPlayer Speaker;
         internal Android.Content.Res.Resources Resources { get; }
 
         Phone(Assembly app, PhoneSettings settings)
@@ -202,7 +204,7 @@ namespace Android.Emulator
         public Activity TopActivity => Run(() => mStack.LastOrDefault());
         public IReadOnlyList<Activity> Activities => Run(() => mStack.ToList());
         public IReadOnlyList<Intent> Intents => Run(() => mIntents.ToList());
-        public string NowPlaying => Run(() => Android.Media.MediaPlayer.Playing?.Path is string p ? Path.GetRelativePath(Path.Combine(AppFolder, "Assets"), p).Replace('\\', '/') : null);
+        public string NowPlaying => Run(() => Speaker?.Path is string p ? Path.GetRelativePath(Path.Combine(AppFolder, "Assets"), p).Replace('\\', '/') : null);
 
         internal void StartActivity(Intent intent) => Post(() => DoStart(intent));
 
