@@ -274,7 +274,7 @@ namespace Android.App
     public sealed class ApplicationAttribute : Attribute { }
 
     [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ActivityAttribute : Attribute
+    public sealed partial class ActivityAttribute : Attribute
     {
         public string Label { get; set; }
         public bool MainLauncher { get; set; }
@@ -290,7 +290,7 @@ namespace Android.App
         public virtual void OnCreate() { }
     }
 
-    public class Activity : ContextWrapper
+    public partial class Activity : ContextWrapper
     {
         enum State { New, Created, Resumed, Paused, Stopped, Destroyed }
         State mState;

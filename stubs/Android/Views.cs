@@ -43,7 +43,7 @@ namespace Android.Graphics
 {
     public enum TypefaceStyle { Normal = 0, Bold = 1, Italic = 2, BoldItalic = 3 }
 
-    public struct Color
+    public partial struct Color
     {
         public Color(int argb) { ToArgb = argb; }
         public int ToArgb { get; }
@@ -121,7 +121,7 @@ namespace Android.Views
     public enum SystemUiFlags { Visible = 0, LowProfile = 1, HideNavigation = 2, Fullscreen = 4, LayoutHideNavigation = 0x200, LayoutFullscreen = 0x400, Immersive = 0x800, ImmersiveSticky = 0x1000 }
 
     [Flags]
-    public enum StatusBarVisibility { Visible = 0, Hidden = 1 }
+    public enum StatusBarVisibility { Visible = 0, Hidden = 1, HideNavigation = 2, Fullscreen = 4, ImmersiveSticky = 0x1000 }
 
     public class View : Java.Lang.Object
     {
@@ -231,7 +231,7 @@ namespace Android.Views
         }
     }
 
-    public sealed class Window : Java.Lang.Object
+    public sealed partial class Window : Java.Lang.Object
     {
         internal Window(Context context)
         {

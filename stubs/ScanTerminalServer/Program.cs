@@ -1,0 +1,5 @@
+// Starts the scan-terminal page server: dotnet run --project stubs/ScanTerminalServer -- [port]
+using ScanTerminalServer;
+
+var port = args.Length > 0 ? int.Parse(args[0]) : 5080;
+await ScanTerminal.Create(port).RunAsync();
