@@ -31,6 +31,9 @@ public enum FromStore
 {
   Undefined = 0,
   AppStore = 1,
-  GooglePlay = 2
+  GooglePlay = 2,
+  Google = GooglePlay,
+  Apple = AppStore,
+  Any = Undefined
 }
 }

@@ -97,7 +97,7 @@ namespace AndroidApp
                 switch (item.Type)
                 {
                     case AboutPageViewModel.AboutType.PrivacyPolicy:
-                        VkTaskBrowser vkBrowser = new VkTaskBrowser("https://rennorio.app/api/account/PrivacyPolicy/");
+                        VkTaskBrowser vkBrowser = new VkTaskBrowser(MainMdp.MainUri + "api/account/PrivacyPolicy/");
                         vkBrowser.Title = "Политика конфиденциальности";
 
                         // PushAsync needs this page to be hosted in a NavigationPage.

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
-using AndroidApp.Helpers;
 using DataTransferObjectsLib;
 using Xamarin.Forms;
 using Newtonsoft.Json;

@@ -29,7 +29,7 @@ namespace AndroidApp
         {
             InitializeComponent();
             
-            Chat = new Chat("https://chat.example/api/chat/");
+            Chat = new Chat(MainMdp.MainUri + "api/chat/");
             ReceivedMessages = new RangeObservableCollection<Message>();
 
             ListOfMessages = MessList;
@@ -218,7 +218,7 @@ namespace AndroidApp
                 if (!send)
                     return;
 
-                await ReportMessageRequest.SendReport("https://chat.example/api/chat/", messId, MainMdp.Client.JwtToken);
+                await ReportMessageRequest.SendReport(MainMdp.MainUri, messId, MainMdp.Client.JwtToken);
                 await DisplayAlert("Спасибо!", "Жалоба принята и будет отправлена в ближайшее время. Благодарим за помощь в создании дружелюбного сообщества! ❤️", "Хорошо!");
             }
             catch

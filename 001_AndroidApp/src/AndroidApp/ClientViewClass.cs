@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using DataTransferObjectsLib;
-using Contracts;
 
 namespace AndroidApp
 {

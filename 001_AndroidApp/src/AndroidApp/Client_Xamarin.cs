@@ -1,6 +1,4 @@
-using Contracts;
 using DataTransferObjectsLib;
-using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Services;
 using System;
@@ -10,7 +8,6 @@ using System.Net.Http;
 using System.Net.Http.Formatting;
 using System.Threading.Tasks;
 using Utils;
-using Utils.Services;
 using VkNet.Enums;
 using VkNet.Enums.Filters;
 
@@ -79,7 +76,7 @@ namespace AndroidApp
 
             using (HttpClient client = new HttpClient())
             {
-                var result = await client.PostAsJsonAsync("https://backend.example/api/account/SignInWithApple", userDto);
+                var result = await client.PostAsJsonAsync(MainMdp.MainUri + "api/account/SignInWithApple", userDto);
                 var answ = await result.Content.ReadAsStringAsync();
                 if (result.IsSuccessStatusCode)
                 {
@@ -115,7 +112,7 @@ namespace AndroidApp
             {
                 using (HttpClient client = new HttpClient())
                 {
-                    var response = await client.PostAsJsonAsync("https://backend.example/api/account/AddEmailAndPass/",
+                    var response = await client.PostAsJsonAsync(MainMdp.MainUri + "api/account/AddEmailAndPass/",
                         new AspNetUserDto
                         {
                             UserId = Id,
@@ -138,7 +135,7 @@ namespace AndroidApp
             }
 
         }
-        public async Task<bool> SetCustomUniqueId(string customId) => await Helpers.Helper.SetCustomUniqueId("https://backend.example/api/userapi/", JwtToken, customId, Id);
+        public async Task<bool> SetCustomUniqueId(string customId) => await Helpers.Helper.SetCustomUniqueId(MainMdp.MainUri, JwtToken, customId, Id);
 
         /// <summary>
         /// Loads the VK profile first, then signs in on the backend with it. The VK lookup must
@@ -159,12 +156,12 @@ namespace AndroidApp
                     VkId = vkId,
                     FirstName = vkUser.FirstName,
                     LastName = vkUser.LastName,
-                    Sex = vkUser.Sex,
+                    Sex = (Library.Gender)vkUser.Sex,
                     VkAccessToken = token
                 };
                 using (HttpClient client = new HttpClient())
                 {
-                    var response = await client.PostAsJsonAsync("https://backend.example/api/account/SignInWithVk/", user);
+                    var response = await client.PostAsJsonAsync(MainMdp.MainUri + "api/account/SignInWithVk/", user);
                     if (!response.IsSuccessStatusCode) throw new Exception(await response.Content.ReadAsStringAsync());
 
                     var userDto = JsonConvert.DeserializeObject<AspNetUserDto>(await response.Content.ReadAsStringAsync());
@@ -190,7 +187,7 @@ namespace AndroidApp
                 using (HttpClient client = new HttpClient())
                 {
                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + JwtToken); //так надо
-                    var response = await client.GetStringAsync("https://backend.example/api/userapi/TouchMe");
+                    var response = await client.GetStringAsync(MainMdp.MainUri + "api/userapi/TouchMe");
                     if ($"{VkId}" != response) return false;
                     return true;
                 }
@@ -212,7 +209,7 @@ namespace AndroidApp
         {
             using (HttpClient client = new HttpClient())
             {
-                var response = await client.PostAsJsonAsync("https://backend.example/api/account/authorization/",
+                var response = await client.PostAsJsonAsync(MainMdp.MainUri + "api/account/authorization/",
                      new RegisterDto
                      {
                          Email = login,
@@ -236,7 +233,7 @@ namespace AndroidApp
         {
             try
             {
-                return await IsDailyBonusAvailableRequest.IsDailyBonusAvailable(Id, JwtToken, "https://backend.example/api/userapi/");
+                return await IsDailyBonusAvailableRequest.IsDailyBonusAvailable(Id, JwtToken, MainMdp.MainUri);
             }
             catch
             {
@@ -261,7 +258,7 @@ namespace AndroidApp
                 using (HttpClient client = new HttpClient())
                 {
                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + JwtToken); //так надо
-                    var response = await client.PostAsJsonAsync("https://backend.example/api/userapi/GetDepositsByDate/", userDto);
+                    var response = await client.PostAsJsonAsync(MainMdp.MainUri + "api/userapi/GetDepositsByDate/", userDto);
                     if (response.IsSuccessStatusCode)
                         return JsonConvert.DeserializeObject<List<DepositDto>>(await response.Content.ReadAsStringAsync());
                     else return null;
@@ -283,7 +280,7 @@ namespace AndroidApp
             {
                 using (HttpClient client = new HttpClient())
                 {
-                    var response = await client.PostAsJsonAsync("https://backend.example/api/account/register/",
+                    var response = await client.PostAsJsonAsync(MainMdp.MainUri + "api/account/register/",
                      new RegisterDto
                      {
                          Email = email,
@@ -311,7 +308,7 @@ namespace AndroidApp
                 using (HttpClient client = new HttpClient())
                 {
                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + JwtToken); //так надо
-                    var response = await client.PostAsJsonAsync("https://backend.example/api/userapi/GetDailyBonus/",
+                    var response = await client.PostAsJsonAsync(MainMdp.MainUri + "api/userapi/GetDailyBonus/",
                         new AspNetUserDto
                         {
                             UserId = Id
@@ -338,7 +335,7 @@ namespace AndroidApp
                 using (HttpClient client = new HttpClient())
                 {
                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + JwtToken); //так надо
-                    var response = await client.PostAsJsonAsync("https://backend.example/api/userapi/ForgetVk/",
+                    var response = await client.PostAsJsonAsync(MainMdp.MainUri + "api/userapi/ForgetVk/",
                         new AspNetUserDto
                         {
                             UserId = Id,
@@ -369,7 +366,7 @@ namespace AndroidApp
                 using (HttpClient client = new HttpClient())
                 {
                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + JwtToken); //так надо
-                    var response = await client.PostAsJsonAsync("https://backend.example/api/userapi/IsVkAccountAssociatedWithAnotherAppAccount/",
+                    var response = await client.PostAsJsonAsync(MainMdp.MainUri + "api/userapi/IsVkAccountAssociatedWithAnotherAppAccount/",
                         new AspNetUserDto
                         {
                             VkId = vkId,
@@ -409,14 +406,14 @@ namespace AndroidApp
                 {
                     Name = vkUser.FirstName;
                     LastName = vkUser.LastName;
-                    Sex = vkUser.Sex;
+                    Sex = (Library.Gender)vkUser.Sex;
                 }
                 try
                 {
                     using (HttpClient client = new HttpClient())
                     {
                         client.DefaultRequestHeaders.Add("Authorization", "Bearer " + JwtToken); //так надо
-                        var response = await client.PostAsJsonAsync("https://backend.example/api/userapi/SyncVkAccount/",
+                        var response = await client.PostAsJsonAsync(MainMdp.MainUri + "api/userapi/SyncVkAccount/",
                             new AspNetUserDto
                             {
                                 UserId = Id,
@@ -501,7 +498,7 @@ namespace AndroidApp
                 using (HttpClient client = new HttpClient())
                 {
                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + JwtToken); //так надо
-                    var response = await client.PostAsJsonAsync("https://backend.example/api/userapi/GetBalanceWithReserved/",
+                    var response = await client.PostAsJsonAsync(MainMdp.MainUri + "api/userapi/GetBalanceWithReserved/",
                         new AspNetUserDto
                         {
                             UserId = Id,

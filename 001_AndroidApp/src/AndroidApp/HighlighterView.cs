@@ -1,7 +1,6 @@
 namespace AndroidApp
 {
     using Xamarin.Forms;
-    using MagicGradients;
 
     /// <summary>
     /// Adds nothing beyond BoxView, so it renders as a plain box.

@@ -1,10 +1,8 @@
 using AndroidApp.Pages;
 using Helpers;
 using Library;
-using MagicGradients;
 using MarcTron.Plugin;
 using MarcTron.Plugin.CustomEventArgs;
-using MarcTron.Plugin.Delegates;
 using Plugin.InAppBilling;
 using Rg.Plugins.Popup.Services;
 using System;
@@ -43,7 +41,7 @@ namespace AndroidApp
                         {
                             // If Client is still null here, the access throws, the empty catch
                             // swallows it, and the next attempt comes a minute later.
-                            if (await IsRewardedAdAvailableRequest.IsRewardedAdAvailable(MainMdp.Client.Id, MainMdp.Client.JwtToken, "https://coinsapp.example/api/userapi/"))
+                            if (await IsRewardedAdAvailableRequest.IsRewardedAdAvailable(MainMdp.Client.Id, MainMdp.Client.JwtToken, MainMdp.MainUri))
                                 MainThread.BeginInvokeOnMainThread(() =>
                                 {
                                     // Client is checked again because this callback runs later on
@@ -266,7 +264,7 @@ namespace AndroidApp
         {
             try
             {
-                if (await CanAskForPromoCodeRequest.CanAskForPromoCode(MainMdp.Client.Id, MainMdp.Client.JwtToken, "https://coinsapp.example/api/userapi/"))
+                if (await CanAskForPromoCodeRequest.CanAskForPromoCode(MainMdp.Client.Id, MainMdp.Client.JwtToken, MainMdp.MainUri))
                     EnterPromoCodeButton.IsVisible = true;
                 else
                     EnterPromoCodeButton.IsVisible = false;
@@ -305,7 +303,7 @@ namespace AndroidApp
                     return;
 
                 // The server's reply is shown verbatim as the result text.
-                var reqRes = await Helper.SetParent("https://coinsapp.example/api/userapi/", MainMdp.Client.JwtToken, res, MainMdp.Client.Id);
+                var reqRes = await Helper.SetParent(MainMdp.MainUri, MainMdp.Client.JwtToken, res, MainMdp.Client.Id);
 
                 await DisplayAlert("Промокод на бонус", reqRes, "Ок");
 

@@ -1,5 +1,4 @@
 using DataTransferObjectsLib;
-using Microsoft.Extensions.DependencyInjection;
 using Plugin.InAppBilling;
 using System;
 using System.Collections.Generic;

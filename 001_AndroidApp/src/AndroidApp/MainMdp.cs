@@ -14,10 +14,15 @@ namespace AndroidApp
 {
     public class MainMdp : MasterDetailPage
     {
-        public const string BASEACCOUNTADDRESS = "https://service.example/api/account/";
-        public const string BASECHATADDRESS = "https://service.example/api/chat/";
-        public const string BASEADDRESS = "https://service.example/api/userapi/";
-        public const string BASE_SUPPORT_ADDRESS = "https://service.example/api/support/";
+        /// <summary>
+        /// The backend's base address that every backend URL is built from; BACKEND_URL sets it at start.
+        /// </summary>
+        public static string MainUri { get; set; } = "https://service.example/";
+
+        public static string BASEACCOUNTADDRESS => MainUri + "api/account/";
+        public static string BASECHATADDRESS => MainUri + "api/chat/";
+        public static string BASEADDRESS => MainUri + "api/userapi/";
+        public static string BASE_SUPPORT_ADDRESS => MainUri + "api/support/";
 
         public const string SERVERERRORMESSAGE = "Произошла ошибка получения данных с сервера. Если у вас стабильное подключение к интернету, скорее всего AnyBoost на техническом обслуживании, попробуйте, пожалуйста, повторить через пару минут." +
                 "\n\nЕсли ошибка сохраняется:\n1 - Убедитесь что на вашем устройстве правильно установлены дата и время;\n2 - Попробуйте переподключиться к интернету или к другой сети;\n3 - Обратитесь в поддержку.";
@@ -39,6 +44,9 @@ namespace AndroidApp
 
         public MainMdp()
         {
+            var backendUrl = Environment.GetEnvironmentVariable("BACKEND_URL");
+            if (!string.IsNullOrWhiteSpace(backendUrl))
+                MainUri = backendUrl.TrimEnd('/') + "/";
 
             ClientView = new ClientViewModel();
             _masterPage = new MainMenuView(ClientView);
@@ -84,7 +92,7 @@ namespace AndroidApp
                 // user.
                 if (Client.Authorized && IsPresented)
                 {
-                    var ThereIsNotifications = await GetNotificationsRequest.IsThereAnyUnreadNotification(Client.JwtToken, BASEADDRESS);
+                    var ThereIsNotifications = await GetNotificationsRequest.IsThereAnyUnreadNotification(Client.JwtToken, MainUri);
 
                     // The continuation after the await may not be on the UI thread, so the
                     // highlight is set through MainThread.
@@ -229,7 +237,7 @@ namespace AndroidApp
                     // refresh and the lost-purchase recovery below.
                     try
                     {
-                        var res = await GetLaunchNotificationRequest.GetLaunchNotification(BASEADDRESS, Client.JwtToken, Client.Id, AppInfo.BuildString);
+                        var res = await GetLaunchNotificationRequest.GetLaunchNotification(MainUri, Client.JwtToken, Client.Id, AppInfo.BuildString);
                         if (!string.IsNullOrWhiteSpace(res))
                         {
                             await PopupNavigation.Instance.PushAsync(new DisplayAlertPopUpPage("Привет!", res));

@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using AndroidApp.Views.Helpers;
 using System;
 
 namespace AndroidApp
@@ -16,7 +15,7 @@ namespace AndroidApp
         /// <summary>
         /// The date is turned into text once, here, as day:month:year, hour:minute in 24-hour form.
         /// </summary>
-        public Message(string senderId, string senderName, string message, DateTimeOffset dateCreated, int messageId)
+        public Message(string senderId, string senderName, string message, DateTimeOffset dateCreated, int messageId = 0)
         {
             SenderId = senderId;
             SenderName = senderName;

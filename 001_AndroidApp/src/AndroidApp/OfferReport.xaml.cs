@@ -99,7 +99,7 @@ namespace AndroidApp
         private async void InitializeCollection()
         {
             TurnLoadersOn();
-            var result = await Helpers.Helper.GetOfferReportAsViewModelsOfCompletionUnits(MainMdp.Client.Id, OfferMeta.Id, "https://promo-service.example/api/userapi/", MainMdp.Client.JwtToken);
+            var result = await Helpers.Helper.GetOfferReportAsViewModelsOfCompletionUnits(MainMdp.Client.Id, OfferMeta.Id, MainMdp.MainUri, MainMdp.Client.JwtToken);
             if (Completions.Any())
             {
                 Completions.Clear();
@@ -110,7 +110,7 @@ namespace AndroidApp
         }
         private async void CancellButton_Clicked(object sender, EventArgs e)
         {
-            var cancelResult = await Helpers.Helper.CancellCampaign(OfferMeta.Id, MainMdp.Client.Id, MainMdp.Client.JwtToken, "https://promo-service.example/api/userapi/");
+            var cancelResult = await Helpers.Helper.CancellCampaign(OfferMeta.Id, MainMdp.Client.Id, MainMdp.Client.JwtToken, MainMdp.MainUri);
             if (cancelResult)
             {
                 // The balance is refreshed only when the stop succeeds.
@@ -132,7 +132,7 @@ namespace AndroidApp
                 {
                     return;
                 }
-                var result = await Helpers.Helper.ReportUser("https://promo-service.example/api/userapi/", OfferMeta.Id, MainMdp.Client.Id, userItem.ExecutorId, report, MainMdp.Client.JwtToken);
+                var result = await Helpers.Helper.ReportUser(MainMdp.MainUri, OfferMeta.Id, MainMdp.Client.Id, userItem.ExecutorId, report, MainMdp.Client.JwtToken);
                 await DisplayAlert("Спасибо", result, "Ок");
             }
             catch

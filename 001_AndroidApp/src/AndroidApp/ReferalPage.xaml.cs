@@ -72,7 +72,7 @@ namespace AndroidApp
                 else if (CountOfReferalsToLoadPicker.SelectedIndex == 2) { count = 500; } 
                 else { count = 0; }
                 ReferalViewModelV2 refViewsV2 = await Helpers.Helper.GetListOfReferalViewModels(
-            "https://service.example/api/userapi/", MainMdp.Client.Id, MainMdp.Client.JwtToken, count);
+            MainMdp.MainUri, MainMdp.Client.Id, MainMdp.Client.JwtToken, count);
                 // Old rows are removed only after the request succeeds, so a failed request leaves
                 // the previous list showing.
                 ReferalViewModels.Clear();

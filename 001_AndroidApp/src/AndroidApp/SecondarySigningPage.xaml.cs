@@ -64,7 +64,7 @@ namespace AndroidApp
                   "Ок", "Отмена", "Введите свой email", -1, Keyboard.Email);
                 // Cancel yields null, so cancel and blank input both send nothing.
                 if (string.IsNullOrWhiteSpace(email)) return;
-                var res = await Helper.ResetPassword("https://service-host.example/api/account/", email);
+                var res = await Helper.ResetPassword(MainMdp.MainUri, email);
                 await DisplayAlert("Сброс пароля", res, "Ок");
             }
             catch (Exception ex)

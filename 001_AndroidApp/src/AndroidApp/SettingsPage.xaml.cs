@@ -1,7 +1,6 @@
 using AndroidApp.Controls;
-using AndroidApp.Helpers;
+using Helpers;
 using AndroidApp.PlatformDepended;
-using DataTransferObjectsLib.Responses;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Windows.Input;
@@ -120,7 +119,7 @@ namespace AndroidApp
             }
 
             // Whatever message the helper returns is shown as-is, for success or failure.
-            string message = await Helper.ChangePassword(PreviousPass.Text, NewPass.Text, MainMdp.Client.Email, "https://service.example/api/account/");
+            string message = await Helper.ChangePassword(PreviousPass.Text, NewPass.Text, MainMdp.Client.Email, MainMdp.MainUri);
             await DisplayAlert("Смена пароля", message, "Ок");
         }
 

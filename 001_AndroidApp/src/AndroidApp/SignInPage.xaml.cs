@@ -1,4 +1,4 @@
-using AndroidApp.Helpers;
+using Helpers;
 using System;
 using System.Linq;
 using System.Net.Http;
@@ -11,13 +11,11 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using FontAwesome;
 using Rg.Plugins.Popup.Services;
-using AndroidApp.WebView;
 using System.Windows.Input;
 using Rg.Plugins.Popup.Pages;
 using AndroidApp.PlatformDepended;
 using AndroidApp.Controls;
 using Device = Xamarin.Forms.Device;
-using Contracts;
 using System.ComponentModel;
 
 namespace AndroidApp
@@ -46,7 +44,7 @@ namespace AndroidApp
 
             LinkToPrivacyPolicy = new Command(async () =>
             {
-                AuthorizePage page = new AuthorizePage("https://rennorio.app/api/account/PrivacyPolicy/",false);
+                AuthorizePage page = new AuthorizePage(MainMdp.MainUri + "api/account/PrivacyPolicy/",false);
                 await PopupNavigation.Instance.PushAsync(page, true);
             });
 
@@ -71,7 +69,7 @@ namespace AndroidApp
             await Device.InvokeOnMainThreadAsync(async () =>
             {
                 ai.IsRunning = true;
-                authString = await Helper.GetAuthVkSource("https://rennorio.app/api/account/");
+                authString = await Helper.GetAuthVkSource(MainMdp.MainUri);
                 ai.IsRunning = false;
             });
 

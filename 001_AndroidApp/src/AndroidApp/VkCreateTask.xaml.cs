@@ -13,7 +13,7 @@ namespace AndroidApp
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class VkCreateTask : ContentPage
     {
-        private const string UserApiBaseUrl = "https://api.example/api/userapi/";
+        private static string UserApiBaseUrl => MainMdp.MainUri + "api/userapi/";
 
         #region XAML
 
@@ -89,7 +89,7 @@ namespace AndroidApp
             {
                 try
                 {
-                    var result = await Utils.GetCreatingTaskHelpRequest.GetCreatingTaskHelp(UserApiBaseUrl);
+                    var result = await global::Utils.GetCreatingTaskHelpRequest.GetCreatingTaskHelp(MainMdp.MainUri);
                     await DisplayAlert("Помощь", result, "ок");
                 }
                 catch (Exception)

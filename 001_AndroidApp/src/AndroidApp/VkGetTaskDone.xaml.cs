@@ -97,7 +97,7 @@ namespace AndroidApp
                     GetTasksButton.IsEnabled = false;
                     GetTasksButton.Text = "Получение списка...";
                     ToogleLoadingAI();
-                    var newTasksArray = await Helpers.AvailableTask.GetAvailableTasks(MainMdp.Client.Id, MainMdp.Client.JwtToken, "https://api.example/api/userapi/", AppInfo.BuildString, App.OfferType);
+                    var newTasksArray = await Helpers.AvailableTask.GetAvailableTasks(MainMdp.Client.Id, MainMdp.Client.JwtToken, MainMdp.MainUri, AppInfo.BuildString, App.OfferType);
                     if (newTasksArray != null)
                     {
                         foreach (var current_task in newTasksArray)
@@ -105,7 +105,7 @@ namespace AndroidApp
                             // Tasks are checked one at a time, and those for which the check
                             // returns true are hidden. An exception in any check stops the loop
                             // and shows the alert. Cards added before that stay.
-                            bool moder = await Helpers.Moderation.ModerateTask(current_task, MainMdp.VkUser, MainMdp.Client.Id, "https://api.example/api/userapi/", MainMdp.Client.JwtToken, false);
+                            bool moder = await Helpers.Moderation.ModerateTask(current_task, MainMdp.VkUser, MainMdp.Client.Id, MainMdp.MainUri, MainMdp.Client.JwtToken, false);
                             if (!moder)
                             {
                                 // Inserting at index 0 puts each card above the earlier ones, so
@@ -147,7 +147,7 @@ namespace AndroidApp
             {
                 DependencyService.Get<ICookieCleaner>().ClearCookies();
                 ToogleLoadingAI();
-                var page = new AuthorizePage(await Helpers.Helper.GetAuthVkSource("https://api.example/api/account/"), true);
+                var page = new AuthorizePage(await Helpers.Helper.GetAuthVkSource(MainMdp.MainUri), true);
                 ToogleLoadingAI();
                 page.WebView.Navigating += WebView_Navigating1;
                 await PopupNavigation.Instance.PushAsync(page);
@@ -164,7 +164,7 @@ namespace AndroidApp
                     {
                         DependencyService.Get<ICookieCleaner>().ClearCookies();
                         ToogleLoadingAI();
-                        var page = new AuthorizePage(await Helpers.Helper.GetAuthVkSource("https://api.example/api/account/"), true);
+                        var page = new AuthorizePage(await Helpers.Helper.GetAuthVkSource(MainMdp.MainUri), true);
                         ToogleLoadingAI();
                         page.WebView.Navigating += WebView_Navigating1;
                         await PopupNavigation.Instance.PushAsync(page);

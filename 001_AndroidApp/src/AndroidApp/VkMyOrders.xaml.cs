@@ -61,7 +61,7 @@ namespace AndroidApp
                 ViewModels.Clear();
 
                 var viewModels = await Helper.GetOfferViewModels(MainMdp.Client.Id, MainMdp.Client.JwtToken,
-                    "https://service.example/api/userapi/",
+                    MainMdp.MainUri,
                     CountOfOffersToLoadPicker.SelectedIndex == 0 ? 30 : 0);
 
                 foreach (var viewModel in viewModels)

@@ -1,4 +1,3 @@
-using AndroidApp.Views.Helpers;
 using Xamarin.Forms;
 
 namespace AndroidApp

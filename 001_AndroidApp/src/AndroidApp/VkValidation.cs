@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using AndroidApp.Views.Helpers;
 using VkNet;
 using VkNet.Model;
 using VkNet.Enums.Filters;
@@ -35,7 +34,7 @@ namespace AndroidApp
             var vkUserFilePath = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), "VkUserInfo");
             System.IO.File.WriteAllText(vkUserFilePath, serializedVkUser);
         }
-        public static async Task<Client_Xamarin> SignInToAnyBoostWithVk(string redirectLink, Client_Xamarin clientToAuthorizeVkFor, VkApi vkToAuthorize)
+        public static async Task<Client_Xamarin> SignInToRennoRioWithVk(string redirectLink, Client_Xamarin clientToAuthorizeVkFor, VkApi vkToAuthorize)
         {
             redirectLink = HttpUtility.UrlDecode(redirectLink); // redirectLink - link that received after vk authorization(contains hash where we store access token)
             // Decoding is repeated so that a value encoded several times still ends up as plain

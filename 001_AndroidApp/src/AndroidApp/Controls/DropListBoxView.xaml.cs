@@ -1,4 +1,3 @@
-using AndroidApp.Popups;
 using Rg.Plugins.Popup.Services;
 using System;
 using Xamarin.Forms;

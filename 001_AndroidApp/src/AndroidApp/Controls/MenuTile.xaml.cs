@@ -42,8 +42,8 @@ namespace AndroidApp.Controls
                 // nor closes popups. Any other value navigates to order creation.
                 switch (type)
                 {
-                    case OfferType.Subscription:
-                        App.OfferConstructor.OfferType = OfferType.Subscription; break;
+                    case OfferType.Friend:
+                        App.OfferConstructor.OfferType = OfferType.Friend; break;
                     case OfferType.Like:
                         App.OfferConstructor.OfferType = OfferType.Like; break;
                     case OfferType.Repost:
@@ -74,8 +74,8 @@ namespace AndroidApp.Controls
         {           
             base.OnParentSet();
             // Bounce: rise 75 units over 250 ms, then settle back over 350 ms.
-            await TranslateTo(0, -75, 250);
-            await TranslateTo(0, 0, 350);
+            await this.TranslateTo(0, -75, 250);
+            await this.TranslateTo(0, 0, 350);
         }
     }
 }

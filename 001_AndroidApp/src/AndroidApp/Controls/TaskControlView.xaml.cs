@@ -66,9 +66,9 @@ namespace AndroidApp.Controls
             try
             {
                 // A failed moderation skips crediting and the balance refresh.
-                if (!await Helpers.Moderation.ModerateTask(task, MainMdp.VkUser, MainMdp.Client.Id, "https://api.example/api/userapi/", MainMdp.Client.JwtToken, true)) return;
+                if (!await Helpers.Moderation.ModerateTask(task, MainMdp.VkUser, MainMdp.Client.Id, MainMdp.MainUri, MainMdp.Client.JwtToken, true)) return;
 
-                var completionResult = await Helpers.Helper.AcceptCompletion(task.OfferId, MainMdp.Client.Id, "https://api.example/api/userapi/", MainMdp.Client.JwtToken, MainMdp.VkUser, AppInfo.BuildString);
+                var completionResult = await Helpers.Helper.AcceptCompletion(task.OfferId, MainMdp.Client.Id, MainMdp.MainUri, MainMdp.Client.JwtToken, MainMdp.VkUser, AppInfo.BuildString);
 
                 if (completionResult.ShowWarning)
                 {
@@ -123,7 +123,7 @@ namespace AndroidApp.Controls
                     case "Просто пропустить": offerReason = ReportOfferReason.Skipping; break;
                     default: offerReason = ReportOfferReason.Undefined; break;
                 }
-                var result = await Helpers.Helper.ReportTheOffer("https://api.example/api/userapi/", MainMdp.Client.Id, offerIdFromParameter, offerReason, MainMdp.Client.JwtToken);
+                var result = await Helpers.Helper.ReportTheOffer(MainMdp.MainUri, MainMdp.Client.Id, offerIdFromParameter, offerReason, MainMdp.Client.JwtToken);
                 Taptic.SendHapticClick(1);
                 // The tile then leaves its parent, which must be a FlexLayout; otherwise the catch
                 // below swallows the cast failure.

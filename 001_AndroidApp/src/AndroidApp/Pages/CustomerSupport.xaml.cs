@@ -37,7 +37,7 @@ namespace AndroidApp.Pages
             // while the list is empty. An empty result leaves it empty, and the fetch repeats on
             // the next appearance.
             if (FaqCollection.Any() == false)
-                FaqCollection.AddRange(await GetFaqRequest.GetFaqCollection("https://rennorio.app/api/support/"));
+                FaqCollection.AddRange(await GetFaqRequest.GetFaqCollection(MainMdp.MainUri));
         }
 
         private async void ListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)

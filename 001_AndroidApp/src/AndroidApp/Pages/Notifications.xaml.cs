@@ -36,7 +36,7 @@ namespace AndroidApp.Pages
                 // Ordered by Id descending, so higher Ids come first. Detail gets the creation
                 // date appended in brackets, in the current culture's day and month names.
                 List<NotificationViewModel> notificationViewModels = (await GetNotificationsRequest.GetNotifications
-                               (MainMdp.Client.JwtToken, "https://app.example/api/userapi/")).Select
+                               (MainMdp.Client.JwtToken, MainMdp.MainUri)).Select
                                (not => new NotificationViewModel
                                {
                                    Detail = not.Detail + " (" + not.DateCreated.ToString("dddd, dd MMMM yyyy, HH: mm") + ")",

@@ -37,7 +37,7 @@ namespace AndroidApp.Pages
                 try
                 {
                     ToogleAI(true);
-                    var startMessage = await GetCreatingTaskHelpRequest.GetCreatingTaskHelp("https://api.service.example/api/userapi/");
+                    var startMessage = await GetCreatingTaskHelpRequest.GetCreatingTaskHelp(MainMdp.MainUri);
                     await PopupNavigation.Instance.PushAsync(new DisplayAlertPopUpPage("Создание заказа", startMessage));
                 }
                 catch
@@ -279,7 +279,7 @@ namespace AndroidApp.Pages
                 StartOfferButton.IsEnabled = false;
                 using var client = new HttpClient();
                 client.DefaultRequestHeaders.Add("Authorization", $"Bearer {MainMdp.Client.JwtToken}");
-                var httpResponse = await client.PostAsJsonAsync("https://api.service.example/api/userapi/CreateTask/", offerModel);
+                var httpResponse = await client.PostAsJsonAsync(MainMdp.MainUri + "api/userapi/CreateTask/", offerModel);
 
                 if (httpResponse.IsSuccessStatusCode)
                 {

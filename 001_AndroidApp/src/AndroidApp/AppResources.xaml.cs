@@ -4,11 +4,10 @@ using Xamarin.Forms.Xaml;
 namespace AndroidApp
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class MainMenuView : ContentPage
+    public partial class AppResources : ResourceDictionary
     {
-        public MainMenuView()
+        public AppResources()
         {
-            // Builds the menu list and its item template from the compiled XAML.
             InitializeComponent();
         }
     }
