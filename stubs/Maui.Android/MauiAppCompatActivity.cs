@@ -1,5 +1,6 @@
 // Stands in for MAUI's Android activity: creates the app's window, joins web views to their handler, forwards pause and resume.
 using Android.OS;
+using Android.Widget;
 using Microsoft.Maui.LifecycleEvents;
 using Microsoft.Maui.Platform;
 
@@ -12,6 +13,10 @@ public class MauiAppCompatActivity : Android.Support.V7.App.AppCompatActivity
         base.OnCreate(savedInstanceState);
         var app = MauiApplication.Current;
         var context = new MauiContext(app.Services);
+        var screen = new FrameLayout(this);
+        screen.AddView(pageLayer = new FrameLayout(this));
+        screen.AddView(Dialogs = new FrameLayout(this));
+        SetContentView(screen);
         var window = app.Application.CreateWindow(new ActivationState(context));
         foreach (var webView in ((IVisualTreeElement)window).GetVisualTreeDescendants().OfType<IWebView>())
         {
@@ -19,8 +24,14 @@ public class MauiAppCompatActivity : Android.Support.V7.App.AppCompatActivity
             handler.SetMauiContext(context);
             webView.Handler = handler;
         }
+        pageLayer.AddView(window.Content!.ToAndroidView(this));
         window.Created();
     }
+
+    FrameLayout pageLayer = null!;
+
+    /// <summary>The dialogs shown over the window's page.</summary>
+    internal FrameLayout Dialogs { get; private set; } = null!;
 
     protected override void OnResume()
     {

@@ -11,6 +11,7 @@ public class MauiWebView : IWebViewDelegate
 
     readonly WebViewHandler handler;
     Engine engine;
+    AngleSharp.Dom.IDocument document = null!;
 
     public MauiWebView(WebViewHandler handler)
     {
@@ -19,6 +20,9 @@ public class MauiWebView : IWebViewDelegate
     }
 
     public string? Url { get; private set; }
+
+    /// <summary>The text the loaded page shows.</summary>
+    public string Text => string.Join(" ", (document.Body?.TextContent ?? "").Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries));
 
     public void LoadUrl(string? url)
     {
@@ -70,9 +74,9 @@ public class MauiWebView : IWebViewDelegate
         }
     }
 
-    static Engine Open(string html)
+    Engine Open(string html)
     {
-        var document = new HtmlParser().ParseDocument(html);
+        document = new HtmlParser().ParseDocument(html);
         var engine = new Engine();
         engine.SetValue("document", document);
         engine.Execute("var window = this;");

@@ -26,14 +26,15 @@ public sealed class WebShellTests : IDisposable
         Assert.NotNull(Popup);
 
         Fill("", "");
-        TapPopup("OK");
+        phone.Tap("[OK]");
         Assert.NotNull(Popup);
-        Assert.True(phone.Run(() => Find<Label>(Popup!, l => l.Text == "É necessário indicar o servidor e a porta.").IsVisible));
+        Assert.Contains("É necessário indicar o servidor e a porta.", phone.Screen);
 
         Fill("127.0.0.1", port);
-        TapPopup("OK");
+        phone.Tap("[OK]");
         Assert.Null(Popup);
         WaitFor(() => PageShown);
+        Assert.Equal("Scan terminal active", phone.Screen);
 
         Start();
         Assert.Null(Popup);
@@ -50,7 +51,7 @@ public sealed class WebShellTests : IDisposable
         Assert.Equal(0, phone.Run(() => WebView.Opacity));
 
         Serve(ScanTerminal.Create(int.Parse(port)));
-        TapImage("arrows_rotate.png");
+        phone.Tap("[arrows_rotate]");
         WaitFor(() => PageShown);
     }
 
@@ -73,12 +74,12 @@ public sealed class WebShellTests : IDisposable
         Configure(dead);
         WaitFor(() => Shows("ErrorOverlay"));
 
-        TapImage("gear.png");
+        phone.Tap("[gear]");
         Assert.NotNull(Popup);
         Assert.Equal(new[] { "127.0.0.1", dead }, phone.Run(() => new[] { Entry("Servidor").Text, Entry("Porta").Text }));
 
         Fill("127.0.0.1", Serve(ScanTerminal.Create(0)));
-        TapPopup("OK");
+        phone.Tap("[OK]");
         WaitFor(() => PageShown);
     }
 
@@ -103,7 +104,7 @@ public sealed class WebShellTests : IDisposable
     {
         Start();
         Fill("127.0.0.1", port);
-        TapPopup("OK");
+        phone.Tap("[OK]");
     }
 
     MainPage Page => (MainPage)Application.Current!.Windows[0].Page!;
@@ -116,9 +117,6 @@ public sealed class WebShellTests : IDisposable
 
     Entry Entry(string placeholder) => Find<Entry>(Popup!, e => e.Placeholder == placeholder);
     void Fill(string server, string port) => phone.Run(() => { Entry("Servidor").Text = server; Entry("Porta").Text = port; });
-    void TapPopup(string text) => phone.Run(() => ((IButtonController)Find<Button>(Popup!, b => b.Text == text)).SendClicked());
-    void TapImage(string file) => phone.Run(() =>
-        ((IButtonController)Find<ImageButton>(Page, b => ((FileImageSource)b.Source).File == file)).SendClicked());
 
     string? Eval(string script) => phone.Run(() => WebView.EvaluateJavaScriptAsync(script)).Result;
 
