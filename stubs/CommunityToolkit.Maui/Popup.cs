@@ -1,5 +1,4 @@
-// Stands in for CommunityToolkit.Maui's popups (the package is not served): a Popup shown over the page as an Android
-// dialog until it closes.
+// Stands in for CommunityToolkit.Maui's popups (the package is not served): a Popup shown as a dialog until it closes.
 using Microsoft.Maui.Platform;
 
 namespace CommunityToolkit.Maui.Views;

@@ -1,5 +1,6 @@
-// Stands in for MAUI's Android platform services: the main-thread dispatcher (the phone's UI thread), preferences in
-// SharedPreferences, and the device info. MAUI's setters for them are internal, so they are set by reflection.
+// Stands in for MAUI's Android platform services: main-thread dispatcher, preferences, device info.
+// The dispatcher is the phone's UI thread and preferences live in SharedPreferences; MAUI's setters for these services
+// are internal, so they are set by reflection.
 using System.Globalization;
 using System.Reflection;
 using Android.Content;

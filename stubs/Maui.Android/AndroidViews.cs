@@ -1,6 +1,6 @@
-// Stands in for MAUI's Android handlers of the views the app shows: each MAUI view gets an Android view that follows
-// its changes, so the phone's screen shows the page and a tap reaches the MAUI view. An Entry takes its text from the
-// phone's keyboard: a tap on it reads the next input line.
+// Stands in for MAUI's Android handlers of the views the app shows (Android views that follow the MAUI views).
+// The phone's screen so shows the page and a tap reaches the MAUI view; an Entry takes its text from the phone's
+// keyboard: a tap on it reads the next input line.
 using Android.Content;
 using Android.Views;
 using Android.Widget;
