@@ -160,7 +160,11 @@ namespace Android.Emulator
         {
             readonly Phone mPhone;
             public UiContext(Phone phone) { mPhone = phone; }
-            public override void Post(SendOrPostCallback d, object state) => mPhone.Post(() => d(state));
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                // A switched-off phone's app is gone: work still coming back to its UI thread ends with it.
+                if (!mPhone.mQueue.IsAddingCompleted) try { mPhone.Post(() => d(state)); } catch (InvalidOperationException) { }
+            }
             public override void Send(SendOrPostCallback d, object state) => mPhone.Run(() => d(state));
         }
 
