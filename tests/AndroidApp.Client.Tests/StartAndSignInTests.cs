@@ -1,4 +1,8 @@
+using System;
 using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using VkStandIn;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 
@@ -121,6 +125,69 @@ namespace AndroidApp.Client.Tests
             Assert.Contains("Не авторизован", Screen);
             Start();
             Assert.Contains("Вход / регистрация c email", Screen);
+        }
+    
+        [Fact]
+        public void ResetPasswordShowsTheServersAnswer()
+        {
+            Account("anna@mail.example", "Secret12");
+            Start();
+            Tap("Вход / регистрация c email");
+            Tap("Не могу вспомнить пароль");
+            Assert.Equal("Сброс пароля", WaitForDialog().Title);
+            FormsScreen.Enter("Введите свой email", "anna@mail.example");
+            Tap("Ок");
+
+            FormsScreen.WaitUntil(() => FormsScreen.Dialog?.Message == "Новый пароль отправлен на anna@mail.example");
+            Assert.Equal("anna@mail.example", Backend.Store.Mails.Single().To);
+        }
+
+        [Fact]
+        public void TheRefreshIconUpdatesTheMenuBalance()
+        {
+            var account = Account("anna@mail.example", "Secret12", coins: 120);
+            Start();
+            SignIn("anna@mail.example", "Secret12");
+            WaitFor("ваш промокод");
+            OpenMenu();
+            WaitFor(120m.ToString("N", Phone.Locale));
+            Thread.Sleep(500);
+            lock (Backend.Store) account.InApp = 150;
+            Assert.DoesNotContain(150m.ToString("N", Phone.Locale), Screen);
+
+            Tap("\uF2F1");
+            WaitFor(150m.ToString("N", Phone.Locale));
+        }
+
+        [Fact]
+        public void AnAccountWithoutEmailSetsEmailAndPassword()
+        {
+            using var vk = VkServer.Start(0);
+            Backend.VkApiUrl = vk.Url;
+            Environment.SetEnvironmentVariable("VK_API_URL", vk.Url);
+            using (var http = new HttpClient())
+                http.PostAsync(vk.Url + "/admin/user?id=501&first_name=Olga&last_name=Orlova&password=vkpass1", null).Result.EnsureSuccessStatusCode();
+            Start();
+            Tap("Войти через ВКонтакте");
+            WaitFor("«id или короткое имя»");
+            FormsScreen.Enter("id или короткое имя", "501");
+            FormsScreen.Enter("Пароль", "vkpass1");
+            Tap("Войти");
+            WaitFor("ваш промокод");
+            OpenMenu();
+            Tap("Установить email и пароль");
+            FormsScreen.Enter("mail@example.com", "olga@mail.example");
+            FormsScreen.Enter("Придумайте пароль", "Secret12");
+            Tap("Установить");
+            Assert.Equal("Необходимо подтверждение", WaitForDialog().Title);
+            Tap("Всё верно!");
+
+            FormsScreen.WaitUntil(() => FormsScreen.Dialog?.Title == "Установка email");
+            Assert.Equal("Email и пароль установлены. Теперь вы можете входить по email.", FormsScreen.Dialog.Message);
+            Assert.Equal("olga@mail.example", Backend.Store.Accounts.Single().Email);
+            Tap("Ок");
+            OpenMenu();
+            Assert.DoesNotContain("Установить email и пароль", Screen);
         }
     }
 }

@@ -15,7 +15,7 @@ namespace AndroidApp
             if (!await DisplayAlert("Необходимо подтверждение", "Пожалуйста, подтвердите что введённый адрес электронной почты написан верно:\n" + EmailTextBox.Text + ".\n\n", "Всё верно!", "Отмена"))
                 return;
             string Res= await MainMdp.Client.SetEmailAndPassword(EmailTextBox.Text, PasswordTextBox.Text);
-            await DisplayAlert("Установка email", Res,"Ок");
+            await Application.Current.MainPage.DisplayAlert("Установка email", Res,"Ок");
             // Returns home once the reply is dismissed, whatever the server said.
             MainMdp.ChangeDetailRequested.Invoke(typeof(HomePage), "Главная страница");
         }
