@@ -1,5 +1,7 @@
+using System;
 using AndroidApp.Utils;
 using Library;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -20,6 +22,9 @@ namespace AndroidApp
         {
             Resources = new AppResources();
             OfferConstructor = new OfferConstructor();
+            // The theme the settings page stored ("Light" or "Dark").
+            if (Enum.TryParse(Preferences.Get("UserTheme", ""), out OSAppTheme theme))
+                UserAppTheme = theme;
             MainPage = new MainMdp();
         }
     }
