@@ -114,6 +114,8 @@ namespace AndroidApp.Client.Tests
             Start();
             SignIn("anna@mail.example", "Secret12");
             WaitFor("ваш промокод");
+            // The sign-in's balance refreshes (each saves the session) come back before a user reaches the settings.
+            Thread.Sleep(1000);
             OpenMenu();
             Tap("Настройки");
             Tap("Выход");
