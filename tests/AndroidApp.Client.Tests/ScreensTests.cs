@@ -300,7 +300,7 @@ namespace AndroidApp.Client.Tests
             Assert.Equal(new[] { "/store/apps/details", "/store/apps/developer", "t.me" },
                 Launcher.Opened.Skip(opened).Select(u => u.Host == "t.me" ? u.Host : u.AbsolutePath));
             Tap("Политика конфиденциальности и Правила");
-            WaitFor("Политика конфиденциальности");
+            WaitFor("Сервис хранит email");
         }
 
         [Fact]
