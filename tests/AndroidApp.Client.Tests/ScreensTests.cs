@@ -41,7 +41,7 @@ namespace AndroidApp.Client.Tests
         }
 
         [Fact]
-        public void HomePromoCodeCreditsTheBonusOnceAndTheOwnCodeChangesOnlyToAFreeOneOf5To8()
+        public void HomePromoCodeCreditsTheBonusAndHidesItsButtonAndTheOwnCodeChangesOnlyToAFreeOneOf5To8()
         {
             var parent = Account("boris@mail.example", "Secret12", "Борис", "Иванов");
             var child = SignedIn(coins: 10);
