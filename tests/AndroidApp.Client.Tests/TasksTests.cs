@@ -1,0 +1,237 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Json;
+using Library;
+using Newtonsoft.Json.Linq;
+using PromotionBackend;
+using VkStandIn;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace AndroidApp.Client.Tests
+{
+    /// <summary>The "Заработать монеты" page against the backend and VK stand-ins: other users' orders as tasks, done on the VK site.</summary>
+    public class TasksTests : ClientTestBase, IDisposable
+    {
+        static readonly HttpClient Http = new HttpClient();
+        readonly VkHost Vk = VkServer.Start(0);
+        readonly long OlgaVk, IvanVk;
+        readonly string IvanVkToken;
+        readonly Account Olga, Ivan;
+
+        public TasksTests()
+        {
+            Backend.VkApiUrl = Vk.Url;
+            Environment.SetEnvironmentVariable("VK_API_URL", Vk.Url);
+            App.OfferType = OfferType.None;
+            OlgaVk = (long)VkAdmin("user", ("first_name", "Ольга"), ("sex", 1))["id"];
+            var ivan = VkAdmin("user", ("first_name", "Иван"), ("sex", 2), ("password", "vkpass"));
+            (IvanVk, IvanVkToken) = ((long)ivan["id"], (string)ivan["access_token"]);
+            Olga = Account("olga@mail.example", "Secret12", "Ольга", coins: 100);
+            Ivan = Account("ivan@mail.example", "Secret12", "Иван", coins: 0);
+        }
+
+        public new void Dispose()
+        {
+            base.Dispose();
+            Vk.Dispose();
+        }
+
+        static JToken Post(string url, object body, string token = null)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Post, url)
+            {
+                Content = body is Dictionary<string, string> form ? new FormUrlEncodedContent(form) : JsonContent.Create(body)
+            };
+            if (token != null) request.Headers.Add("Authorization", "Bearer " + token);
+            var text = Http.Send(request).Content.ReadAsStringAsync().Result;
+            return text.StartsWith("{") ? JToken.Parse(text) : text;
+        }
+
+        JToken VkAdmin(string what, params (string, object)[] fields) =>
+            Post($"{Vk.Url}/admin/{what}", fields.ToDictionary(f => f.Item1, f => f.Item2.ToString()))["response"];
+
+        string PostLink() => $"{Vk.Url}/wall{OlgaVk}_{VkAdmin("post", ("owner_id", OlgaVk), ("text", "Моя запись"))["id"]}";
+
+        /// <summary>Olga's order, created through the backend's API as she would from her phone.</summary>
+        Offer Order(OfferType type, string link, int count = 1, decimal price = 5, Gender gender = Gender.ALL, string comment = null)
+        {
+            string token;
+            lock (Backend.Store) token = Backend.Store.IssueToken(Olga);
+            var answer = Post($"{Backend.Url}/api/userapi/CreateTask/", new
+            {
+                Type = type, Link = link, RequestedCount = count, PricePerExe = price, IntervalRules = 1, GenderTargeting = gender, Comment = comment, UserId = Olga.Id
+            }, token).ToString();
+            Assert.StartsWith("Заказ №", answer);
+            lock (Backend.Store) return Backend.Store.Offers.Last();
+        }
+
+        /// <summary>Ivan signs in with email, opens the tasks page and links his VK on the VK sign-in page it shows.</summary>
+        void OpenTasksWithVk()
+        {
+            Start();
+            SignIn("ivan@mail.example", "Secret12");
+            WaitFor("ваш промокод");
+            OpenMenu();
+            Tap("Заработать монеты");
+            WaitFor("[Получить задания]");
+            Tap("Получить задания");
+            WaitFor("Вход ВКонтакте");
+            FormsScreen.Enter("id или короткое имя", IvanVk.ToString());
+            FormsScreen.Enter("Пароль", "vkpass");
+            Tap("Войти");
+            WaitFor("[Получить актуальные задания]");
+        }
+
+        /// <summary>Taps the fetch button and waits until the list was fetched again.</summary>
+        void GetTasks()
+        {
+            var button = FormsScreen.Shown<Xamarin.Forms.Button>().Single(b => b.Text == "Получить актуальные задания");
+            var fetching = false;
+            button.PropertyChanged += (s, e) => fetching |= button.Text == "Получение списка...";
+            Tap(button.Text);
+            FormsScreen.WaitUntil(() => fetching && button.IsEnabled);
+        }
+
+        /// <summary>The report button of a card turns into the green check mark once the task is accepted.</summary>
+        static int Marks => FormsScreen.Shown<Xamarin.Forms.Button>().Count(b => b.Text == "\uf058");
+
+        static int Cards => FormsScreen.Shown<Xamarin.Forms.Button>().Count(b => b.Text is "\uf057" or "\uf058");
+
+        void Claims(Offer offer) => FormsScreen.WaitUntil(() => { lock (Backend.Store) return Backend.Store.Completions.Any(c => c.OfferId == offer.Id); });
+
+        [Fact]
+        public void LikingThePostOnVkAndReturningCreditsTheRewardAndClosesTheOrder()
+        {
+            var parent = Account("petr@mail.example", "Secret12", "Пётр", coins: 0);
+            lock (Backend.Store) Ivan.ParentId = parent.Id;
+            var offer = Order(OfferType.Like, PostLink(), count: 1, price: 4);
+            OpenTasksWithVk();
+            Assert.Contains("Поставить лайк", Screen);
+            lock (Backend.Store) Assert.Equal(IvanVk, Ivan.VkId);
+
+            Tap("Поставить лайк");
+            WaitFor("[Нравится]");
+            Tap("Нравится");
+            WaitFor("♥ 1");
+            Tap("<");
+            FormsScreen.WaitUntil(() => Marks == 1);
+
+            lock (Backend.Store)
+            {
+                Assert.Equal((4m, 0.4m), (Ivan.InApp, parent.InApp));
+                Assert.Equal((96m, 0m), (Olga.InApp, Olga.Reserved));
+                Assert.Equal((1, Store.Done), (offer.CountOfCompleted, offer.Status));
+            }
+            OpenMenu();
+            WaitFor(4m.ToString("N", Phone.Locale));
+
+            // Olga sees Ivan's completion in her order's report.
+            Tap("Настройки");
+            Tap("Выход");
+            WaitForDialog();
+            Tap("Выйти");
+            SignIn("olga@mail.example", "Secret12");
+            WaitFor("ваш промокод");
+            OpenMenu();
+            Tap("Мои заказы");
+            WaitFor("Выполнено: 1/1");
+            Tap("Поставить лайк\n\nВыполнено: 1/1");
+            WaitFor(Ivan.Id);
+            Assert.Contains("Выполнено (", Screen);
+        }
+
+        [Fact]
+        public void ReturningWithoutDoingTheTaskClaimsNothing()
+        {
+            var offer = Order(OfferType.Like, PostLink(), price: 4);
+            OpenTasksWithVk();
+            Tap("Поставить лайк");
+            WaitFor("[Нравится]");
+            Tap("<");
+            FormsScreen.WaitUntil(() => !((VkTaskViewModel)FormsScreen.Shown<Xamarin.Forms.Button>().First(b => b.Text == "\uf057").BindingContext).IsBusy);
+
+            Assert.Equal(0, Marks);
+            lock (Backend.Store) Assert.Equal((0m, 0, 4m), (Ivan.InApp, offer.CountOfCompleted, Olga.Reserved));
+        }
+
+        [Theory]
+        [InlineData(OfferType.Friend, "Добавить в друзья")]
+        [InlineData(OfferType.Group, "Вступить в группу")]
+        [InlineData(OfferType.Comment, "Отправить")]
+        [InlineData(OfferType.Repost, "Поделиться")]
+        public void EachKindOfTaskIsCheckedOnVkBeforeItIsClaimed(OfferType type, string action)
+        {
+            var link = type == OfferType.Friend ? $"{Vk.Url}/id{OlgaVk}"
+                : type == OfferType.Group ? $"{Vk.Url}/club{VkAdmin("group", ("name", "Клуб Ольги"))["id"]}" : PostLink();
+            var offer = Order(type, link, comment: type == OfferType.Comment ? "Напишите, что думаете" : null);
+            OpenTasksWithVk();
+            Tap(EnumsToNames.GetNameOfOfferType(type));
+            if (type == OfferType.Comment)
+            {
+                WaitFor("Ольга: Напишите, что думаете");
+                Tap("Прочитано");
+                FormsScreen.Enter("message", "Хорошая запись");
+            }
+            WaitFor("[" + action + "]");
+            Tap(action);
+            Tap("<");
+            Claims(offer);
+
+            FormsScreen.WaitUntil(() => Marks == 1);
+            lock (Backend.Store)
+            {
+                Assert.Equal(5m, Ivan.InApp);
+                if (type == OfferType.Comment) Assert.Equal("Хорошая запись", Backend.Store.Moderation.Single(m => m.OfferId == offer.Id).Text);
+            }
+        }
+
+        [Fact]
+        public void TheListHoldsOnlyTasksOfTheChosenTypeForHisSexThatHeHasNotDoneOnVk()
+        {
+            var liked = PostLink();
+            Order(OfferType.Like, liked);
+            Order(OfferType.Like, PostLink(), gender: Gender.WOMAN);
+            Order(OfferType.Friend, $"{Vk.Url}/id{OlgaVk}");
+            Order(OfferType.Group, $"{Vk.Url}/club{VkAdmin("group", ("name", "Клуб"))["id"]}");
+            var post = liked.Split("/wall")[1].Split('_');
+            Post($"{Vk.Url}/site/like?access_token={IvanVkToken}", new Dictionary<string, string> { ["owner_id"] = post[0], ["item_id"] = post[1] });
+            OpenTasksWithVk();
+            Assert.Equal(2, Cards);
+            Assert.Contains("Добавить в друзья", Screen);
+            Assert.Contains("Вступить в группу", Screen);
+
+            Tap("Любые задания");
+            WaitFor("Я хочу получать задания:");
+            Tap("Добавить в друзья");
+            Tap("Готово!");
+            WaitFor("[Получить актуальные задания]");
+            GetTasks();
+            Assert.Equal(OfferType.Friend, App.OfferType);
+            Assert.DoesNotContain("Поставить лайк", Screen);
+            Assert.DoesNotContain("Вступить в группу", Screen);
+            Assert.Equal(1, Cards);
+        }
+
+        [Fact]
+        public void ASkippedTaskLeavesTheListForGood()
+        {
+            var offer = Order(OfferType.Like, PostLink());
+            OpenTasksWithVk();
+            Assert.Equal(1, Cards);
+
+            Tap("\uf057");
+            Assert.Equal($"Пожаловаться на заказ №{offer.Id}?", WaitForDialog().Title);
+            Tap("Просто пропустить");
+            WaitFor("Задание пропущено и больше не будет показано");
+            Tap("Прочитано");
+            Assert.Equal(0, Cards);
+            lock (Backend.Store) Assert.Equal(ReportOfferReason.Skipping, Backend.Store.Complaints.Single().Reason);
+
+            GetTasks();
+            Assert.Equal(0, Cards);
+        }
+    }
+}
