@@ -81,32 +81,14 @@ namespace Xamarin.Forms.Platform.Android
                             Tap = back ? () => n.PopAsync() : flyout != null ? () => flyout.IsPresented = true : null,
                         });
                         if (titleView != null) DescribeView(titleView, null, items);
-                        foreach (var tool in current.ToolbarItems)
-                        {
-                            var text = tool.Text ?? ImageName(tool.IconImageSource);
-                            items.Add(new ScreenItem { Line = "[" + text + "]", Text = text, Element = tool, Tap = () => ((IMenuItemController)tool).Activate() });
-                        }
                     }
                     DescribePage(current, flyout, items);
-                    return;
-                case MultiPage<Page> tabs:
-                    foreach (var child in tabs.Children)
-                        items.Add(new ScreenItem { Line = (child == tabs.CurrentPage ? "| *" : "| ") + child.Title, Text = child.Title, Tap = () => tabs.CurrentPage = child });
-                    if (tabs.CurrentPage != null) DescribePage(tabs.CurrentPage, flyout, items);
                     return;
                 case ContentPage content:
                     DescribeView(content.Content, null, items);
                     return;
             }
         }
-
-        static string ImageName(ImageSource source) => source switch
-        {
-            FileImageSource file => file.File,
-            FontImageSource font => font.Glyph,
-            UriImageSource uri => uri.Uri?.ToString(),
-            _ => null,
-        };
 
         /// <summary>What tapping the element does: its own or the nearest enclosing tap target's action, within its cell.</summary>
         static Action TapOf(Element element, Action row)
@@ -115,7 +97,6 @@ namespace Xamarin.Forms.Platform.Android
             {
                 if (e is VisualElement v && (v.InputTransparent || !v.IsEnabled)) continue;
                 if (e is Button button) return () => ((IButtonController)button).SendClicked();
-                if (e is ImageButton imageButton) return () => ((IButtonController)imageButton).SendClicked();
                 if (e is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer tap)
                     return () => tap.SendTapped(view);
             }
@@ -139,12 +120,8 @@ namespace Xamarin.Forms.Platform.Android
                 case Button button:
                     items.Add(new ScreenItem { Line = "[" + button.Text + "]", Text = button.Text, Element = button, Tap = TapOf(button, row) });
                     return;
-                case ImageButton imageButton:
-                    var name = ImageName(imageButton.Source);
-                    items.Add(new ScreenItem { Line = "<" + name + ">", Text = name, Element = imageButton, Tap = TapOf(imageButton, row) });
-                    return;
                 case Image image:
-                    var file = ImageName(image.Source);
+                    var file = (image.Source as FileImageSource)?.File;
                     if (file != null) items.Add(new ScreenItem { Line = "<" + file + ">", Text = file, Element = image, Tap = TapOf(image, row) });
                     return;
                 case InputView input:
@@ -164,9 +141,6 @@ namespace Xamarin.Forms.Platform.Android
                         Text = picker.Title, Element = picker,
                         Tap = picker.IsEnabled ? () => mActivity.Dialogs.Add(new Dialog(mActivity, picker)) : null,
                     });
-                    return;
-                case Switch toggle:
-                    items.Add(new ScreenItem { Line = toggle.IsToggled ? "[on]" : "[off]", Element = toggle });
                     return;
                 case WebView web:
                     WebViewRenderer.Of(web)?.Describe(items);
