@@ -1,0 +1,316 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Json;
+using Library;
+using Newtonsoft.Json.Linq;
+using PromotionBackend;
+using VkStandIn;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace AndroidApp.Client.Tests
+{
+    /// <summary>The VK stand-in, shared by one class's tests (each test makes its own VK users).</summary>
+    public sealed class VkFixture : IDisposable
+    {
+        public readonly VkHost Vk = VkServer.Start(0);
+        public void Dispose() => Vk.Dispose();
+    }
+
+    /// <summary>VK sign-in, linking and unlinking, and the orders: the form, My orders, an order's report.</summary>
+    public class VkAndOrdersTests : ClientTestBase, IClassFixture<VkFixture>
+    {
+        static readonly HttpClient Http = new HttpClient();
+        readonly VkHost Vk;
+
+        public VkAndOrdersTests(VkFixture fixture)
+        {
+            Vk = fixture.Vk;
+            Backend.VkApiUrl = Vk.Url;
+            Environment.SetEnvironmentVariable("VK_API_URL", Vk.Url);
+        }
+
+        JToken VkAdmin(string what, string query) =>
+            JObject.Parse(Http.PostAsync($"{Vk.Url}/admin/{what}?{query}", null).Result.Content.ReadAsStringAsync().Result)["response"];
+
+        /// <summary>A VK user with a password for the sign-in page; returns its id.</summary>
+        long VkUser(string first, string last, int sex = 1) =>
+            (long)VkAdmin("user", $"first_name={Uri.EscapeDataString(first)}&last_name={Uri.EscapeDataString(last)}&sex={sex}&password=vkpass1")["id"];
+
+        /// <summary>Signs in on the VK page shown in the web view.</summary>
+        void SignInOnVkPage(long vkId)
+        {
+            WaitFor("Вход ВКонтакте");
+            FormsScreen.Enter("id или короткое имя", vkId.ToString());
+            FormsScreen.Enter("Пароль", "vkpass1");
+            Tap("Войти");
+        }
+
+        T Locked<T>(Func<Store, T> read) { lock (Backend.Store) return read(Backend.Store); }
+
+        Account SignedIn(decimal coins, long vkId = 0)
+        {
+            var account = Account("anna@mail.example", "Secret12", coins: coins);
+            account.VkId = vkId;
+            Start();
+            SignIn("anna@mail.example", "Secret12");
+            WaitFor("ваш промокод");
+            return account;
+        }
+
+        /// <summary>An order made through the backend's API, as from another phone of the account.</summary>
+        string Order(Account account, int count, int price)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Post, $"{Backend.Url}/api/userapi/CreateTask/")
+            {
+                Content = JsonContent.Create(new { Type = OfferType.Like, Link = "https://vk.com/wall1_1", RequestedCount = count, PricePerExe = price, IntervalRules = 5, UserId = account.Id })
+            };
+            request.Headers.Add("Authorization", "Bearer " + Locked(s => s.IssueToken(account)));
+            return Http.Send(request).Content.ReadAsStringAsync().Result;
+        }
+
+        void OpenMenuEntry(string entry)
+        {
+            OpenMenu();
+            Tap(entry);
+        }
+
+        static string VkUserInfo => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "VkUserInfo");
+
+        [Fact]
+        public void SignInWithVkCreatesAnAccountNamedFromVkAndTheNextStartRestoresTheVkLogin()
+        {
+            var vkId = VkUser("Мария", "Соколова");
+            Start();
+            Tap("Войти через ВКонтакте");
+            SignInOnVkPage(vkId);
+
+            WaitFor("ваш промокод");
+            Assert.Contains("Мария Соколова", Screen);
+            var account = Locked(s => s.Accounts.Single());
+            Assert.Equal((vkId, "Мария", "Соколова"), (account.VkId, account.FirstName, account.LastName));
+
+            Start();
+            WaitFor("Мария Соколова");
+            FormsScreen.WaitUntil(() => MainMdp.VkUser.IsAuthorized);
+            Assert.Equal(vkId, Phone.Run(() => MainMdp.VkUser.UserId));
+            Assert.Single(Locked(s => s.Accounts));
+        }
+
+        [Fact]
+        public void AVkLoginThatVkNoLongerAcceptsIsForgottenAtTheNextStart()
+        {
+            var vkId = VkUser("Мария", "Соколова");
+            Start();
+            Tap("Войти через ВКонтакте");
+            SignInOnVkPage(vkId);
+            WaitFor("ваш промокод");
+            FormsScreen.WaitUntil(() => File.Exists(VkUserInfo));
+            lock (Vk.State) Vk.State.Tokens.Clear();
+
+            Start();
+            WaitFor("Мария Соколова");
+            FormsScreen.WaitUntil(() => !File.Exists(VkUserInfo));
+            Assert.False(Phone.Run(() => MainMdp.VkUser.IsAuthorized));
+        }
+
+        [Fact]
+        public void TheOrderFormAsksForEachMissingFieldThenLaunchesTheOrderWithTheBudgetInReserve()
+        {
+            var vkId = VkUser("Анна", "Петрова");
+            var post = (long)VkAdmin("post", $"owner_id={vkId}&text=hello")["id"];
+            var account = SignedIn(120);
+            OpenMenuEntry("Заказать");
+            WaitFor("[Запускаем]");
+
+            Tap("Запускаем");
+            WaitFor("Что будем заказывать?");
+            Tap("Лайки");
+            WaitFor("Поставить лайк");
+            Tap("Запускаем");
+            WaitFor("«Вставьте ссылку сюда»");
+            Tap("Готово!");
+            Assert.Contains("«Вставьте ссылку сюда»", Screen);
+            FormsScreen.Enter("Вставьте ссылку сюда", $" https://vk.com/wall{vkId}_{post} ");
+            Tap("Готово!");
+            Tap("Запускаем");
+            WaitFor("Сколько нужно лайков?");
+            FormsScreen.Enter("Количество", "1x");
+            Tap("Готово!");
+            Assert.Contains("«Количество»", Screen);
+            FormsScreen.Enter("Количество", "10");
+            Assert.Contains("[Цена: 4 ▾]", Screen);
+            Assert.Contains("40 монет", Screen);
+            Tap("Готово!");
+            Assert.Contains("10 шт. по 4 мон.", Screen);
+            Assert.Contains("спишется 40 монет", Screen);
+            Tap("Запускаем");
+            WaitFor("Выдавать задания не чаще");
+            Tap("Я понимаю");
+            Assert.Contains("Не чаще 1 в 3 мин", Screen);
+
+            Tap("Мой контент для всех");
+            Tap("женщин");
+            Tap("Готово!");
+            Assert.Contains("Мой контент для женщин", Screen);
+            Tap("Описание к заказу");
+            FormsScreen.Enter("Введите комментарий", "  Поставьте лайк, пожалуйста  ");
+            Tap("Готово!");
+            Assert.Contains("Поставьте лайк, п   ↴", Screen);
+
+            Tap("Запускаем");
+            WaitFor("Прочитано");
+            Assert.Contains("Заказ №1 запущен! В резерв переведено 40 монет.", Screen);
+            var order = Locked(s => s.Offers.Single());
+            Assert.Equal((OfferType.Like, $"https://vk.com/wall{vkId}_{post}", 10, 4m, 3, Gender.Female, "Поставьте лайк, пожалуйста"),
+                (order.Type, order.Link, order.RequestedCount, order.PricePerExe, order.IntervalRules, order.GenderTargeting, order.Comment));
+            Assert.Equal((80m, 40m), Locked(s => (account.InApp, account.Reserved)));
+        }
+
+        [Fact]
+        public void MyOrdersListsTheLast30OrAllAndCancelReturnsTheReserve()
+        {
+            var account = SignedIn(100);
+            for (var i = 0; i < 31; i++) Assert.StartsWith("Заказ №", Order(account, 1, 2));
+            Assert.StartsWith("Заказ №32", Order(account, 10, 3));
+            OpenMenuEntry("Мои заказы");
+            WaitFor("Выполняется: 0/10");
+            Assert.Equal(30, Rows());
+            Tap("Сколько заказов загрузить?");
+            Tap("Все");
+            FormsScreen.WaitUntil(() => Rows() == 32);
+
+            TapRow("Выполняется: 0/10");
+            WaitFor("Остановить заказ");
+            Assert.Contains("Бюджет: 30", Screen);
+            Tap("Остановить заказ");
+            Assert.Equal(("Отмена задания", "Заказ остановлен."), (WaitForDialog().Title, WaitForDialog().Message));
+            Tap("Ок");
+            Assert.DoesNotContain("Остановить заказ", Screen);
+            Assert.Equal((38m, 31 * 2m), Locked(s => (account.InApp, account.Reserved)));
+            Assert.Equal("Отменено", Locked(s => s.Offers.Last().Status));
+
+            Phone.Back();
+            WaitFor("Отменено: 0/10");
+            Assert.Contains("[Сколько заказов загрузить?: Последние 30 ▾]", Screen);
+            Order(account, 7, 2);
+            // Pulls the list down.
+            Phone.Run(() => ((VkMyOrders)((NavigationPage)((FlyoutPage)Application.Current.MainPage).Detail).CurrentPage).ListView.BeginRefresh());
+            WaitFor("Выполняется: 0/7");
+            Assert.Equal(30, Rows());
+        }
+
+        /// <summary>Taps the list row whose label holds the text.</summary>
+        void TapRow(string text) => Tap(FormsScreen.Shown<Label>().Select(l => l.FormattedText?.ToString() ?? l.Text).First(t => t?.Contains(text) == true));
+
+        int Rows() => Screen.Split('\n').Count(l => l.Contains("Выполняется:") || l.Contains("Отменено:"));
+
+        [Fact]
+        public void AnOrdersReportShowsItsCompletionsAndSendsAComplaintAboutAnExecutor()
+        {
+            var account = SignedIn(100);
+            Order(account, 5, 2);
+            Account executor;
+            lock (Backend.Store)
+            {
+                executor = Backend.Store.NewAccount("Олег", "Иванов");
+                Backend.Store.Completions.Add(new Completion { OfferId = 1, ExecutorId = executor.Id, Result = CompletionResult.CompletedSuccessfuly, DateCreated = DateTimeOffset.UtcNow });
+            }
+            OpenMenuEntry("Мои заказы");
+            WaitFor("Выполняется: 0/5");
+            TapRow("Выполняется: 0/5");
+            WaitFor(executor.Id);
+            Assert.Contains("Выполнено (", Screen);
+
+            Tap(executor.Id);
+            var prompt = WaitForDialog();
+            Assert.Equal("Пожаловаться", prompt.Title);
+            FormsScreen.Enter("Пожалуйста, опишите проблему", "Отписался сразу после выполнения");
+            Tap("Отправить");
+            Assert.Equal(("Спасибо", "Спасибо! Жалоба отправлена и будет рассмотрена."), (WaitForDialog().Title, WaitForDialog().Message));
+            var complaint = Locked(s => s.Complaints.Single());
+            Assert.Equal((executor.Id, "Отписался сразу после выполнения", 1), (complaint.TargetId, complaint.Text, complaint.OfferId));
+        }
+
+        [Fact]
+        public void RepeatFillsTheFormWithTheOrderAndAnOrderTheBalanceCannotPayIsRefusedWithTheServersText()
+        {
+            var account = SignedIn(60);
+            Order(account, 10, 4);
+            OpenMenuEntry("Мои заказы");
+            WaitFor("Выполняется: 0/10");
+            TapRow("Выполняется: 0/10");
+            WaitFor("Остановить заказ");
+            Tap("\uf055");
+            Assert.Equal("Создать точно такой же заказ?", WaitForDialog().Message);
+            Tap("Да");
+            WaitFor("[Запускаем]");
+            foreach (var row in new[] { "Поставить лайк", "https://vk.com/wall1_1", "10 шт. по 4 мон.", "Не чаще 1 в 5 мин", "спишется 40 монет" })
+                Assert.Contains(row, Screen);
+
+            Tap("Запускаем");
+            WaitFor("Прочитано");
+            Assert.Contains("Недостаточно монет: заказ стоит 40, на балансе 20. Пополните баланс или уменьшите заказ.", Screen);
+            Assert.Single(Locked(s => s.Offers));
+            Assert.Equal((20m, 40m), Locked(s => (account.InApp, account.Reserved)));
+        }
+
+        [Fact]
+        public void LinkingAVkAccountOfAnotherAccountIsRefusedWhileAFreeOneIsLinked()
+        {
+            var taken = VkUser("Олег", "Иванов");
+            var free = VkUser("Анна", "Петрова");
+            lock (Backend.Store) Backend.Store.NewAccount("Олег", "Иванов").VkId = taken;
+            var account = SignedIn(10);
+            OpenMenuEntry("Заработать монеты");
+            Tap("Получить задания");
+            SignInOnVkPage(taken);
+
+            WaitFor("Авторизация через VK");
+            Assert.Contains("Этот VK аккаунт нельзя использовать с текущим RennoRio аккаунтом, так как он используется с другим RennoRio аккаунтом.", Screen);
+            Assert.Equal(0, Locked(s => account.VkId));
+            Assert.False(File.Exists(VkUserInfo));
+            Tap("Прочитано");
+
+            Tap("Получить задания");
+            SignInOnVkPage(free);
+            FormsScreen.WaitUntil(() => Locked(s => account.VkId) == free);
+            FormsScreen.WaitUntil(() => File.Exists(VkUserInfo));
+        }
+
+        [Fact]
+        public void UnlinkingVkWorksOnlyOnceTheAccountHasAnEmail()
+        {
+            var vkId = VkUser("Мария", "Соколова");
+            Start();
+            Tap("Войти через ВКонтакте");
+            SignInOnVkPage(vkId);
+            WaitFor("ваш промокод");
+            OpenMenuEntry("Настройки");
+            Tap("Отвязать VK");
+            Assert.Equal("Не привязан подтверждённый email", WaitForDialog().Title);
+            Tap("Ок");
+            var account = Locked(s => s.Accounts.Single());
+            Assert.Equal(vkId, account.VkId);
+
+            OpenMenu();
+            Tap("Установить email и пароль");
+            FormsScreen.Enter("mail@example.com", "maria@mail.example");
+            FormsScreen.Enter("Придумайте пароль", "Secret12");
+            Tap("Установить");
+            Tap("Всё верно!");
+            WaitForDialog();
+            Tap("Ок");
+            OpenMenuEntry("Настройки");
+            Tap("Отвязать VK");
+            Assert.Equal("Необходимо подтвердить действие", WaitForDialog().Title);
+            Tap("Отвязать");
+            WaitFor("Теперь к этому RennoRio аккаунту снова можно привязать VK аккаунт");
+            Assert.Equal(0, Locked(s => account.VkId));
+            Assert.False(File.Exists(VkUserInfo));
+        }
+    }
+}
