@@ -5,7 +5,9 @@ using System.Net.Http;
 using System.Net.Http.Json;
 using Library;
 using Newtonsoft.Json.Linq;
+using Plugin.StoreReview;
 using PromotionBackend;
+using Rg.Plugins.Popup.Services;
 using VkStandIn;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -125,6 +127,9 @@ namespace AndroidApp.Client.Tests
             var account = SignedIn(120);
             OpenMenuEntry("Заказать");
             WaitFor("[Запускаем]");
+            Tap("\uf059");
+            WaitFor("Минимальная цена: лайк — 2 монеты");
+            Tap("Прочитано");
 
             Tap("Запускаем");
             WaitFor("Что будем заказывать?");
@@ -144,13 +149,19 @@ namespace AndroidApp.Client.Tests
             FormsScreen.Enter("Количество", "10");
             Assert.Contains("[Цена: 4 ▾]", Screen);
             Assert.Contains("40 монет", Screen);
+            Tap("Цена");
+            Tap("5");
+            Assert.Contains("50 монет", Screen);
             Tap("Готово!");
-            Assert.Contains("10 шт. по 4 мон.", Screen);
-            Assert.Contains("спишется 40 монет", Screen);
+            Assert.Contains("10 шт. по 5 мон.", Screen);
+            Assert.Contains("спишется 50 монет", Screen);
             Tap("Запускаем");
             WaitFor("Выдавать задания не чаще");
+            Assert.Contains("[3]", Screen);
+            // Drags the slider.
+            Phone.Run(() => ((Page)PopupNavigation.Instance.PopupStack.Last()).FindByName<Slider>("IntervalSlider").Value = 10);
             Tap("Я понимаю");
-            Assert.Contains("Не чаще 1 в 3 мин", Screen);
+            Assert.Contains("Не чаще 1 в 10 мин", Screen);
 
             Tap("Мой контент для всех");
             Tap("женщин");
@@ -163,11 +174,11 @@ namespace AndroidApp.Client.Tests
 
             Tap("Запускаем");
             WaitFor("Прочитано");
-            Assert.Contains("Заказ №1 запущен! В резерв переведено 40 монет.", Screen);
+            Assert.Contains("Заказ №1 запущен! В резерв переведено 50 монет.", Screen);
             var order = Locked(s => s.Offers.Single());
-            Assert.Equal((OfferType.Like, $"https://vk.com/wall{vkId}_{post}", 10, 4m, 3, Gender.Female, "Поставьте лайк, пожалуйста"),
+            Assert.Equal((OfferType.Like, $"https://vk.com/wall{vkId}_{post}", 10, 5m, 10, Gender.Female, "Поставьте лайк, пожалуйста"),
                 (order.Type, order.Link, order.RequestedCount, order.PricePerExe, order.IntervalRules, order.GenderTargeting, order.Comment));
-            Assert.Equal((80m, 40m), Locked(s => (account.InApp, account.Reserved)));
+            Assert.Equal((70m, 50m), Locked(s => (account.InApp, account.Reserved)));
         }
 
         [Fact]
@@ -176,9 +187,11 @@ namespace AndroidApp.Client.Tests
             var account = SignedIn(100);
             for (var i = 0; i < 31; i++) Assert.StartsWith("Заказ №", Order(account, 1, 2));
             Assert.StartsWith("Заказ №32", Order(account, 10, 3));
+            var reviews = CrossStoreReview.Current.Requests;
             OpenMenuEntry("Мои заказы");
             WaitFor("Выполняется: 0/10");
             Assert.Equal(30, Rows());
+            Assert.Equal(reviews + 1, CrossStoreReview.Current.Requests);
             Tap("Сколько заказов загрузить?");
             Tap("Все");
             FormsScreen.WaitUntil(() => Rows() == 32);
@@ -201,6 +214,7 @@ namespace AndroidApp.Client.Tests
             Phone.Run(() => ((VkMyOrders)((NavigationPage)((FlyoutPage)Application.Current.MainPage).Detail).CurrentPage).ListView.BeginRefresh());
             WaitFor("Выполняется: 0/7");
             Assert.Equal(30, Rows());
+            Assert.Equal(reviews + 1, CrossStoreReview.Current.Requests);
         }
 
         /// <summary>Taps the list row whose label holds the text.</summary>
