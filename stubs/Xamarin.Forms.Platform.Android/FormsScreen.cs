@@ -27,15 +27,17 @@ namespace Xamarin.Forms.Platform.Android
         internal override void Describe(List<string> lines) => lines.AddRange(Items().Where(i => i.Line != null).Select(i => i.Line));
 
         internal override IEnumerable<global::Android.Views.View> ShownViews() =>
-            new global::Android.Views.View[] { this }.Concat(Items().Where(i => i.Text != null).Select(i => new ItemView(Context, i)));
+            new global::Android.Views.View[] { this }.Concat(Items().Where(i => i.Text != null || i.Type != null).Select(i => new ItemView(Context, i)));
 
         sealed class ItemView : global::Android.Views.View
         {
             readonly string mText;
             public ItemView(Context context, ScreenItem item) : base(context)
             {
-                mText = item.Text;
+                mText = item.Type != null && string.IsNullOrEmpty(item.Text) ? item.Field : item.Text;
                 if (item.Tap != null) Click += (s, e) => item.Tap();
+                // An entry takes the phone's keyboard: the next line of standard input.
+                else if (item.Type != null) Click += (s, e) => { if (Console.In.ReadLine() is string line) item.Type(line); };
             }
             internal override string ShownText => mText;
         }
