@@ -93,7 +93,16 @@ namespace PromotionBackend
         }
 
         static IResult Text(string text, int status = 200) => Results.Content(text, "text/plain", Encoding.UTF8, status);
-        static IResult Json(object o, int status = 200) => Results.Content(JsonConvert.SerializeObject(o), "application/json", Encoding.UTF8, status);
+        static IResult Json(object o, int status = 200) => Results.Content(JsonConvert.SerializeObject(o, new Amounts()), "application/json", Encoding.UTF8, status);
+
+        /// <summary>Amounts as the service writes them: 4 coins as 4, not 4.0.</summary>
+        sealed class Amounts : JsonConverter
+        {
+            public override bool CanConvert(Type t) => t == typeof(decimal) || t == typeof(decimal?);
+            public override bool CanRead => false;
+            public override object ReadJson(JsonReader r, Type t, object v, JsonSerializer s) => throw new NotSupportedException();
+            public override void WriteJson(JsonWriter w, object v, JsonSerializer s) => w.WriteRawValue(((decimal)v).ToString(System.Globalization.CultureInfo.InvariantCulture));
+        }
 
         /// <summary>Registers a handler that runs under the store lock and saves the store after it.</summary>
         static void On(string route, bool auth, Func<Call, IResult> run) => routes[route] = (auth, c =>

@@ -109,7 +109,7 @@ namespace AndroidApp.Client.Tests
             lock (Backend.Store) Ivan.ParentId = parent.Id;
             var offer = Order(OfferType.Like, PostLink(), count: 1, price: 4);
             OpenTasksWithVk();
-            Assert.Contains("Поставить лайк", Screen);
+            Assert.Contains("4 \uf51e\nПоставить лайк", Screen);
             lock (Backend.Store) Assert.Equal(IvanVk, Ivan.VkId);
 
             Tap("Поставить лайк");
