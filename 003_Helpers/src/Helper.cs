@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using System.Threading.Tasks;
 using DataTransferObjectsLib;
 using Library;
@@ -81,8 +82,12 @@ namespace Helpers
         public static Task<string> ChangePassword(string oldPassword, string newPassword, string email, string baseAddress) =>
             Backend.PostAsync(baseAddress, "account", "ChangePassword", new ChangePasswordDto { Email = email, OldPassword = oldPassword, NewPassword = newPassword }).TextAsync();
 
-        /// <summary>The address of the VK sign-in page; it redirects with the token in the fragment.</summary>
-        public static Task<string> GetAuthVkSource(string baseAddress) =>
-            Backend.PostAsync(baseAddress, "account", "GetAuthVkSource", null).ReadAsync<string>();
+        /// <summary>The address of the VK sign-in page; it redirects with the token in the fragment. Empty when the server
+        /// gives none: the callers show their own message for that.</summary>
+        public static async Task<string> GetAuthVkSource(string baseAddress)
+        {
+            try { return await Backend.PostAsync(baseAddress, "account", "GetAuthVkSource", null).ReadAsync<string>(); }
+            catch (HttpRequestException) { return string.Empty; }
+        }
     }
 }

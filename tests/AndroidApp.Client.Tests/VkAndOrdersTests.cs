@@ -103,6 +103,18 @@ namespace AndroidApp.Client.Tests
         }
 
         [Fact]
+        public void WithoutAVkSignInPageFromTheServerTheSignInPageSaysSo()
+        {
+            Backend.VkApiUrl = null;
+            Start();
+            Tap("Войти через ВКонтакте");
+
+            WaitFor("Что-то не так");
+            Assert.Contains("Произошла ошибка получения данных с сервера.", Screen);
+            Assert.Empty(Locked(s => s.Accounts));
+        }
+
+        [Fact]
         public void AVkLoginThatVkNoLongerAcceptsIsForgottenAtTheNextStart()
         {
             var vkId = VkUser("Мария", "Соколова");
