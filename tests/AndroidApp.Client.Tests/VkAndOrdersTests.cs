@@ -229,6 +229,35 @@ namespace AndroidApp.Client.Tests
             Assert.Equal(reviews + 1, CrossStoreReview.Current.Requests);
         }
 
+        [Fact]
+        public void CancellingAnOrderThatEndedMeanwhileIsRefusedAndReturnsNothing()
+        {
+            var account = SignedIn(100);
+            Order(account, 10, 3);
+            OpenMenuEntry("Мои заказы");
+            WaitFor("Выполняется: 0/10");
+            TapRow("Выполняется: 0/10");
+            WaitFor("Остановить заказ");
+            lock (Backend.Store) Backend.Store.Offers.Single().Status = "Выполнено";
+
+            Tap("Остановить заказ");
+            Assert.Equal("Не удалось отменить заказ, он, скорее всего, уже отменён или исполнен.", WaitForDialog().Message);
+            Tap("Ок");
+            Assert.Contains("[Остановить заказ]", Screen);
+            Assert.Equal((70m, 30m), Locked(s => (account.InApp, account.Reserved)));
+        }
+
+        [Fact]
+        public void AGuestMayFillTheOrderFormButMustSignInToLaunchIt()
+        {
+            Start();
+            OpenMenuEntry("Заказать");
+            Tap("Запускаем");
+
+            WaitFor("Требуется авторизация");
+            Assert.DoesNotContain("Что будем заказывать?", Screen);
+        }
+
         /// <summary>Taps the list row whose label holds the text.</summary>
         void TapRow(string text) => Tap(FormsScreen.Shown<Label>().Select(l => l.FormattedText?.ToString() ?? l.Text).First(t => t?.Contains(text) == true));
 
