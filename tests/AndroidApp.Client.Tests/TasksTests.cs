@@ -154,6 +154,7 @@ namespace AndroidApp.Client.Tests
             FormsScreen.WaitUntil(() => !((VkTaskViewModel)FormsScreen.Shown<Xamarin.Forms.Button>().First(b => b.Text == "\uf057").BindingContext).IsBusy);
 
             Assert.Equal(0, Marks);
+            Assert.DoesNotContain("Результат", Screen);
             lock (Backend.Store) Assert.Equal((0m, 0, 4m), (Ivan.InApp, offer.CountOfCompleted, Olga.Reserved));
         }
 
@@ -221,6 +222,9 @@ namespace AndroidApp.Client.Tests
             var offer = Order(OfferType.Like, PostLink());
             OpenTasksWithVk();
             Assert.Equal(1, Cards);
+            Tap("\uf059");
+            WaitFor("О заданиях");
+            Tap("Прочитано");
 
             Tap("\uf057");
             Assert.Equal($"Пожаловаться на заказ №{offer.Id}?", WaitForDialog().Title);
@@ -232,6 +236,22 @@ namespace AndroidApp.Client.Tests
 
             GetTasks();
             Assert.Equal(0, Cards);
+        }
+
+        [Fact]
+        public void WhenTheServerNoLongerHoldsHisVkTheTasksPageAsksForTheVkSignInAgain()
+        {
+            Order(OfferType.Like, PostLink());
+            OpenTasksWithVk();
+            lock (Backend.Store) Ivan.VkId = 0;
+
+            Tap("Получить актуальные задания");
+            WaitFor("Вход ВКонтакте");
+            FormsScreen.Enter("id или короткое имя", IvanVk.ToString());
+            FormsScreen.Enter("Пароль", "vkpass");
+            Tap("Войти");
+            FormsScreen.WaitUntil(() => { lock (Backend.Store) return Ivan.VkId == IvanVk; });
+            FormsScreen.WaitUntil(() => Cards == 1 && !Screen.Contains("Вход ВКонтакте"));
         }
     }
 }
