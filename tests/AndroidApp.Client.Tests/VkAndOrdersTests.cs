@@ -53,10 +53,9 @@ namespace AndroidApp.Client.Tests
 
         T Locked<T>(Func<Store, T> read) { lock (Backend.Store) return read(Backend.Store); }
 
-        Account SignedIn(decimal coins, long vkId = 0)
+        Account SignedIn(decimal coins)
         {
             var account = Account("anna@mail.example", "Secret12", coins: coins);
-            account.VkId = vkId;
             Start();
             SignIn("anna@mail.example", "Secret12");
             WaitFor("ваш промокод");
