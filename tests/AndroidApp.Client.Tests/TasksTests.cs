@@ -53,7 +53,7 @@ namespace AndroidApp.Client.Tests
         JToken VkAdmin(string what, params (string, object)[] fields) =>
             Post($"{Vk.Url}/admin/{what}", fields.ToDictionary(f => f.Item1, f => f.Item2.ToString()))["response"];
 
-        string PostLink() => $"{Vk.Url}/wall{OlgaVk}_{VkAdmin("post", ("owner_id", OlgaVk), ("text", "Моя запись"))["id"]}";
+        string PostLink(string kind = "post") => $"{Vk.Url}/{(kind == "post" ? "wall" : kind)}{OlgaVk}_{VkAdmin(kind, ("owner_id", OlgaVk), ("text", "Моя запись"))["id"]}";
 
         /// <summary>Olga's order, created through the backend's API as she would from her phone.</summary>
         Offer Order(OfferType type, string link, int count = 1, decimal price = 5, Gender gender = Gender.ALL, string comment = null)
@@ -163,10 +163,13 @@ namespace AndroidApp.Client.Tests
         [InlineData(OfferType.Group, "Вступить в группу")]
         [InlineData(OfferType.Comment, "Отправить")]
         [InlineData(OfferType.Repost, "Поделиться")]
-        public void EachKindOfTaskIsCheckedOnVkBeforeItIsClaimed(OfferType type, string action)
+        [InlineData(OfferType.Like, "Нравится", "photo")]
+        [InlineData(OfferType.Comment, "Отправить", "photo")]
+        [InlineData(OfferType.Repost, "Поделиться", "photo")]
+        public void EachKindOfTaskIsCheckedOnVkBeforeItIsClaimed(OfferType type, string action, string kind = "post")
         {
             var link = type == OfferType.Friend ? $"{Vk.Url}/id{OlgaVk}"
-                : type == OfferType.Group ? $"{Vk.Url}/club{VkAdmin("group", ("name", "Клуб Ольги"))["id"]}" : PostLink();
+                : type == OfferType.Group ? $"{Vk.Url}/club{VkAdmin("group", ("name", "Клуб Ольги"))["id"]}" : PostLink(kind);
             var offer = Order(type, link, comment: type == OfferType.Comment ? "Напишите, что думаете" : null);
             OpenTasksWithVk();
             Tap(EnumsToNames.GetNameOfOfferType(type));
