@@ -380,7 +380,8 @@ namespace VkStandIn
                     if (item == null) return Results.NotFound();
                     var ids = Hidden("owner_id", item.OwnerId) + Hidden("item_id", item.Id);
                     var comments = string.Concat(s.Comments.Where(x => x.Kind == kind && x.OwnerId == item.OwnerId && x.ItemId == item.Id)
-                        .Select(x => $"<p>{x.FromId}: {WebUtility.HtmlEncode(x.Text)}</p>"));
+                        .Select(x => $"<p>{x.FromId}: {WebUtility.HtmlEncode(x.Text)}</p>" + Form("like", "Нравится комментарий",
+                            Hidden("owner_id", item.OwnerId) + Hidden("item_id", x.Id) + Hidden("type", kind == "post" ? "comment" : "photo_comment"))));
                     return Page(slug, $"<p>{WebUtility.HtmlEncode(item.Text)}</p><p>♥ {item.Likes.Count}</p>{comments}" +
                         Form("like", "Нравится", ids + Hidden("type", kind)) + Form("repost", "Поделиться", Hidden("object", slug)) +
                         Form("comment", "Отправить", ids + Hidden("type", kind) + "<input name=\"message\">"));

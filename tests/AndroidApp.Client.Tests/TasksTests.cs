@@ -18,7 +18,7 @@ namespace AndroidApp.Client.Tests
         static readonly HttpClient Http = new HttpClient();
         readonly VkHost Vk = VkServer.Start(0);
         readonly long OlgaVk, IvanVk;
-        readonly string IvanVkToken;
+        readonly string IvanVkToken, OlgaVkToken;
         readonly Account Olga, Ivan;
 
         public TasksTests()
@@ -26,7 +26,8 @@ namespace AndroidApp.Client.Tests
             Backend.VkApiUrl = Vk.Url;
             Environment.SetEnvironmentVariable("VK_API_URL", Vk.Url);
             App.OfferType = OfferType.None;
-            OlgaVk = (long)VkAdmin("user", ("first_name", "Ольга"), ("sex", 1))["id"];
+            var olga = VkAdmin("user", ("first_name", "Ольга"), ("sex", 1));
+            (OlgaVk, OlgaVkToken) = ((long)olga["id"], (string)olga["access_token"]);
             var ivan = VkAdmin("user", ("first_name", "Иван"), ("sex", 2), ("password", "vkpass"));
             (IvanVk, IvanVkToken) = ((long)ivan["id"], (string)ivan["access_token"]);
             Olga = Account("olga@mail.example", "Secret12", "Ольга", coins: 100);
@@ -53,7 +54,17 @@ namespace AndroidApp.Client.Tests
         JToken VkAdmin(string what, params (string, object)[] fields) =>
             Post($"{Vk.Url}/admin/{what}", fields.ToDictionary(f => f.Item1, f => f.Item2.ToString()))["response"];
 
-        string PostLink(string kind = "post") => $"{Vk.Url}/{(kind == "post" ? "wall" : kind)}{OlgaVk}_{VkAdmin(kind, ("owner_id", OlgaVk), ("text", "Моя запись"))["id"]}";
+        /// <summary>The link of a new post or photo of Olga's; "post reply" / "photo reply": of her comment under it.</summary>
+        string PostLink(string kind = "post")
+        {
+            var what = kind.Split(' ')[0];
+            var id = VkAdmin(what, ("owner_id", OlgaVk), ("text", "Моя запись"))["id"];
+            var link = $"{Vk.Url}/{(what == "post" ? "wall" : what)}{OlgaVk}_{id}";
+            if (!kind.EndsWith("reply")) return link;
+            var comment = Post($"{Vk.Url}/site/comment?access_token={OlgaVkToken}",
+                new Dictionary<string, string> { ["owner_id"] = OlgaVk.ToString(), ["item_id"] = id.ToString(), ["type"] = what, ["message"] = "Мой комментарий" });
+            return $"{link}?reply={comment["response"]["comment_id"]}";
+        }
 
         /// <summary>Olga's order, created through the backend's API as she would from her phone.</summary>
         Offer Order(OfferType type, string link, int count = 1, decimal price = 5, Gender gender = Gender.ALL, string comment = null)
@@ -166,6 +177,8 @@ namespace AndroidApp.Client.Tests
         [InlineData(OfferType.Like, "Нравится", "photo")]
         [InlineData(OfferType.Comment, "Отправить", "photo")]
         [InlineData(OfferType.Repost, "Поделиться", "photo")]
+        [InlineData(OfferType.Like, "Нравится комментарий", "post reply")]
+        [InlineData(OfferType.Like, "Нравится комментарий", "photo reply")]
         public void EachKindOfTaskIsCheckedOnVkBeforeItIsClaimed(OfferType type, string action, string kind = "post")
         {
             var link = type == OfferType.Friend ? $"{Vk.Url}/id{OlgaVk}"
