@@ -38,6 +38,7 @@ namespace AndroidApp.Client.Tests
         {
             base.Dispose();
             Vk.Dispose();
+            Environment.SetEnvironmentVariable("VK_API_URL", null);
         }
 
         static JToken Post(string url, object body, string token = null)
@@ -111,6 +112,17 @@ namespace AndroidApp.Client.Tests
 
         static int Cards => FormsScreen.Shown<Xamarin.Forms.Button>().Count(b => b.Text is "\uf057" or "\uf058");
 
+        /// <summary>Taps the action's button on the VK page in the task browser and waits until VK's answer page is loaded.</summary>
+        void DoOnVk(string action)
+        {
+            WaitFor("[" + action + "]");
+            var page = Phone.Run(() => ((Xamarin.Forms.NavigationPage)((Xamarin.Forms.FlyoutPage)Xamarin.Forms.Application.Current.MainPage).Detail).CurrentPage);
+            var loaded = false;
+            ((VkTaskBrowser)page).WebView.Navigated += (s, e) => loaded = true;
+            Tap(action);
+            FormsScreen.WaitUntil(() => loaded);
+        }
+
         void Claims(Offer offer) => FormsScreen.WaitUntil(() => { lock (Backend.Store) return Backend.Store.Completions.Any(c => c.OfferId == offer.Id); });
 
         [Fact]
@@ -124,9 +136,8 @@ namespace AndroidApp.Client.Tests
             lock (Backend.Store) Assert.Equal(IvanVk, Ivan.VkId);
 
             Tap("Поставить лайк");
-            WaitFor("[Нравится]");
-            Tap("Нравится");
-            WaitFor("♥ 1");
+            DoOnVk("Нравится");
+            Assert.Contains("♥ 1", Screen);
             Tap("<");
             FormsScreen.WaitUntil(() => Marks == 1);
 
@@ -190,10 +201,10 @@ namespace AndroidApp.Client.Tests
             {
                 WaitFor("Ольга: Напишите, что думаете");
                 Tap("Прочитано");
+                WaitFor("[" + action + "]");
                 FormsScreen.Enter("message", "Хорошая запись");
             }
-            WaitFor("[" + action + "]");
-            Tap(action);
+            DoOnVk(action);
             Tap("<");
             Claims(offer);
 
