@@ -140,6 +140,10 @@ namespace AndroidApp.Client.Tests
             Assert.Contains("♥ 1", Screen);
             Tap("<");
             FormsScreen.WaitUntil(() => Marks == 1);
+            Tap("\uf058");
+            WaitFor("Уже выполнено");
+            Assert.Contains("Начислено 4 монет", Screen);
+            Tap("Прочитано");
 
             lock (Backend.Store)
             {
