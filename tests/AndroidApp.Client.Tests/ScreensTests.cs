@@ -343,20 +343,16 @@ namespace AndroidApp.Client.Tests
                 {
                     for (var i = 0; i < Store.AdViewsPerDay - 1; i++) s.AdRewards[a.Id + ":earlier" + i] = DateTimeOffset.UtcNow;
                 });
-                // A new process starts the home page's minute-by-minute ad check at its first home page.
-                typeof(HomePage).TypeInitializer.Invoke(null, null);
-
-                WaitFor("[\uf03d]");
+                // The home page's ad check runs once a minute for the whole process, so the ad may come a minute later.
+                FormsScreen.WaitFor("[\uf03d]", 70);
                 Tap("\uf03d");
                 Assert.Equal("Просмотр объявления", WaitForDialog().Title);
                 Tap("Ок");
                 WaitFor(20m.ToString("N", Phone.Locale));
                 Assert.Equal((20m, Store.AdViewsPerDay), Locked(s => (account.InApp, s.AdViewsToday(account))));
 
-                typeof(HomePage).TypeInitializer.Invoke(null, null);
-                Thread.Sleep(1500);
-                Assert.False(CrossMTAdmob.Current.IsRewardedVideoLoaded());
                 Assert.DoesNotContain("\uf03d", Screen);
+                Assert.False(global::Utils.IsRewardedAdAvailableRequest.IsRewardedAdAvailable(MainMdp.Client.Id, MainMdp.Client.JwtToken, MainMdp.MainUri).Result);
             }
             finally
             {
