@@ -20,6 +20,10 @@ namespace PromotionBackend
         /// <summary>Base address of the VK stand-in (without /method); read for every call that checks VK.</summary>
         public string VkApiUrl { get; set; }
         internal BackendHost(WebApplication app, Store store, string vkApiUrl) { this.app = app; Store = store; VkApiUrl = vkApiUrl; }
+        /// <summary>Purchase tokens the store has confirmed, with their products. Nothing here can ask the store, so only a test's own call marks one.</summary>
+        readonly Dictionary<string, string> confirmedPurchases = new();
+        public void ConfirmPurchase(string token, string productId) { lock (Store) confirmedPurchases[token] = productId; }
+        internal bool IsConfirmed(string token, string productId) => confirmedPurchases.TryGetValue(token, out var p) && p == productId;
         public Task WaitForShutdownAsync() => app.WaitForShutdownAsync();
         public void Dispose() { app.StopAsync().GetAwaiter().GetResult(); ((IDisposable)app).Dispose(); }
     }
@@ -380,6 +384,7 @@ namespace PromotionBackend
                 if (!c.S.Products.Contains(p.ProductId)) return Text("Неизвестный товар", 400);
                 if (c.S.Purchases.FirstOrDefault(x => x.Token == p.PurchToken) is Purchase done)
                     return done.UserId == c.User.Id ? Text("Покупка уже зачислена") : Text("Покупка принадлежит другому аккаунту", 409);
+                if (!c.Host.IsConfirmed(p.PurchToken, p.ProductId)) return Text("Магазин не подтвердил покупку", 402);
                 var coins = int.Parse(p.ProductId[5..]);
                 c.S.Purchases.Add(new Purchase { Token = p.PurchToken, ProductId = p.ProductId, UserId = c.User.Id, Coins = coins, Date = DateTimeOffset.UtcNow });
                 c.S.Credit(c.User, coins, DepositReason.Purchase);

@@ -1,4 +1,4 @@
-// Stand-in for Plugin.InAppBilling: a store that knows the products put into its catalogue, sells nothing (every purchase answers unpaid), and owns only what a test's own call added.
+// Stand-in for Plugin.InAppBilling: a store that holds the app's four coin packs, sells nothing (every purchase answers unpaid), and owns only what a test's own call added.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -53,15 +53,16 @@ namespace Plugin.InAppBilling
 
     public class StoreBilling : IInAppBilling
     {
-        readonly List<InAppBillingProduct> _catalogue = new List<InAppBillingProduct>();
+        /// <summary>The app's products as the store lists them.</summary>
+        readonly List<InAppBillingProduct> _catalogue = new List<InAppBillingProduct>
+        {
+            new InAppBillingProduct { ProductId = "coins100", Name = "100 монет", Description = "Горсть монет", LocalizedPrice = "99,00 ₽", MicrosPrice = 99_000_000 },
+            new InAppBillingProduct { ProductId = "coins300", Name = "300 монет", Description = "Кошелёк монет", LocalizedPrice = "279,00 ₽", MicrosPrice = 279_000_000 },
+            new InAppBillingProduct { ProductId = "coins500", Name = "500 монет", Description = "Мешок монет", LocalizedPrice = "449,00 ₽", MicrosPrice = 449_000_000 },
+            new InAppBillingProduct { ProductId = "coins1000", Name = "1000 монет", Description = "Сундук монет", LocalizedPrice = "849,00 ₽", MicrosPrice = 849_000_000 }
+        };
         readonly List<InAppBillingPurchase> _owned = new List<InAppBillingPurchase>();
         bool _connected;
-
-        /// <summary>Puts a product on sale in the store.</summary>
-        public void AddProduct(InAppBillingProduct product)
-        {
-            lock (_catalogue) _catalogue.Add(product);
-        }
 
         /// <summary>Only a test's own call may make the user own a purchase.</summary>
         public void AddOwnedPurchase(InAppBillingPurchase purchase)
@@ -89,7 +90,7 @@ namespace Plugin.InAppBilling
         public Task<IEnumerable<InAppBillingProduct>> GetProductInfoAsync(ItemType itemType, params string[] productIds)
         {
             EnsureConnected();
-            lock (_catalogue) return Task.FromResult<IEnumerable<InAppBillingProduct>>(_catalogue.Where(p => productIds.Contains(p.ProductId)).ToList());
+            return Task.FromResult<IEnumerable<InAppBillingProduct>>(_catalogue.Where(p => productIds.Contains(p.ProductId)).ToList());
         }
 
         public Task<IEnumerable<InAppBillingPurchase>> GetPurchasesAsync(ItemType itemType)

@@ -304,31 +304,32 @@ namespace AndroidApp.Client.Tests
         }
 
         [Fact]
-        public void BuyingCoinsListsTheStoresProductsEndsUnpaidAndALostPurchaseIsCreditedOnceAndConsumed()
+        public void BuyingCoinsListsTheStoresProductsEndsUnpaidAndCreditsOnlyALostPurchaseTheStoreConfirmedOnce()
         {
             var store = CrossInAppBilling.Current;
-            store.AddProduct(new InAppBillingProduct { ProductId = "coins100", Name = "100 монет", Description = "Горсть монет", LocalizedPrice = "99,00 ₽", MicrosPrice = 99_000_000 });
-            store.AddProduct(new InAppBillingProduct { ProductId = "coins500", Name = "500 монет", Description = "Мешок монет", LocalizedPrice = "399,00 ₽", MicrosPrice = 399_000_000 });
-            store.AddProduct(new InAppBillingProduct { ProductId = "coins777", Name = "777 монет", Description = "Не продаётся", LocalizedPrice = "1,00 ₽", MicrosPrice = 1_000_000 });
-            var lost = new InAppBillingPurchase { Id = "GPA.1", ProductId = "coins300", PurchaseToken = "token-300", State = PurchaseState.Purchased, TransactionDateUtc = DateTime.UtcNow };
-            store.AddOwnedPurchase(lost);
+            var confirmed = new InAppBillingPurchase { Id = "GPA.1", ProductId = "coins300", PurchaseToken = "token-300", State = PurchaseState.Purchased, TransactionDateUtc = DateTime.UtcNow };
+            var unconfirmed = new InAppBillingPurchase { Id = "GPA.2", ProductId = "coins1000", PurchaseToken = "made-up", State = PurchaseState.Purchased, TransactionDateUtc = DateTime.UtcNow };
+            Backend.ConfirmPurchase(confirmed.PurchaseToken, confirmed.ProductId);
+            store.AddOwnedPurchase(confirmed);
+            store.AddOwnedPurchase(unconfirmed);
             var account = SignedIn(coins: 10);
 
-            FormsScreen.WaitUntil(() => lost.ConsumptionState == ConsumptionState.Consumed);
+            FormsScreen.WaitUntil(() => confirmed.ConsumptionState == ConsumptionState.Consumed);
             Assert.Equal((310m, 1), Locked(s => (account.InApp, s.Purchases.Count)));
             Tap("Пополнить баланс");
             WaitFor("Горсть монет");
             var screen = Screen;
-            Assert.True(screen.IndexOf("Мешок монет") < screen.IndexOf("Горсть монет"));
-            Assert.Contains("399,00 ₽", screen);
+            Assert.Equal(new[] { "Сундук монет", "Мешок монет", "Кошелёк монет", "Горсть монет" },
+                new[] { "Сундук монет", "Мешок монет", "Кошелёк монет", "Горсть монет" }.OrderBy(screen.IndexOf));
+            Assert.Contains("449,00 ₽", screen);
             Assert.Contains("+100", screen);
-            Assert.DoesNotContain("Не продаётся", screen);
 
             Tap("Мешок монет");
             Assert.Equal(("Отменено", "Покупка не совершена"), (WaitForDialog().Title, WaitForDialog().Message));
             Tap("Ок");
             Thread.Sleep(500);
             Assert.Equal((310m, 1), Locked(s => (account.InApp, s.Purchases.Count)));
+            Assert.Equal(ConsumptionState.NoYetConsumed, unconfirmed.ConsumptionState);
         }
 
         [Fact]
