@@ -350,7 +350,8 @@ namespace VkStandIn
                 {
                     var token = Issue(s, user.Id);
                     s.Save();
-                    c.Response.Cookies.Append(TokenCookie, token);
+                    // VK's sign-in cookie outlives the browser's session, as VK's own does.
+                    c.Response.Cookies.Append(TokenCookie, token, new CookieOptions { Expires = DateTimeOffset.UtcNow.AddYears(1) });
                     var redirect = p.GetValueOrDefault("redirect_uri");
                     if (string.IsNullOrEmpty(redirect)) redirect = $"{c.Request.Scheme}://{c.Request.Host}/blank.html";
                     var state = p.TryGetValue("state", out var st) ? "&state=" + Uri.EscapeDataString(st) : "";

@@ -132,8 +132,18 @@ namespace AndroidApp.Client.Tests
             lock (Backend.Store) Ivan.ParentId = parent.Id;
             var offer = Order(OfferType.Like, PostLink(), count: 1, price: 4);
             OpenTasksWithVk();
-            Assert.Contains("4 \uf51e\nПоставить лайк", Screen);
             lock (Backend.Store) Assert.Equal(IvanVk, Ivan.VkId);
+
+            // He quits and starts the client again: its web view still holds his VK sign-in.
+            Start();
+            WaitFor("ваш промокод");
+            FormsScreen.WaitUntil(() => MainMdp.VkUser.IsAuthorized);
+            OpenMenu();
+            Tap("Заработать монеты");
+            WaitFor("[Получить задания]");
+            Tap("Получить задания");
+            WaitFor("[Получить актуальные задания]");
+            Assert.Contains("4 \uf51e\nПоставить лайк", Screen);
 
             Tap("Поставить лайк");
             DoOnVk("Нравится");
