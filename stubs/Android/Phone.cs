@@ -12,9 +12,11 @@
 //   phone.Turn(270)         turns the phone: the orientation sensor reports that many degrees
 //   phone.AdvanceTime(t)    with ManualClock, moves the device clock (media playback) on by t
 //   phone.Intents           intents the app sent to other apps (links, mail, phone); phone.NowPlaying: the playing asset
+//   phone.HandOn("share …") records what the app's libraries hand to other apps besides intents (share sheet, clipboard)
 //   phone.Run(() => ...)    runs code on the UI thread (e.g. to read TopActivity)
 // `dotnet run --project <app>` (through Android.targets) calls RunConsole: it starts the app, prints the screen and reads
-// commands (tap <text>, id <name>, nav, back, swipe, turn <degrees>, wait <seconds>) from standard input.
+// commands (tap <text>, id <name>, nav, back, swipe, turn <degrees>, home, reopen, wait <seconds>) from standard input;
+// after each it prints what the app handed to other apps meanwhile ("-> VIEW https://…").
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -52,6 +54,7 @@ namespace Android.Emulator
         readonly Thread mUiThread;
         readonly List<Activity> mStack = new List<Activity>();
         readonly List<Intent> mIntents = new List<Intent>();
+        readonly List<string> mHandedOn = new List<string>();
         readonly List<OrientationEventListener> mListeners = new List<OrientationEventListener>();
         readonly List<(DateTime Due, long Seq, Action Action, DeviceTimer Timer)> mTimers = new List<(DateTime, long, Action, DeviceTimer)>();
         Exception mCrash;
@@ -212,12 +215,19 @@ namespace Android.Emulator
 
         internal void StartActivity(Intent intent) => Post(() => DoStart(intent));
 
+        /// <summary>Records what the app handed to another app, as the console prints it: "VIEW https://…", "share …".</summary>
+        public void HandOn(string what)
+        {
+            lock (mHandedOn) mHandedOn.Add(what);
+        }
+
         void DoStart(Intent intent)
         {
             if (intent.ComponentType == null)
             {
                 // No activity of this app: the intent goes to another app (browser, mail, dialer).
                 mIntents.Add(intent);
+                HandOn(intent.Action.Substring(intent.Action.LastIndexOf('.') + 1) + " " + intent.DataString);
                 return;
             }
             var attribute = intent.ComponentType.GetCustomAttribute<ActivityAttribute>()
@@ -311,7 +321,11 @@ namespace Android.Emulator
 
         public T FindView<T>(int id) where T : View => Run(() => mStack.Last().FindViewById<T>(id));
 
+        /// <summary>Taps the view whose whole text reads so, else the one with a line that reads so as a terminal shows it
+        /// (icon-font glyphs, private-use characters, show as nothing).</summary>
         public void Tap(string text) => Run(() => Click(Touchable().FirstOrDefault(v => v.ShownText?.Trim() == text)
+            ?? Touchable().FirstOrDefault(v => v.ShownText?.Split('\n').Any(line =>
+                string.Concat(line.Where(c => char.GetUnicodeCategory(c) != UnicodeCategory.PrivateUse)).Trim() == text) == true)
             ?? throw new InvalidOperationException("no shown view reads '" + text + "' on this screen:\n" + Screen)));
 
         public void TapId(int id) => Run(() => Click(Touchable().FirstOrDefault(v => v.Id == id)
@@ -362,6 +376,7 @@ namespace Android.Emulator
         {
             var phone = Launch(app);
             Console.WriteLine(phone.Screen);
+            var handedOn = 0;
             string line;
             while ((line = Console.In.ReadLine()) != null)
             {
@@ -376,13 +391,20 @@ namespace Android.Emulator
                         case "back": phone.Back(); break;
                         case "swipe": phone.Swipe(rest != "back"); break;
                         case "turn": phone.Turn(int.Parse(rest)); break;
+                        case "home": phone.Home(); break;
+                        case "reopen": phone.Reopen(); break;
                         case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.Parse(rest, CultureInfo.InvariantCulture))); phone.Idle(); break;
-                        default: Console.WriteLine("commands: tap <text>, id <view id>, nav, back, swipe [back], turn <degrees>, wait <seconds>"); continue;
+                        default: Console.WriteLine("commands: tap <text>, id <view id>, nav, back, swipe [back], turn <degrees>, home, reopen, wait <seconds>"); continue;
                     }
                 }
                 catch (InvalidOperationException e) { Console.WriteLine(e.Message); continue; }
                 Console.WriteLine("----");
                 Console.WriteLine(phone.Screen);
+                lock (phone.mHandedOn)
+                {
+                    foreach (var what in phone.mHandedOn.Skip(handedOn)) Console.WriteLine("-> " + what);
+                    handedOn = phone.mHandedOn.Count;
+                }
                 if (phone.Activities.Count == 0) break;
             }
         }

@@ -35,6 +35,7 @@ public static class AndroidViews
             case IWebView web when web.Handler?.PlatformView is MauiWebView page:
                 var shown = new TextView(context);
                 Follow((BindableObject)web, () => shown.Text = page.Text);
+                page.ScriptRan += () => shown.Text = page.Text;
                 platform = shown;
                 break;
             case IContentView content:

@@ -21,6 +21,9 @@ public class MauiWebView : IWebViewDelegate
 
     public string? Url { get; private set; }
 
+    /// <summary>Raised after a script of the app has run on the page, which may have changed what it shows.</summary>
+    public event Action? ScriptRan;
+
     /// <summary>The text the loaded page shows.</summary>
     public string Text => string.Join(" ", (document.Body?.TextContent ?? "").Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries));
 
@@ -71,6 +74,10 @@ public class MauiWebView : IWebViewDelegate
         catch (Exception)
         {
             return "null";
+        }
+        finally
+        {
+            ScriptRan?.Invoke();
         }
     }
 

@@ -1,9 +1,10 @@
-// Stand-in for Xamarin.Essentials: the device services the client calls, kept on this machine (preferences in a file, opened links and shared text recorded).
+// Stand-in for Xamarin.Essentials: the device services the client calls, kept on this machine (preferences in a file, opened links and shared text recorded, and handed to the phone's record).
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Threading.Tasks;
+using Android.Emulator;
 using Newtonsoft.Json;
 
 namespace Xamarin.Essentials
@@ -100,6 +101,7 @@ namespace Xamarin.Essentials
         public static Task<bool> OpenAsync(string uri, BrowserLaunchOptions options)
         {
             lock (Opened) Opened.Add(new Uri(uri).AbsoluteUri);
+            Phone.Current?.HandOn("VIEW " + new Uri(uri).AbsoluteUri);
             return Task.FromResult(true);
         }
     }
@@ -115,6 +117,7 @@ namespace Xamarin.Essentials
         {
             if (!uri.IsAbsoluteUri) throw new ArgumentException("Only absolute addresses can be opened", nameof(uri));
             lock (Opened) Opened.Add(uri);
+            Phone.Current?.HandOn("VIEW " + uri.AbsoluteUri);
             return Task.CompletedTask;
         }
     }
@@ -127,6 +130,7 @@ namespace Xamarin.Essentials
         public static Task RequestAsync(string text, string title)
         {
             lock (Shared) Shared.Add(text);
+            Phone.Current?.HandOn("share " + text);
             return Task.CompletedTask;
         }
     }
@@ -138,6 +142,7 @@ namespace Xamarin.Essentials
         public static Task SetTextAsync(string text)
         {
             _text = text;
+            Phone.Current?.HandOn("clipboard " + text);
             return Task.CompletedTask;
         }
 

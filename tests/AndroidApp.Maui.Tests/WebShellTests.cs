@@ -90,6 +90,7 @@ public sealed class WebShellTests : IDisposable
         WaitFor(() => PageShown);
 
         phone.Home();
+        Assert.Equal("Scan terminal minimized", phone.Screen);
         Assert.Equal("minimized", Eval("appEvents.join(',')"));
         phone.Reopen();
         Assert.Equal("minimized,activated", Eval("appEvents.join(',')"));
