@@ -26,6 +26,11 @@ namespace MentalAid.Tests
                 Assert.Equal(screen, Top);
                 Assert.StartsWith(texts.Replace("\r\n", Environment.NewLine), Screen);
             }
+
+            // An open screen is brought forward again, not stacked twice.
+            OpenFromDrawer("About");
+            OpenFromDrawer("Contact");
+            Assert.Single(Phone.Activities, a => a is ContactActivity);
         }
 
         [Fact]

@@ -229,7 +229,7 @@ namespace MentalAid.Activities
 					break;
 				case Lib.ViewModels.Menu.SlideMenuType.Contact:
 					System.GC.Collect();
-					StartActivity(typeof(ContactActivity));
+					OpenActivity(typeof(ContactActivity));
 					break;
 				case Lib.ViewModels.Menu.SlideMenuType.Education:
 					OpenActivity(typeof(EducationActivity));
