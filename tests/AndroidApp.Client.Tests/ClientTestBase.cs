@@ -1,11 +1,16 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Json;
 using System.Reflection;
 using System.Threading;
 using Android.Emulator;
+using Library;
+using Newtonsoft.Json.Linq;
 using PromotionBackend;
 using Rg.Plugins.Popup.Services;
+using VkStandIn;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 
@@ -18,7 +23,9 @@ namespace AndroidApp.Client.Tests
     {
         protected readonly string DataFolder = Directory.CreateTempSubdirectory("xf-client-").FullName;
         protected readonly BackendHost Backend = BackendServer.Start(0);
+        protected static readonly HttpClient Http = new HttpClient();
         protected Phone Phone;
+        protected VkHost Vk;
 
         protected string Screen => Phone.Screen;
 
@@ -54,6 +61,74 @@ namespace AndroidApp.Client.Tests
             }
         }
 
+        protected T Locked<T>(Func<Store, T> read)
+        {
+            lock (Backend.Store) return read(Backend.Store);
+        }
+
+        /// <summary>Starts the app and signs in to a new account, after setting up the server's data for it.</summary>
+        protected PromotionBackend.Account SignedIn(decimal coins = 120, Action<Store, PromotionBackend.Account> before = null)
+        {
+            var account = Account("anna@mail.example", "Secret12", coins: coins);
+            lock (Backend.Store) before?.Invoke(Backend.Store, account);
+            Start();
+            SignIn("anna@mail.example", "Secret12");
+            WaitFor("ваш промокод");
+            return account;
+        }
+
+        /// <summary>The account's order, created through the backend's API as from another phone of it.</summary>
+        protected Offer Order(PromotionBackend.Account account, OfferType type, string link, int count = 1, decimal price = 5, int interval = 1,
+            Gender gender = Gender.ALL, string comment = null)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Post, $"{Backend.Url}/api/userapi/CreateTask/")
+            {
+                Content = JsonContent.Create(new
+                {
+                    Type = type, Link = link, RequestedCount = count, PricePerExe = price, IntervalRules = interval, GenderTargeting = gender, Comment = comment, UserId = account.Id
+                })
+            };
+            request.Headers.Add("Authorization", "Bearer " + Locked(s => s.IssueToken(account)));
+            Assert.StartsWith("Заказ №", Http.Send(request).Content.ReadAsStringAsync().Result);
+            return Locked(s => s.Offers.Last());
+        }
+
+        /// <summary>Points the backend and the client at the VK stand-in.</summary>
+        protected void UseVk(VkHost vk)
+        {
+            Vk = vk;
+            Backend.VkApiUrl = vk.Url;
+            Environment.SetEnvironmentVariable("VK_API_URL", vk.Url);
+        }
+
+        /// <summary>POSTs the fields as a form; VK's JSON answer.</summary>
+        protected static JToken PostForm(string url, params (string Name, object Value)[] fields) =>
+            JToken.Parse(Http.PostAsync(url, new FormUrlEncodedContent(fields.ToDictionary(f => f.Name, f => f.Value.ToString()))).Result.Content.ReadAsStringAsync().Result);
+
+        /// <summary>A test setup call on the VK stand-in (a user, group, post or photo); its response.</summary>
+        protected JToken VkAdmin(string what, params (string, object)[] fields) => PostForm($"{Vk.Url}/admin/{what}", fields)["response"];
+
+        /// <summary>Signs in on the VK page shown in the web view, as a VK user with the password "vkpass1".</summary>
+        protected void SignInOnVkPage(long vkId)
+        {
+            WaitFor("Вход ВКонтакте");
+            FormsScreen.Enter("id или короткое имя", vkId.ToString());
+            FormsScreen.Enter("Пароль", "vkpass1");
+            Tap("Войти");
+        }
+
+        /// <summary>Sets the email and password of an account without email from the menu, and confirms them.</summary>
+        protected void SetEmail(string email, string password)
+        {
+            OpenMenu();
+            Tap("Установить email и пароль");
+            FormsScreen.Enter("mail@example.com", email);
+            FormsScreen.Enter("Придумайте пароль", password);
+            Tap("Установить");
+            Assert.Equal("Необходимо подтверждение", WaitForDialog().Title);
+            Tap("Всё верно!");
+        }
+
         protected void Tap(string text) => Phone.Tap(text);
 
         protected void WaitFor(string text) => FormsScreen.WaitFor(text);
@@ -79,6 +154,7 @@ namespace AndroidApp.Client.Tests
             Settle();
             Phone?.Dispose();
             Backend.Dispose();
+            Environment.SetEnvironmentVariable("VK_API_URL", null);
             Directory.Delete(DataFolder, true);
         }
     }

@@ -16,22 +16,6 @@ namespace AndroidApp.Client.Tests
     /// <summary>The home page, the menu's services and the screens behind the menu, each from the head's start.</summary>
     public class ScreensTests : ClientTestBase
     {
-        /// <summary>Starts the app and signs in to a new account, after setting up the server's data for it.</summary>
-        PromotionBackend.Account SignedIn(decimal coins = 120, Action<Store, PromotionBackend.Account> before = null)
-        {
-            var account = Account("anna@mail.example", "Secret12", coins: coins);
-            lock (Backend.Store) before?.Invoke(Backend.Store, account);
-            Start();
-            SignIn("anna@mail.example", "Secret12");
-            WaitFor("ваш промокод");
-            return account;
-        }
-
-        T Locked<T>(Func<Store, T> read)
-        {
-            lock (Backend.Store) return read(Backend.Store);
-        }
-
         /// <summary>Types into the open prompt and answers it.</summary>
         void Answer(string text, string button)
         {

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Net.Http;
 using System.Threading;
 using VkStandIn;
 using Xamarin.Forms.Platform.Android;
@@ -96,10 +95,7 @@ namespace AndroidApp.Client.Tests
         [Fact]
         public void TheNextStartRestoresTheSavedSession()
         {
-            Account("anna@mail.example", "Secret12");
-            Start();
-            SignIn("anna@mail.example", "Secret12");
-            WaitFor("ваш промокод");
+            SignedIn();
 
             Start();
             WaitFor("ваш промокод");
@@ -110,10 +106,7 @@ namespace AndroidApp.Client.Tests
         [Fact]
         public void SignOutReturnsToTheSignInPageAndForgetsTheSession()
         {
-            Account("anna@mail.example", "Secret12");
-            Start();
-            SignIn("anna@mail.example", "Secret12");
-            WaitFor("ваш промокод");
+            SignedIn();
             // The sign-in's balance refreshes (each saves the session) come back before a user reaches the settings.
             Thread.Sleep(1000);
             OpenMenu();
@@ -147,10 +140,7 @@ namespace AndroidApp.Client.Tests
         [Fact]
         public void TheRefreshIconUpdatesTheMenuBalance()
         {
-            var account = Account("anna@mail.example", "Secret12", coins: 120);
-            Start();
-            SignIn("anna@mail.example", "Secret12");
-            WaitFor("ваш промокод");
+            var account = SignedIn();
             OpenMenu();
             WaitFor(120m.ToString("N", Phone.Locale));
             Thread.Sleep(500);
@@ -165,24 +155,13 @@ namespace AndroidApp.Client.Tests
         public void AnAccountWithoutEmailSetsEmailAndPassword()
         {
             using var vk = VkServer.Start(0);
-            Backend.VkApiUrl = vk.Url;
-            Environment.SetEnvironmentVariable("VK_API_URL", vk.Url);
-            using (var http = new HttpClient())
-                http.PostAsync(vk.Url + "/admin/user?id=501&first_name=Olga&last_name=Orlova&password=vkpass1", null).Result.EnsureSuccessStatusCode();
+            UseVk(vk);
+            VkAdmin("user", ("id", 501), ("first_name", "Olga"), ("last_name", "Orlova"), ("password", "vkpass1"));
             Start();
             Tap("Войти через ВКонтакте");
-            WaitFor("«id или короткое имя»");
-            FormsScreen.Enter("id или короткое имя", "501");
-            FormsScreen.Enter("Пароль", "vkpass1");
-            Tap("Войти");
+            SignInOnVkPage(501);
             WaitFor("ваш промокод");
-            OpenMenu();
-            Tap("Установить email и пароль");
-            FormsScreen.Enter("mail@example.com", "olga@mail.example");
-            FormsScreen.Enter("Придумайте пароль", "Secret12");
-            Tap("Установить");
-            Assert.Equal("Необходимо подтверждение", WaitForDialog().Title);
-            Tap("Всё верно!");
+            SetEmail("olga@mail.example", "Secret12");
 
             FormsScreen.WaitUntil(() => FormsScreen.Dialog?.Title == "Установка email");
             Assert.Equal("Email и пароль установлены. Теперь вы можете входить по email.", FormsScreen.Dialog.Message);

@@ -1,10 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
-using System.Net.Http.Json;
 using Library;
-using Newtonsoft.Json.Linq;
 using PromotionBackend;
 using VkStandIn;
 using Xamarin.Forms.Platform.Android;
@@ -15,20 +11,17 @@ namespace AndroidApp.Client.Tests
     /// <summary>The "Заработать монеты" page against the backend and VK stand-ins: other users' orders as tasks, done on the VK site.</summary>
     public class TasksTests : ClientTestBase, IDisposable
     {
-        static readonly HttpClient Http = new HttpClient();
-        readonly VkHost Vk = VkServer.Start(0);
         readonly long OlgaVk, IvanVk;
         readonly string IvanVkToken, OlgaVkToken;
         readonly Account Olga, Ivan;
 
         public TasksTests()
         {
-            Backend.VkApiUrl = Vk.Url;
-            Environment.SetEnvironmentVariable("VK_API_URL", Vk.Url);
+            UseVk(VkServer.Start(0));
             App.OfferType = OfferType.None;
             var olga = VkAdmin("user", ("first_name", "Ольга"), ("sex", 1));
             (OlgaVk, OlgaVkToken) = ((long)olga["id"], (string)olga["access_token"]);
-            var ivan = VkAdmin("user", ("first_name", "Иван"), ("sex", 2), ("password", "vkpass"));
+            var ivan = VkAdmin("user", ("first_name", "Иван"), ("sex", 2), ("password", "vkpass1"));
             (IvanVk, IvanVkToken) = ((long)ivan["id"], (string)ivan["access_token"]);
             Olga = Account("olga@mail.example", "Secret12", "Ольга", coins: 100);
             Ivan = Account("ivan@mail.example", "Secret12", "Иван", coins: 0);
@@ -38,22 +31,7 @@ namespace AndroidApp.Client.Tests
         {
             base.Dispose();
             Vk.Dispose();
-            Environment.SetEnvironmentVariable("VK_API_URL", null);
         }
-
-        static JToken Post(string url, object body, string token = null)
-        {
-            var request = new HttpRequestMessage(HttpMethod.Post, url)
-            {
-                Content = body is Dictionary<string, string> form ? new FormUrlEncodedContent(form) : JsonContent.Create(body)
-            };
-            if (token != null) request.Headers.Add("Authorization", "Bearer " + token);
-            var text = Http.Send(request).Content.ReadAsStringAsync().Result;
-            return text.StartsWith("{") ? JToken.Parse(text) : text;
-        }
-
-        JToken VkAdmin(string what, params (string, object)[] fields) =>
-            Post($"{Vk.Url}/admin/{what}", fields.ToDictionary(f => f.Item1, f => f.Item2.ToString()))["response"];
 
         /// <summary>The link of a new post or photo of Olga's; "post reply" / "photo reply": of her comment under it.</summary>
         string PostLink(string kind = "post")
@@ -62,22 +40,8 @@ namespace AndroidApp.Client.Tests
             var id = VkAdmin(what, ("owner_id", OlgaVk), ("text", "Моя запись"))["id"];
             var link = $"{Vk.Url}/{(what == "post" ? "wall" : what)}{OlgaVk}_{id}";
             if (!kind.EndsWith("reply")) return link;
-            var comment = Post($"{Vk.Url}/site/comment?access_token={OlgaVkToken}",
-                new Dictionary<string, string> { ["owner_id"] = OlgaVk.ToString(), ["item_id"] = id.ToString(), ["type"] = what, ["message"] = "Мой комментарий" });
+            var comment = PostForm($"{Vk.Url}/site/comment?access_token={OlgaVkToken}", ("owner_id", OlgaVk), ("item_id", id), ("type", what), ("message", "Мой комментарий"));
             return $"{link}?reply={comment["response"]["comment_id"]}";
-        }
-
-        /// <summary>Olga's order, created through the backend's API as she would from her phone.</summary>
-        Offer Order(OfferType type, string link, int count = 1, decimal price = 5, Gender gender = Gender.ALL, string comment = null)
-        {
-            string token;
-            lock (Backend.Store) token = Backend.Store.IssueToken(Olga);
-            var answer = Post($"{Backend.Url}/api/userapi/CreateTask/", new
-            {
-                Type = type, Link = link, RequestedCount = count, PricePerExe = price, IntervalRules = 1, GenderTargeting = gender, Comment = comment, UserId = Olga.Id
-            }, token).ToString();
-            Assert.StartsWith("Заказ №", answer);
-            lock (Backend.Store) return Backend.Store.Offers.Last();
         }
 
         /// <summary>Ivan signs in with email, opens the tasks page and links his VK on the VK sign-in page it shows.</summary>
@@ -90,10 +54,7 @@ namespace AndroidApp.Client.Tests
             Tap("Заработать монеты");
             WaitFor("[Получить задания]");
             Tap("Получить задания");
-            WaitFor("Вход ВКонтакте");
-            FormsScreen.Enter("id или короткое имя", IvanVk.ToString());
-            FormsScreen.Enter("Пароль", "vkpass");
-            Tap("Войти");
+            SignInOnVkPage(IvanVk);
             WaitFor("[Получить актуальные задания]");
         }
 
@@ -130,7 +91,7 @@ namespace AndroidApp.Client.Tests
         {
             var parent = Account("petr@mail.example", "Secret12", "Пётр", coins: 0);
             lock (Backend.Store) Ivan.ParentId = parent.Id;
-            var offer = Order(OfferType.Like, PostLink(), count: 1, price: 4);
+            var offer = Order(Olga, OfferType.Like, PostLink(), count: 1, price: 4);
             OpenTasksWithVk();
             lock (Backend.Store) Assert.Equal(IvanVk, Ivan.VkId);
 
@@ -182,7 +143,7 @@ namespace AndroidApp.Client.Tests
         [Fact]
         public void ReturningWithoutDoingTheTaskClaimsNothing()
         {
-            var offer = Order(OfferType.Like, PostLink(), price: 4);
+            var offer = Order(Olga, OfferType.Like, PostLink(), price: 4);
             OpenTasksWithVk();
             Tap("Поставить лайк");
             WaitFor("[Нравится]");
@@ -208,7 +169,7 @@ namespace AndroidApp.Client.Tests
         {
             var link = type == OfferType.Friend ? $"{Vk.Url}/id{OlgaVk}"
                 : type == OfferType.Group ? $"{Vk.Url}/club{VkAdmin("group", ("name", "Клуб Ольги"))["id"]}" : PostLink(kind);
-            var offer = Order(type, link, comment: type == OfferType.Comment ? "Напишите, что думаете" : null);
+            var offer = Order(Olga, type, link, comment: type == OfferType.Comment ? "Напишите, что думаете" : null);
             OpenTasksWithVk();
             Tap(EnumsToNames.GetNameOfOfferType(type));
             if (type == OfferType.Comment)
@@ -234,12 +195,12 @@ namespace AndroidApp.Client.Tests
         public void TheListHoldsOnlyTasksOfTheChosenTypeForHisSexThatHeHasNotDoneOnVk()
         {
             var liked = PostLink();
-            Order(OfferType.Like, liked);
-            Order(OfferType.Like, PostLink(), gender: Gender.WOMAN);
-            Order(OfferType.Friend, $"{Vk.Url}/id{OlgaVk}");
-            Order(OfferType.Group, $"{Vk.Url}/club{VkAdmin("group", ("name", "Клуб"))["id"]}");
+            Order(Olga, OfferType.Like, liked);
+            Order(Olga, OfferType.Like, PostLink(), gender: Gender.WOMAN);
+            Order(Olga, OfferType.Friend, $"{Vk.Url}/id{OlgaVk}");
+            Order(Olga, OfferType.Group, $"{Vk.Url}/club{VkAdmin("group", ("name", "Клуб"))["id"]}");
             var post = liked.Split("/wall")[1].Split('_');
-            Post($"{Vk.Url}/site/like?access_token={IvanVkToken}", new Dictionary<string, string> { ["owner_id"] = post[0], ["item_id"] = post[1] });
+            PostForm($"{Vk.Url}/site/like?access_token={IvanVkToken}", ("owner_id", post[0]), ("item_id", post[1]));
             OpenTasksWithVk();
             Assert.Equal(2, Cards);
             Assert.Contains("Добавить в друзья", Screen);
@@ -260,7 +221,7 @@ namespace AndroidApp.Client.Tests
         [Fact]
         public void ASkippedTaskLeavesTheListForGood()
         {
-            var offer = Order(OfferType.Like, PostLink());
+            var offer = Order(Olga, OfferType.Like, PostLink());
             OpenTasksWithVk();
             Assert.Equal(1, Cards);
             Tap("\uf059");
@@ -282,15 +243,12 @@ namespace AndroidApp.Client.Tests
         [Fact]
         public void WhenTheServerNoLongerHoldsHisVkTheTasksPageAsksForTheVkSignInAgain()
         {
-            Order(OfferType.Like, PostLink());
+            Order(Olga, OfferType.Like, PostLink());
             OpenTasksWithVk();
             lock (Backend.Store) Ivan.VkId = 0;
 
             Tap("Получить актуальные задания");
-            WaitFor("Вход ВКонтакте");
-            FormsScreen.Enter("id или короткое имя", IvanVk.ToString());
-            FormsScreen.Enter("Пароль", "vkpass");
-            Tap("Войти");
+            SignInOnVkPage(IvanVk);
             FormsScreen.WaitUntil(() => { lock (Backend.Store) return Ivan.VkId == IvanVk; });
             FormsScreen.WaitUntil(() => Cards == 1 && !Screen.Contains("Вход ВКонтакте"));
         }

@@ -1,10 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Net.Http.Json;
 using Library;
-using Newtonsoft.Json.Linq;
 using Plugin.StoreReview;
 using PromotionBackend;
 using Rg.Plugins.Popup.Services;
@@ -25,53 +22,13 @@ namespace AndroidApp.Client.Tests
     /// <summary>VK sign-in, linking and unlinking, and the orders: the form, My orders, an order's report.</summary>
     public class VkAndOrdersTests : ClientTestBase, IClassFixture<VkFixture>
     {
-        static readonly HttpClient Http = new HttpClient();
-        readonly VkHost Vk;
-
-        public VkAndOrdersTests(VkFixture fixture)
-        {
-            Vk = fixture.Vk;
-            Backend.VkApiUrl = Vk.Url;
-            Environment.SetEnvironmentVariable("VK_API_URL", Vk.Url);
-        }
-
-        JToken VkAdmin(string what, string query) =>
-            JObject.Parse(Http.PostAsync($"{Vk.Url}/admin/{what}?{query}", null).Result.Content.ReadAsStringAsync().Result)["response"];
+        public VkAndOrdersTests(VkFixture fixture) => UseVk(fixture.Vk);
 
         /// <summary>A VK user with a password for the sign-in page; returns its id.</summary>
-        long VkUser(string first, string last, int sex = 1) =>
-            (long)VkAdmin("user", $"first_name={Uri.EscapeDataString(first)}&last_name={Uri.EscapeDataString(last)}&sex={sex}&password=vkpass1")["id"];
+        long VkUser(string first, string last) =>
+            (long)VkAdmin("user", ("first_name", first), ("last_name", last), ("sex", 1), ("password", "vkpass1"))["id"];
 
-        /// <summary>Signs in on the VK page shown in the web view.</summary>
-        void SignInOnVkPage(long vkId)
-        {
-            WaitFor("Вход ВКонтакте");
-            FormsScreen.Enter("id или короткое имя", vkId.ToString());
-            FormsScreen.Enter("Пароль", "vkpass1");
-            Tap("Войти");
-        }
-
-        T Locked<T>(Func<Store, T> read) { lock (Backend.Store) return read(Backend.Store); }
-
-        Account SignedIn(decimal coins)
-        {
-            var account = Account("anna@mail.example", "Secret12", coins: coins);
-            Start();
-            SignIn("anna@mail.example", "Secret12");
-            WaitFor("ваш промокод");
-            return account;
-        }
-
-        /// <summary>An order made through the backend's API, as from another phone of the account.</summary>
-        string Order(Account account, int count, int price)
-        {
-            var request = new HttpRequestMessage(HttpMethod.Post, $"{Backend.Url}/api/userapi/CreateTask/")
-            {
-                Content = JsonContent.Create(new { Type = OfferType.Like, Link = "https://vk.com/wall1_1", RequestedCount = count, PricePerExe = price, IntervalRules = 5, UserId = account.Id })
-            };
-            request.Headers.Add("Authorization", "Bearer " + Locked(s => s.IssueToken(account)));
-            return Http.Send(request).Content.ReadAsStringAsync().Result;
-        }
+        const string Wall = "https://vk.com/wall1_1";
 
         void OpenMenuEntry(string entry)
         {
@@ -134,7 +91,7 @@ namespace AndroidApp.Client.Tests
         public void TheOrderFormAsksForEachMissingFieldThenLaunchesTheOrderWithTheBudgetInReserve()
         {
             var vkId = VkUser("Анна", "Петрова");
-            var post = (long)VkAdmin("post", $"owner_id={vkId}&text=hello")["id"];
+            var post = (long)VkAdmin("post", ("owner_id", vkId), ("text", "hello"))["id"];
             var account = SignedIn(120);
             OpenMenuEntry("Заказать");
             WaitFor("[Запускаем]");
@@ -196,8 +153,8 @@ namespace AndroidApp.Client.Tests
         public void MyOrdersListsTheLast30OrAllAndCancelReturnsTheReserve()
         {
             var account = SignedIn(100);
-            for (var i = 0; i < 31; i++) Assert.StartsWith("Заказ №", Order(account, 1, 2));
-            Assert.StartsWith("Заказ №32", Order(account, 10, 3));
+            for (var i = 0; i < 31; i++) Order(account, OfferType.Like, Wall, 1, 2, 5);
+            Assert.Equal(32, Order(account, OfferType.Like, Wall, 10, 3, 5).Id);
             var reviews = CrossStoreReview.Current.Requests;
             OpenMenuEntry("Мои заказы");
             WaitFor("Выполняется: 0/10");
@@ -220,7 +177,7 @@ namespace AndroidApp.Client.Tests
             Phone.Back();
             WaitFor("Отменено: 0/10");
             Assert.Contains("[Сколько заказов загрузить?: Последние 30 ▾]", Screen);
-            Order(account, 7, 2);
+            Order(account, OfferType.Like, Wall, 7, 2, 5);
             // Pulls the list down.
             Phone.Run(() => ((VkMyOrders)((NavigationPage)((FlyoutPage)Application.Current.MainPage).Detail).CurrentPage).ListView.BeginRefresh());
             WaitFor("Выполняется: 0/7");
@@ -232,7 +189,7 @@ namespace AndroidApp.Client.Tests
         public void CancellingAnOrderThatEndedMeanwhileIsRefusedAndReturnsNothing()
         {
             var account = SignedIn(100);
-            Order(account, 10, 3);
+            Order(account, OfferType.Like, Wall, 10, 3, 5);
             OpenMenuEntry("Мои заказы");
             WaitFor("Выполняется: 0/10");
             TapRow("Выполняется: 0/10");
@@ -266,7 +223,7 @@ namespace AndroidApp.Client.Tests
         public void AnOrdersReportShowsItsCompletionsAndSendsAComplaintAboutAnExecutor()
         {
             var account = SignedIn(100);
-            Order(account, 5, 2);
+            Order(account, OfferType.Like, Wall, 5, 2, 5);
             Account executor;
             lock (Backend.Store)
             {
@@ -293,7 +250,7 @@ namespace AndroidApp.Client.Tests
         public void RepeatFillsTheFormWithTheOrderAndAnOrderTheBalanceCannotPayIsRefusedWithTheServersText()
         {
             var account = SignedIn(60);
-            Order(account, 10, 4);
+            Order(account, OfferType.Like, Wall, 10, 4, 5);
             OpenMenuEntry("Мои заказы");
             WaitFor("Выполняется: 0/10");
             TapRow("Выполняется: 0/10");
@@ -350,12 +307,7 @@ namespace AndroidApp.Client.Tests
             var account = Locked(s => s.Accounts.Single());
             Assert.Equal(vkId, account.VkId);
 
-            OpenMenu();
-            Tap("Установить email и пароль");
-            FormsScreen.Enter("mail@example.com", "maria@mail.example");
-            FormsScreen.Enter("Придумайте пароль", "Secret12");
-            Tap("Установить");
-            Tap("Всё верно!");
+            SetEmail("maria@mail.example", "Secret12");
             WaitForDialog();
             Tap("Ок");
             OpenMenuEntry("Настройки");

@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using AndroidApp.Controls;
 using AndroidApp.Pages;
 using AndroidApp.Utils;
 using Library;
@@ -89,20 +87,6 @@ namespace AndroidApp.Tests
 
             Assert.False(vk.IsAuthorized);
             Assert.False(File.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "VkUserInfo")));
-        }
-
-        [Fact]
-        public void HomeTilesOpenWhatTheyName()
-        {
-            TestPlatform.Start();
-            var opened = new List<Type>();
-            MainMdp.ChangeDetailRequested = (page, title) => opened.Add(page);
-
-            new MenuTile("Заработать монеты", "", typeof(VkGetTaskDone), null, OfferType.Any, false, "#ffffff").TappedCommand.Execute(OfferType.Any);
-            new MenuTile("Друзья", "", typeof(VkCreateTask), null, OfferType.Friend, false, "#ffffff").TappedCommand.Execute(OfferType.Friend);
-
-            Assert.Equal(new[] { typeof(VkGetTaskDone), typeof(VkCreateOfferV2) }, opened);
-            Assert.Equal(OfferType.Friend, App.OfferConstructor.OfferType);
         }
     }
 }
