@@ -100,8 +100,9 @@ namespace Xamarin.Essentials
 
         public static Task<bool> OpenAsync(string uri, BrowserLaunchOptions options)
         {
-            lock (Opened) Opened.Add(new Uri(uri).AbsoluteUri);
-            Phone.Current?.HandOn("VIEW " + new Uri(uri).AbsoluteUri);
+            var address = new Uri(uri).AbsoluteUri;
+            lock (Opened) Opened.Add(address);
+            Phone.Current?.HandOn("VIEW " + address);
             return Task.FromResult(true);
         }
     }
