@@ -121,7 +121,7 @@ namespace Android.Views
     public enum SystemUiFlags { Visible = 0, LowProfile = 1, HideNavigation = 2, Fullscreen = 4, LayoutHideNavigation = 0x200, LayoutFullscreen = 0x400, Immersive = 0x800, ImmersiveSticky = 0x1000 }
 
     [Flags]
-    public enum StatusBarVisibility { Visible = 0, Hidden = 1, HideNavigation = 2, Fullscreen = 4, ImmersiveSticky = 0x1000 }
+    public enum StatusBarVisibility { Visible = 0, Hidden = 1 }
 
     public class View : Java.Lang.Object
     {

@@ -134,6 +134,19 @@ namespace AndroidApp.Client.Tests
         [Fact]
         public void DepositsListTheChosenDaysCreditsWithTheirReasonsAndSayWhenThereAreNone()
         {
+            // A phone three hours east of UTC, where the server's times show three hours later.
+            Environment.SetEnvironmentVariable("TZ", "Europe/Moscow");
+            TimeZoneInfo.ClearCachedData();
+            try { DepositsOfTheChosenDay(); }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", null);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
+        void DepositsOfTheChosenDay()
+        {
             var today = DateTime.UtcNow.Date;
             SignedIn(before: (s, a) =>
             {
@@ -149,6 +162,7 @@ namespace AndroidApp.Client.Tests
             Assert.DoesNotContain(EnumsToNames.GetNameOfDepositReason(DepositReason.TaskCompletion), Screen);
             PickDay(today.AddDays(-2));
             WaitFor("Штраф");
+            Assert.Contains("13:00", Screen);
             Assert.Contains(EnumsToNames.GetNameOfDepositReason(DepositReason.TaskCompletion), Screen);
             Assert.DoesNotContain(EnumsToNames.GetNameOfDepositReason(DepositReason.DailyBonus), Screen);
             PickDay(today.AddDays(-1));

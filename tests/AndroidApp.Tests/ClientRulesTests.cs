@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -75,6 +76,38 @@ namespace AndroidApp.Tests
             Assert.Equal((int)Gender.Man, (int)signIn["Sex"]);
             Assert.Equal("jwt-1", client.JwtToken);
             Assert.Equal(Gender.Man, client.Sex);
+        }
+
+        [Fact]
+        public void ChangingTheLastNameAnnouncesTheFullName()
+        {
+            var view = new ClientViewModel { Name = "Анна" };
+            var changed = new List<string>();
+            view.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+            view.LastName = "Петрова";
+
+            Assert.Contains(nameof(ClientViewModel.Name), changed);
+            Assert.Equal("Анна Петрова", view.Name);
+        }
+
+        [Fact]
+        public async Task VkLinkRefusedByTheServerLeavesTheClientsVkAndNamesAsTheyWere()
+        {
+            using var vkServer = new FakeHttp();
+            using var backend = new FakeHttp();
+            Environment.SetEnvironmentVariable("VK_API_URL", vkServer.Url);
+            vkServer.Answers["/method/users.get"] = "{\"response\":[{\"id\":42,\"first_name\":\"Ivan\",\"last_name\":\"Petrov\",\"sex\":2}]}";
+            backend.Answers["/api/userapi/IsVkAccountAssociatedWithAnotherAppAccount/"] = "true";
+            MainMdp.MainUri = backend.Url;
+            MainMdp.VkUser = new VkApi();
+            var client = new Client_Xamarin { Name = "Анна", LastName = "Петрова", Sex = Gender.Woman };
+
+            // The server answers no SyncVkAccount, so the link is not confirmed.
+            Assert.False(await VkValidation.CheckIfTheUserCanUseThisVkAccountAndAuthorize(
+                "https://oauth.example/blank.html#access_token=tok-9&expires_in=0&user_id=42", client, MainMdp.VkUser));
+
+            Assert.Equal((0L, "Анна", "Петрова", Gender.Woman), (client.VkId, client.Name, client.LastName, client.Sex));
         }
 
         [Fact]

@@ -27,11 +27,19 @@ namespace AndroidApp
 
         private string invitationCode;
 
-        public string InvitationCode { get; set; }
+        public string InvitationCode
+        {
+            get => invitationCode;
+            set { invitationCode = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(InvitationCode))); }
+        }
 
         private string errorMessage;
 
-        public string ErrorMessage { get; set; }
+        public string ErrorMessage
+        {
+            get => errorMessage;
+            set { errorMessage = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ErrorMessage))); }
+        }
 
         /// <summary>
         /// Static, so the flag is shared by every instance. A new page does not reset it.

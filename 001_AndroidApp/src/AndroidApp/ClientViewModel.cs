@@ -62,9 +62,7 @@ namespace AndroidApp
             Email = string.Empty;
             InAppBalance = "-";
             ReservedInAppBalance = "-";
-            // Writes the field directly, so bound views get no change notice for the alignment
-            // here.
-            _labelAlignment = TextAlignment.Center;
+            TextAlignment = TextAlignment.Center;
             UniqueId = "-";
         }
 
@@ -121,6 +119,8 @@ namespace AndroidApp
                 {
                     _lastName = value;
                     OnPropertyChanged();
+                    // Name shows the last name too.
+                    OnPropertyChanged(nameof(Name));
                 }
             }
         }

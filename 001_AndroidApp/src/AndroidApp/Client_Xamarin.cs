@@ -389,13 +389,14 @@ namespace AndroidApp
         }
 
         /// <summary>
-        /// VkId and the VK name fields change in memory before the server call and are not restored
+        /// VkId and the VK name fields change in memory before the server call and are restored
         /// if it fails. The cache is rewritten only after a success status. Exceptions from the VK
         /// lookup reach the caller.
         /// </summary>
         public async Task<bool> VkAuthorize(long vkId)
         {
-
+            var (oldVkId, oldName, oldLastName, oldSex) = (VkId, Name, LastName, Sex);
+            void RestoreUnconfirmed() => (VkId, Name, LastName, Sex) = (oldVkId, oldName, oldLastName, oldSex);
             try
             {
                 VkId = vkId;
@@ -422,11 +423,12 @@ namespace AndroidApp
                                 LastName = LastName,
                                 VkId = VkId
                             });
-                        if (!response.IsSuccessStatusCode) return false;
+                        if (!response.IsSuccessStatusCode) { RestoreUnconfirmed(); return false; }
                     }
                 }
                 catch (Exception e)
                 {
+                    RestoreUnconfirmed();
                     return false;
                 }
                 WriteUserInfoOnDisk();
@@ -434,6 +436,7 @@ namespace AndroidApp
             }
             catch (Exception e)
             {
+                RestoreUnconfirmed();
                 throw;
             }
         }

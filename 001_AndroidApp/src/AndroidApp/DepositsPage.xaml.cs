@@ -76,7 +76,7 @@ namespace AndroidApp
                     Reason = (dep.Amount < 0 && dep.DepositReason == DepositReason.BlockingPayment)
                         ? "Штраф"
                         : (EnumsToNames.GetNameOfDepositReason(dep.DepositReason) ?? ""),
-                    DateDeposited = dep.DateCreated.ToString("dddd, dd MMMM yyyy, HH: mm") ?? "",
+                    DateDeposited = dep.DateCreated.ToLocalTime().ToString("dddd, dd MMMM yyyy, HH:mm") ?? "",
                     DateCreated = dep.DateCreated.ToLocalTime(),
                 }).ToList();
 

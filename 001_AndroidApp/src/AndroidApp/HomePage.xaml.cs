@@ -311,7 +311,10 @@ namespace AndroidApp
                 // up after the next balance refresh.
                 UpdateClientViewModelOnMainPage();
             }
-            catch { }
+            catch
+            {
+                await DisplayAlert("Промокод на бонус", MainMdp.SERVERERRORMESSAGE, "Ок");
+            }
         }
 
         private async void RewardedAdShowButton_Clicked(object sender, EventArgs e)

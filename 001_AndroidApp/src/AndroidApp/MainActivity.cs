@@ -55,9 +55,9 @@ public class MainActivity : MauiAppCompatActivity
         {
 #pragma warning disable CS0618 // Type or member is obsolete
             var flags = (StatusBarVisibility)(
-                StatusBarVisibility.HideNavigation |
-                StatusBarVisibility.Fullscreen |
-                StatusBarVisibility.ImmersiveSticky);
+                SystemUiFlags.HideNavigation |
+                SystemUiFlags.Fullscreen |
+                SystemUiFlags.ImmersiveSticky);
             window.DecorView.SystemUiVisibility = flags;
 #pragma warning restore CS0618 // Type or member is obsolete
         }

@@ -175,16 +175,15 @@ namespace AndroidApp
         }
 
         /// <summary>
-        /// StartNew with an async lambda yields a Task&lt;Task&gt;. The await here finishes once
-        /// the inner lambda reaches its first await, not when the refresh completes.
+        /// The refresh runs on the thread pool; the view-model strings are assigned on the main
+        /// thread once it completes.
         /// </summary>
         async void MainMdp_BalanceChanged()
         {
-            await Task.Factory.StartNew(async () =>
+            await Task.Run(async () =>
             {
                 await Client.RefreshBalance();
-                ClientView.InAppBalance = Client.InAppCurrencyBalance.ToString("N");
-                ClientView.ReservedInAppBalance = Client.ReservedInAppBalance.ToString("N");
+                MainMdp_BalanceRefreshed();
             });
         }
 

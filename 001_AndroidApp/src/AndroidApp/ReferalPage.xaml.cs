@@ -96,7 +96,7 @@ namespace AndroidApp
             }
             catch
             {
-
+                await PopupNavigation.Instance.PushAsync(new DisplayAlertPopUpPage("Рефералы", MainMdp.SERVERERRORMESSAGE));
             }
             finally
             {

@@ -167,7 +167,7 @@ namespace AndroidApp
             }
             catch
             {
-                return;
+                await DisplayAlert("Авторизация", "Не удалось авторизоваться через Apple. Пожалуйста, обратитесь в поддержку", "Хорошо!");
             }
             finally
             {

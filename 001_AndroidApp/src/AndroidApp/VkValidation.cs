@@ -108,11 +108,11 @@ namespace AndroidApp
             {
                 return false;
             }
-            var vkInfoString = File.ReadAllText(pathWithFileName);
-            ApiAuthParams apiAuthParams;
-            apiAuthParams = JsonConvert.DeserializeObject<ApiAuthParams>(vkInfoString);
             try
             {
+                var vkInfoString = File.ReadAllText(pathWithFileName);
+                ApiAuthParams apiAuthParams;
+                apiAuthParams = JsonConvert.DeserializeObject<ApiAuthParams>(vkInfoString);
                 if (!await clientFor.CanAuthorizeThisVkForTheClient(apiAuthParams.UserId))
                 {
                     throw new Exception("Нельзя использовать этот VK с этим AnyBoost аккаунтом");

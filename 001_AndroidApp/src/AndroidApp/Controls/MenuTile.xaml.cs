@@ -73,6 +73,7 @@ namespace AndroidApp.Controls
         protected override async void OnParentSet()
         {           
             base.OnParentSet();
+            if (!_isAnimated || Parent == null) return;
             // Bounce: rise 75 units over 250 ms, then settle back over 350 ms.
             await this.TranslateTo(0, -75, 250);
             await this.TranslateTo(0, 0, 350);

@@ -39,13 +39,16 @@ namespace AndroidApp.Pages
                                (MainMdp.Client.JwtToken, MainMdp.MainUri)).Select
                                (not => new NotificationViewModel
                                {
-                                   Detail = not.Detail + " (" + not.DateCreated.ToString("dddd, dd MMMM yyyy, HH: mm") + ")",
+                                   Detail = not.Detail + " (" + not.DateCreated.ToLocalTime().ToString("dddd, dd MMMM yyyy, HH:mm") + ")",
                                    Text = not.Text, Title = not.Title, Id = not.Id
                                }).OrderByDescending(n => n.Id).ToList();
 
                 NotificationsCollection.AddRange(notificationViewModels);
             }
-            catch { }
+            catch
+            {
+                await PopupNavigation.Instance.PushAsync(new Controls.DisplayAlertPopUpPage("Уведомления", MainMdp.SERVERERRORMESSAGE));
+            }
             finally
             {
                 // Runs even on failure, so the pull-to-refresh spinner always stops.
