@@ -221,14 +221,24 @@ namespace AndroidApp.Client.Tests
             Tap("➤");
             WaitFor("Привет, Борис!");
             Assert.Equal(new[] { "Всем привет", "Привет, Борис!" }, Locked(s => s.Chat.Select(m => m.Message).ToArray()));
+            var offMainThread = false;
+            Phone.Run(() => ((ChattingPage)((NavigationPage)((FlyoutPage)Application.Current.MainPage).Detail).CurrentPage).ReceivedMessages.CollectionChanged +=
+                (s, e) => offMainThread |= !Phone.IsUiThread);
             lock (Backend.Store) Backend.Store.Chat.Add(new DataTransferObjectsLib.ChatMessageDto { Id = 3, SenderId = "x", SenderName = "Борис", Message = "Спам спам", DateCreated = DateTimeOffset.UtcNow });
             WaitFor("Спам спам");
+            Assert.False(offMainThread);
 
             Tap("Спам спам");
             Assert.Equal("Отправить жалобу", WaitForDialog().Title);
             Tap("Да");
             FormsScreen.WaitUntil(() => FormsScreen.Dialog?.Title == "Спасибо!");
             Assert.Equal("3", Locked(s => s.Complaints.Single(c => c.Kind == "message").TargetId));
+            Tap("Хорошо!");
+
+            Backend.Dispose();
+            FormsScreen.Enter("Сообщение", "Ты тут?");
+            Tap("➤");
+            Assert.Equal("Не удалось отправить сообщение, возможно проблемы с сетью", WaitForDialog().Message);
         }
 
         [Fact]

@@ -241,6 +241,21 @@ namespace AndroidApp.Client.Tests
         }
 
         [Fact]
+        public void WithoutTheServersVkSignInPageTheTasksPageSaysSo()
+        {
+            Start();
+            SignIn("ivan@mail.example", "Secret12");
+            WaitFor("ваш промокод");
+            OpenMenu();
+            Tap("Заработать монеты");
+            WaitFor("[Получить задания]");
+            Backend.Dispose();
+
+            Tap("Получить задания");
+            Assert.Equal(MainMdp.SERVERERRORMESSAGE, WaitForDialog().Message);
+        }
+
+        [Fact]
         public void WhenTheServerNoLongerHoldsHisVkTheTasksPageAsksForTheVkSignInAgain()
         {
             Order(Olga, OfferType.Like, PostLink());

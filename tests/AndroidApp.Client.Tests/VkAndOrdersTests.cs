@@ -183,6 +183,13 @@ namespace AndroidApp.Client.Tests
             WaitFor("Выполняется: 0/7");
             Assert.Equal(30, Rows());
             Assert.Equal(reviews + 1, CrossStoreReview.Current.Requests);
+
+            // A load the server refuses says so, and the picker and the pull work again.
+            lock (Backend.Store) Backend.Store.Tokens.Clear();
+            var page = Phone.Run(() => (VkMyOrders)((NavigationPage)((FlyoutPage)Application.Current.MainPage).Detail).CurrentPage);
+            Phone.Run(() => page.ListView.BeginRefresh());
+            WaitFor("Произошла ошибка получения данных");
+            Assert.True(Phone.Run(() => page.FindByName<Picker>("CountOfOffersToLoadPicker").IsEnabled && !page.ListView.IsRefreshing));
         }
 
         [Fact]

@@ -79,16 +79,20 @@ namespace AndroidApp.Tests
         }
 
         [Fact]
-        public void ChangingTheLastNameAnnouncesTheFullName()
+        public void ChangesAreAnnouncedUnderTheNamesTheViewsBind()
         {
             var view = new ClientViewModel { Name = "Анна" };
+            var order = new OfferConstructor();
             var changed = new List<string>();
             view.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            order.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
 
             view.LastName = "Петрова";
+            order.Gender = Gender.Female;
 
-            Assert.Contains(nameof(ClientViewModel.Name), changed);
             Assert.Equal("Анна Петрова", view.Name);
+            Assert.Contains(nameof(ClientViewModel.Name), changed);
+            Assert.Contains(nameof(OfferConstructor.Gender), changed);
         }
 
         [Fact]

@@ -19,6 +19,7 @@ namespace AndroidApp
         static SortedList<int, Message> messages = new();
         private readonly string BaseChatAddress;
         bool IsOnline;
+        int receivingRun;
         public event Action<int> MessageReceived;
         public Chat(string baseChatAddress)
         {
@@ -89,16 +90,18 @@ namespace AndroidApp
         }
 
         /// <summary>
-        /// Starts a background loop that polls until StopReceiving clears IsOnline. Each poll asks
-        /// for messages after the newest held id; with an empty history, LastOrDefault gives key 0.
+        /// Starts a background loop that polls until StopReceiving clears IsOnline or a later start
+        /// replaces it. Each poll asks for messages after the newest held id; with an empty history,
+        /// LastOrDefault gives key 0.
         /// </summary>
         public void StartReceiving(bool notifyAll = false)
         {
             IsOnline = true;
+            var run = ++receivingRun;
             Task.Factory.StartNew(async () =>
             {
                 int latestMessageAdded = messages.LastOrDefault().Key;
-                while (IsOnline)
+                while (IsOnline && run == receivingRun)
                 {
                     // With notifyAll set, the first pass only reports the current count so a
                     // listener can show the existing history. It then goes straight to polling
@@ -121,6 +124,8 @@ namespace AndroidApp
                         if (response.StatusCode == HttpStatusCode.NoContent || !response.IsSuccessStatusCode)
                             continue;
                         var messagesDeserialized = JsonConvert.DeserializeObject<ICollection<ChatMessageDto>>( await response.Content.ReadAsStringAsync());
+                        if (run != receivingRun)
+                            break;
                         foreach(var message in messagesDeserialized)
                         {
                             messages.Add(message.Id, new Message(message.SenderId, message.SenderName, message.Message, message.DateCreated, message.Id));

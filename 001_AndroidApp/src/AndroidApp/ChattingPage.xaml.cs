@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using Utils;
 using Xamarin.Essentials;
@@ -141,6 +143,10 @@ namespace AndroidApp
                 if (!await Chat.SendMessage(new Message(MainMdp.Client.Id, MainMdp.Client.Name, textSave, DateTimeOffset.UtcNow), MainMdp.Client.JwtToken))
                     await DisplayAlert("Ошибка", "Не удалось отправить сообщение, возможно проблемы с сетью", "Ок");
             }
+            catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException)
+            {
+                await DisplayAlert("Ошибка", "Не удалось отправить сообщение, возможно проблемы с сетью", "Ок");
+            }
             catch (Exception)
             {
             }
@@ -170,8 +176,9 @@ namespace AndroidApp
 
         private void Chat_MessageReceived(int obj)
         {
+            // Raised on the polling thread: the bound list changes on the main thread.
             var messages = Chat.GetLatestMessages(obj);
-            ReceivedMessages.AddRange(messages);
+            MainThread.BeginInvokeOnMainThread(() => ReceivedMessages.AddRange(messages));
             ScrollRequired();
         }
 

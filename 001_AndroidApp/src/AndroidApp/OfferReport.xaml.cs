@@ -110,7 +110,13 @@ namespace AndroidApp
         }
         private async void CancellButton_Clicked(object sender, EventArgs e)
         {
-            var cancelResult = await Helpers.Helper.CancellCampaign(OfferMeta.Id, MainMdp.Client.Id, MainMdp.Client.JwtToken, MainMdp.MainUri);
+            bool cancelResult;
+            try { cancelResult = await Helpers.Helper.CancellCampaign(OfferMeta.Id, MainMdp.Client.Id, MainMdp.Client.JwtToken, MainMdp.MainUri); }
+            catch
+            {
+                await DisplayAlert("Отмена задания", MainMdp.SERVERERRORMESSAGE, "Ок");
+                return;
+            }
             if (cancelResult)
             {
                 // The balance is refreshed only when the stop succeeds.
@@ -137,7 +143,9 @@ namespace AndroidApp
             }
             catch
             {
-                return;
+                // A cleared selection (no item) has nothing to report.
+                if (e.SelectedItem != null)
+                    await DisplayAlert("Пожаловаться", MainMdp.SERVERERRORMESSAGE, "Ок");
             }
             finally
             {

@@ -145,20 +145,34 @@ namespace AndroidApp
             // Otherwise the sign-in web page opens, starting without earlier cookies.
             if (!MainMdp.VkUser.IsAuthorized || MainMdp.Client.VkId == 0)
             {
-                DependencyService.Get<ICookieCleaner>().ClearCookies();
-                ToogleLoadingAI();
-                var page = new AuthorizePage(await Helpers.Helper.GetAuthVkSource(MainMdp.MainUri), true);
-                ToogleLoadingAI();
-                page.WebView.Navigating += WebView_Navigating1;
-                await PopupNavigation.Instance.PushAsync(page);
+                try
+                {
+                    DependencyService.Get<ICookieCleaner>().ClearCookies();
+                    ToogleLoadingAI();
+                    var page = new AuthorizePage(await Helpers.Helper.GetAuthVkSource(MainMdp.MainUri), true);
+                    ToogleLoadingAI();
+                    // An empty source means the server gave no sign-in page.
+                    if (string.IsNullOrWhiteSpace(page.AuthSource))
+                    {
+                        await DisplayAlert("Ошибка", MainMdp.SERVERERRORMESSAGE, "Хорошо!");
+                        return;
+                    }
+                    page.WebView.Navigating += WebView_Navigating1;
+                    await PopupNavigation.Instance.PushAsync(page);
+                }
+                catch
+                {
+                    LoadingIndicator.IsRunning = false;
+                    await DisplayAlert("Ошибка", MainMdp.SERVERERRORMESSAGE, "Хорошо!");
+                }
                 return;
             }
             else
             {
                 try
                 {
-                    // A false result sends the user through VK sign-in again. An exception returns
-                    // silently with no message.
+                    // A false result sends the user through VK sign-in again. A failed check has
+                    // shown its own message when it throws.
                     var getResult = await MainMdp.Client.GetMe();
                     if (getResult == false)
                     {
@@ -166,12 +180,21 @@ namespace AndroidApp
                         ToogleLoadingAI();
                         var page = new AuthorizePage(await Helpers.Helper.GetAuthVkSource(MainMdp.MainUri), true);
                         ToogleLoadingAI();
+                        if (string.IsNullOrWhiteSpace(page.AuthSource))
+                        {
+                            await DisplayAlert("Ошибка", MainMdp.SERVERERRORMESSAGE, "Хорошо!");
+                            return;
+                        }
                         page.WebView.Navigating += WebView_Navigating1;
                         await PopupNavigation.Instance.PushAsync(page);
                         return;
                     }
                 }
-                catch { return; }
+                catch
+                {
+                    LoadingIndicator.IsRunning = false;
+                    return;
+                }
             }
             await TaskReceiver();
         }
@@ -221,7 +244,10 @@ namespace AndroidApp
                     }
                 }
             }
-            catch { return; }
+            catch
+            {
+                await PopupNavigation.Instance.PushAsync(new DisplayAlertPopUpPage("Авторизация через VK", MainMdp.SERVERERRORMESSAGE));
+            }
             finally
             {
                 ToogleLoadingAI();

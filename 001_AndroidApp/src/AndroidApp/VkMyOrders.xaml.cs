@@ -53,6 +53,8 @@ namespace AndroidApp
 
         private async void InitializeViewModels()
         {
+            // A pull while a load runs leaves that load to finish, and its spinner to it.
+            if (!CountOfOffersToLoadPicker.IsEnabled) return;
             try
             {
                 // Disabled during the load so a selection change cannot start an overlapping load.
@@ -113,6 +115,12 @@ namespace AndroidApp
                 await PopupNavigation.Instance.PushAsync(
                     new Controls.DisplayAlertPopUpPage("Заказы",
                         "Произошла ошибка получения данных с сервера. Если у вас стабильное подключение к интернету, скорее всего RennoRio на техническом обслуживании, попробуйте, пожалуйста, повторить через пару минут.\n\nЕсли ошибка сохраняется:\n1 - Убедитесь что на вашем устройстве правильно установлены дата и время;\n2 - Попробуйте переподключиться к интернету или к другой сети;\n3 - Обратитесь в поддержку."), true);
+            }
+            finally
+            {
+                // Also after a guest's return or a failed load, the picker and the pull work again.
+                CountOfOffersToLoadPicker.IsEnabled = true;
+                OfferListView.IsRefreshing = false;
             }
         }
 

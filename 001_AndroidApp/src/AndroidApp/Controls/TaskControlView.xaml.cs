@@ -89,7 +89,7 @@ namespace AndroidApp.Controls
             }
             catch
             {
-                return;
+                await PopupNavigation.Instance.PushAsync(new DisplayAlertPopUpPage("Результат", MainMdp.SERVERERRORMESSAGE));
             }
             finally
             {
@@ -125,13 +125,15 @@ namespace AndroidApp.Controls
                 }
                 var result = await Helpers.Helper.ReportTheOffer(MainMdp.MainUri, MainMdp.Client.Id, offerIdFromParameter, offerReason, MainMdp.Client.JwtToken);
                 Taptic.SendHapticClick(1);
-                // The tile then leaves its parent, which must be a FlexLayout; otherwise the catch
-                // below swallows the cast failure.
+                // The tile then leaves its parent, which must be a FlexLayout.
                 await PopupNavigation.Instance.PushAsync(new DisplayAlertPopUpPage("Спасибо", result));
 
                 ((FlexLayout)Parent).Children.Remove(this);
             }
-            catch { return; }
+            catch
+            {
+                await PopupNavigation.Instance.PushAsync(new DisplayAlertPopUpPage("Жалоба", MainMdp.SERVERERRORMESSAGE));
+            }
         }
     }
 }

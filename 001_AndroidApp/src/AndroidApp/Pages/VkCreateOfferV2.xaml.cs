@@ -147,7 +147,8 @@ namespace AndroidApp.Pages
                 try
                 {
                     // 3600 degrees means ten turns over 30 seconds. Each popup close starts the
-                    // rotation again.
+                    // rotation again from 0.
+                    OfferTypeChar.RotationY = 0;
                     await OfferTypeChar.RotateYTo(3600, 30000, Easing.SinOut);
                 }
                 catch

@@ -81,7 +81,8 @@ namespace AndroidApp.Utils
             set
             {
                 _gender = value;
-                OnPropertyChanged(nameof(value));
+                OnPropertyChanged(nameof(Gender));
+                OnPropertyChanged(nameof(GenderName));
             }
         }
 
