@@ -265,6 +265,7 @@ namespace Android.Content.Res
         public Java.IO.FileDescriptor FileDescriptor { get; }
         public long StartOffset { get; }
         public long Length { get; }
+        public void Close() { }
     }
 }
 

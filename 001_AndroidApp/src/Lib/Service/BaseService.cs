@@ -21,8 +21,8 @@ namespace Lib.Service
 
         protected async Task<T> Post<T>(string url, object postdata, CancellationToken ct)
         {
-            // A new HttpClient is created on every call and never disposed.
-            var client = new HttpClient();
+            // A new HttpClient is created on every call and disposed with its response.
+            using var client = new HttpClient();
             var jsonString = JsonConvert.SerializeObject(postdata);
             StringContent sc;
             // A null body is sent as empty text and not as the JSON literal "null".
@@ -31,8 +31,7 @@ namespace Lib.Service
             else
                 sc = new StringContent(string.Empty);
 
-            HttpResponseMessage response = null;
-            response = await client.PostAsync(url, sc, ct);
+            using HttpResponseMessage response = await client.PostAsync(url, sc, ct);
 
             var str = await response.Content.ReadAsStringAsync();
             if (response.IsSuccessStatusCode)

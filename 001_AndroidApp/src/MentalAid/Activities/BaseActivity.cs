@@ -119,7 +119,7 @@ namespace MentalAid.Activities
 
 				if (DrawerEnabled)
 				{
-					mDrawerToggle = new ActionBarDrawerToggle(this, mDrawerLayout, toolbar, Resource.String.drawer_bar_accessibility_open, Resource.String.drawer_bar_accessibility_open);
+					mDrawerToggle = new ActionBarDrawerToggle(this, mDrawerLayout, toolbar, Resource.String.drawer_bar_accessibility_open, Resource.String.drawer_bar_accessibility_close);
 					mDrawerLayout.SetDrawerListener(mDrawerToggle);
 
 					if (MenuSelectedIndex >= 0)

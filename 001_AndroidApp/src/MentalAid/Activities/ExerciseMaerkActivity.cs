@@ -101,6 +101,7 @@ namespace MentalAid.Activities
 			{
 
 				mMediaPlayer.Pause();
+				mPlaying = false;
 
 			}
 
@@ -255,8 +256,8 @@ namespace MentalAid.Activities
 		}
 
 		/// <summary>
-		/// count is never reset on a no answer, so yes answers from an earlier pass through Five
-		/// still count toward the five.
+		/// A no answer in Five/FiveA resets count, so only consecutive yes answers count toward the
+		/// five.
 		/// </summary>
 		int count = 0;
 
@@ -291,6 +292,7 @@ namespace MentalAid.Activities
 				case Journey.Five:
 				case Journey.FiveA:
 					mCurrentLocation = Journey.Six;
+					count = 0;
 					shouldPlayNext = true;
 					break;
 				case Journey.Six:
@@ -301,7 +303,9 @@ namespace MentalAid.Activities
 					mCurrentLocation = Journey.End;
 					shouldPlayNext = true;
 					// Finish is called before PlayNext; End has no audio file, so PlayNext logs an
-					// error and returns without touching the player.
+					// error and returns without touching the released player.
+					mMediaPlayer.Release();
+					mMediaPlayer = null;
 					this.Finish();
 					break;
 				case Journey.Ten:
@@ -334,12 +338,14 @@ namespace MentalAid.Activities
 			mMediaPlayer.Stop();
 			mMediaPlayer.Reset();
 			mMediaPlayer.SetDataSource(descriptor.FileDescriptor, descriptor.StartOffset, descriptor.Length);
+			descriptor.Close();
 
+			// A new timer is created per clip and the previous one is cancelled, so an earlier
+			// timer cannot make taps clickable during a later clip.
+			mClickableTimer?.Dispose();
 			var timeSpan = GetTimeSpan(mCurrentLocation);
 			if (timeSpan != null)
 			{
-				// A new timer is created per clip and the previous one is not cancelled, so an
-				// earlier timer can still make taps clickable during a later clip.
 				mClickableTimer = new Timer(MakeClickable, null, (TimeSpan)timeSpan, Timeout.InfiniteTimeSpan);
 			}			
 			mMediaPlayer.Prepare();

@@ -306,8 +306,8 @@ namespace MentalAid.Activities
         }
 
         /// <summary>
-        /// Counts the yes answers in the Five/FiveA loop. It is reset only when it reaches 5, so a
-        /// no answer in the loop keeps the partial count.
+        /// Counts the consecutive yes answers in the Five/FiveA loop. It is reset when it reaches 5
+        /// and by a no answer in the loop.
         /// </summary>
         int count = 0;
         /// <summary>
@@ -338,12 +338,15 @@ namespace MentalAid.Activities
                 case Journey.Five:
                 case Journey.FiveA:
                     mCurrentLocation = Journey.Six;
+                    count = 0;
                     break;
                 case Journey.Six:
                     mCurrentLocation = Journey.Eight;
                     break;
                 case Journey.Nine:
                     mCurrentLocation = Journey.End;
+                    mMediaPlayer.Release();
+                    mMediaPlayer = null;
                     Finish();
                     break;
                 case Journey.Ten:
@@ -375,7 +378,10 @@ namespace MentalAid.Activities
             mMediaPlayer.Stop();
             mMediaPlayer.Reset();
             mMediaPlayer.SetDataSource(scan.FileDescriptor, scan.StartOffset, scan.Length);
+            scan.Close();
 
+            // The previous clip's timer must not unlock this clip's answers.
+            mClickableTimer?.Dispose();
             var ts = this.GetTimeSpan(mCurrentLocation);
             if (ts != null)
             {
@@ -389,6 +395,7 @@ namespace MentalAid.Activities
             // This is cleared after Start, so a timer with a very short delay could fire before
             // it. The delays used here are all tens of seconds.
             mClickable = false;
+            mFinishedPlaying = false;
         }
 
         /// <summary>
