@@ -79,7 +79,7 @@ namespace Helpers
                                         {
                                             // A failed send is ignored and the task still counts
                                             // as done.
-                                            Utils.SendOnModerationRequest.SendOnModeration(baseAddress,jwt, userId, task.OfferId, comments.FirstOrDefault(c => c.FromId == vkUser.UserId).Text);
+                                            Utils.SendOnModerationRequest.SendOnModeration(baseAddress,jwt, userId, task.OfferId, comments.FirstOrDefault(c => c.FromId == vkUser.UserId && !string.IsNullOrWhiteSpace(c.Text)).Text);
                                         }
                                         catch
                                         {
@@ -121,7 +121,7 @@ namespace Helpers
                                 {
                                     try
                                     {
-                                        Utils.SendOnModerationRequest.SendOnModeration(baseAddress,jwt, userId, task.OfferId, comments.FirstOrDefault(c => c.FromId == vkUser.UserId).Text);
+                                        Utils.SendOnModerationRequest.SendOnModeration(baseAddress,jwt, userId, task.OfferId, comments.FirstOrDefault(c => c.FromId == vkUser.UserId && !string.IsNullOrWhiteSpace(c.Text)).Text);
                                     }
                                     catch
                                     {
@@ -195,8 +195,8 @@ namespace Helpers
                             OwnerId = vkUser.UserId
                         })).WallPosts.ToList();
                         // Needs the repost source author to equal the owner in VkItemId, and the
-                        // source id to appear inside VkItemId.
-                        return posts.Any(post => post.CopyHistory.Any(copyHistory => copyHistory.FromId == Convert.ToInt64(task.VkItemId.Split('_').FirstOrDefault()) && task.VkItemId.Contains(copyHistory.Id.ToString())));
+                        // source id to equal the item id in VkItemId.
+                        return posts.Any(post => post.CopyHistory.Any(copyHistory => copyHistory.FromId == Convert.ToInt64(task.VkItemId.Split('_').FirstOrDefault()) && task.VkItemId.Split('%').First().Split('_').Last() == copyHistory.Id.ToString()));
                     default:
                         return false;
                 }
