@@ -44,8 +44,8 @@ namespace AndroidApp.Client.Tests
             return $"{link}?reply={comment["response"]["comment_id"]}";
         }
 
-        /// <summary>Ivan signs in with email, opens the tasks page and links his VK on the VK sign-in page it shows.</summary>
-        void OpenTasksWithVk()
+        /// <summary>Ivan signs in with email and opens the tasks page.</summary>
+        void OpenTasks()
         {
             Start();
             SignIn("ivan@mail.example", "Secret12");
@@ -53,6 +53,12 @@ namespace AndroidApp.Client.Tests
             OpenMenu();
             Tap("Заработать монеты");
             WaitFor("[Получить задания]");
+        }
+
+        /// <summary>Ivan opens the tasks page and links his VK on the VK sign-in page it shows.</summary>
+        void OpenTasksWithVk()
+        {
+            OpenTasks();
             Tap("Получить задания");
             SignInOnVkPage(IvanVk);
             WaitFor("[Получить актуальные задания]");
@@ -243,12 +249,7 @@ namespace AndroidApp.Client.Tests
         [Fact]
         public void WithoutTheServersVkSignInPageTheTasksPageSaysSo()
         {
-            Start();
-            SignIn("ivan@mail.example", "Secret12");
-            WaitFor("ваш промокод");
-            OpenMenu();
-            Tap("Заработать монеты");
-            WaitFor("[Получить задания]");
+            OpenTasks();
             Backend.Dispose();
 
             Tap("Получить задания");
