@@ -179,14 +179,14 @@ namespace AndroidApp.Client.Tests
             Assert.Contains("[Сколько заказов загрузить?: Последние 30 ▾]", Screen);
             Order(account, OfferType.Like, Wall, 7, 2, 5);
             // Pulls the list down.
-            Phone.Run(() => ((VkMyOrders)((NavigationPage)((FlyoutPage)Application.Current.MainPage).Detail).CurrentPage).ListView.BeginRefresh());
+            var page = Phone.Run(() => (VkMyOrders)((NavigationPage)((FlyoutPage)Application.Current.MainPage).Detail).CurrentPage);
+            Phone.Run(() => page.ListView.BeginRefresh());
             WaitFor("Выполняется: 0/7");
             Assert.Equal(30, Rows());
             Assert.Equal(reviews + 1, CrossStoreReview.Current.Requests);
 
             // A load the server refuses says so, and the picker and the pull work again.
             lock (Backend.Store) Backend.Store.Tokens.Clear();
-            var page = Phone.Run(() => (VkMyOrders)((NavigationPage)((FlyoutPage)Application.Current.MainPage).Detail).CurrentPage);
             Phone.Run(() => page.ListView.BeginRefresh());
             WaitFor("Произошла ошибка получения данных");
             Assert.True(Phone.Run(() => page.FindByName<Picker>("CountOfOffersToLoadPicker").IsEnabled && !page.ListView.IsRefreshing));

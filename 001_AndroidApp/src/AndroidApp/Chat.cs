@@ -46,15 +46,17 @@ namespace AndroidApp
         }
 
         /// <summary>
-        /// Returns false on any non-success status. The sender id and name come from the message,
-        /// and the send time is set here in UTC.
+        /// Returns false on any non-success status, or when the server cannot be reached. The sender
+        /// id and name come from the message, and the send time is set here in UTC.
         /// </summary>
         public async Task<bool> SendMessage(Message message, string jwtToken)
         {
             using (HttpClient client = new HttpClient())
             {
                 client.DefaultRequestHeaders.Add("Authorization", "Bearer " + jwtToken);
-                var sendingResult = await client.PostAsJsonAsync(BaseChatAddress + "PostMessage/", new ChatMessageDto() { Message = message.MessageText, DateCreated = DateTimeOffset.UtcNow, SenderId = message.SenderId, SenderName = message.SenderName });
+                HttpResponseMessage sendingResult;
+                try { sendingResult = await client.PostAsJsonAsync(BaseChatAddress + "PostMessage/", new ChatMessageDto() { Message = message.MessageText, DateCreated = DateTimeOffset.UtcNow, SenderId = message.SenderId, SenderName = message.SenderName }); }
+                catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException) { return false; }
                 var sendingResultString = await sendingResult.Content.ReadAsStringAsync();
                 if (!sendingResult.IsSuccessStatusCode)
                     return false;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
-using System.Threading.Tasks;
 using System.Windows.Input;
 using Utils;
 using Xamarin.Essentials;
@@ -142,10 +140,6 @@ namespace AndroidApp
 
                 if (!await Chat.SendMessage(new Message(MainMdp.Client.Id, MainMdp.Client.Name, textSave, DateTimeOffset.UtcNow), MainMdp.Client.JwtToken))
                     await DisplayAlert("Ошибка", "Не удалось отправить сообщение, возможно проблемы с сетью", "Ок");
-            }
-            catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException)
-            {
-                await DisplayAlert("Ошибка", "Не удалось отправить сообщение, возможно проблемы с сетью", "Ок");
             }
             catch (Exception)
             {

@@ -175,16 +175,12 @@ namespace AndroidApp
         }
 
         /// <summary>
-        /// The refresh runs on the thread pool; the view-model strings are assigned on the main
-        /// thread once it completes.
+        /// The view-model strings are assigned on the main thread once the refresh completes.
         /// </summary>
         async void MainMdp_BalanceChanged()
         {
-            await Task.Run(async () =>
-            {
-                await Client.RefreshBalance();
-                MainMdp_BalanceRefreshed();
-            });
+            await Client.RefreshBalance();
+            MainMdp_BalanceRefreshed();
         }
 
         /// <summary>
