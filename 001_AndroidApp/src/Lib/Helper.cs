@@ -30,8 +30,7 @@ namespace Lib
 
         public async Task<ValidateVoucherResponse> CheckVoucher(Voucher voucher)
         {
-            var resp = await Lib.Service.AdService.Current.CheckVoucher(voucher, this.DefaultCts.Token);
-            return resp;
+            return await Lib.Service.AdService.Current.CheckVoucher(voucher, this.DefaultCts.Token);
         }
     }
 }

@@ -87,9 +87,9 @@ namespace Lib.Localization
                 // used.
                 var parameterSet = ObjectHelper.ParamsToParameterSet(values.FirstOrDefault(), false);
 
-                var regex = cParamRegex.Matches(result);
+                var matches = cParamRegex.Matches(result);
 
-                foreach (Match match in regex)
+                foreach (Match match in matches)
                 {
                     string cField = match.Value.Substring(1, match.Value.Length - 2);
 
@@ -200,9 +200,9 @@ namespace Lib.Localization
                 mLocalizationFiles.TryAdd(culture, bag);
             }
 
-            using (var t = new StreamReader(s))
+            using (var reader = new StreamReader(s))
             {
-                var content = t.ReadToEnd();
+                var content = reader.ReadToEnd();
 
                 bag.Add(XDocument.Parse(content));
             }

@@ -157,11 +157,11 @@ namespace Lib.Localization
         /// </summary>
         public ParameterValue(object value)
         {
-            var any = value as ParameterValue;
+            var wrapper = value as ParameterValue;
 
-            if (any != null)
+            if (wrapper != null)
             {
-                Value = any.Value;
+                Value = wrapper.Value;
             }
             else
             {
@@ -197,9 +197,9 @@ namespace Lib.Localization
         /// </summary>
         public static ParameterValue Wrap(object value)
         {
-            var currentList = value as ParameterValue;
+            var wrapper = value as ParameterValue;
 
-            return currentList ?? new ParameterValue(value);
+            return wrapper ?? new ParameterValue(value);
         }
     }
 }

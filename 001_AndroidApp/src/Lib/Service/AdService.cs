@@ -27,13 +27,12 @@ namespace Lib.Service
 
         public AdService() : base() { }
 
-        public async Task<ValidateVoucherResponse> CheckVoucher(Entity.Voucher code, CancellationToken ct)
+        public async Task<ValidateVoucherResponse> CheckVoucher(Entity.Voucher voucher, CancellationToken ct)
         {
             // Posts the voucher as JSON and deserializes the reply. Network or non-success errors
             // propagate to the caller.
             var url = $"{Constants.GetUrl}/Voucher/Validate";
-            var retVal = await Post<ValidateVoucherResponse>(url, code, ct);
-            return retVal;
+            return await Post<ValidateVoucherResponse>(url, voucher, ct);
         }
     }
 }
