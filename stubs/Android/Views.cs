@@ -97,8 +97,6 @@ namespace Android.Text.Style
     }
 }
 
-namespace Android.Webkit { internal static class Placeholder { } }
-
 namespace Android.Views.InputMethods
 {
     public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1, NotAlways = 2 }

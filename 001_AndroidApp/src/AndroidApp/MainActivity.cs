@@ -36,7 +36,7 @@ public class MainActivity : MauiAppCompatActivity
         var window = activity.Window;
         // API 30 introduced WindowInsetsController; older versions use the deprecated
         // SystemUiVisibility flags.
-        if ((int)Build.VERSION.SdkInt >= 30) // Android 11+
+        if (Build.VERSION.SdkInt >= BuildVersionCodes.R) // Android 11+
         {
             // Enable edge-to-edge so transparent bars don't leave default black space
             WindowCompat.SetDecorFitsSystemWindows(window, false);

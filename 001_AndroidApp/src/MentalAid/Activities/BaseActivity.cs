@@ -91,7 +91,7 @@ namespace MentalAid.Activities
 			RequestedOrientation = RequestScreenOrientation;
 			base.OnCreate(savedInstanceState);
 
-			if ((int)Build.VERSION.SdkInt >= 21)
+			if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
 			{
 				Window.AddFlags(WindowManagerFlags.DrawsSystemBarBackgrounds);
 				Window.SetStatusBarColor(Resources.GetColor(Resource.Color.TitleBarBackground));
@@ -269,7 +269,7 @@ namespace MentalAid.Activities
 		{
 			view.ClearFocus();
 			InputMethodManager imm = (InputMethodManager)GetSystemService(Context.InputMethodService);
-			imm.HideSoftInputFromWindow(view.WindowToken, 0);
+			imm.HideSoftInputFromWindow(view.WindowToken, HideSoftInputFlags.None);
 		}
 
 		protected void OpenActivity(Type type)

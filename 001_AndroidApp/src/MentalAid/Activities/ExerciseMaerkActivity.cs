@@ -47,7 +47,7 @@ namespace MentalAid.Activities
 			// Locked to landscape either way round; the sensor listener below still sees a
 			// portrait tilt and uses it to leave the session.
 			RequestedOrientation = ScreenOrientation.SensorLandscape;
-			if ((int)Android.OS.Build.VERSION.SdkInt >= 19)
+			if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
 			{
 				var uiOptions = SystemUiFlags.Fullscreen | SystemUiFlags.HideNavigation | SystemUiFlags.ImmersiveSticky;
 				Window.DecorView.SystemUiVisibility = (StatusBarVisibility)uiOptions;

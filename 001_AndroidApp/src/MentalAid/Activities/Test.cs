@@ -76,7 +76,7 @@ namespace MentalAid.Activities
 
             // API 19 is the first level with immersive sticky mode. Older devices get plain
             // fullscreen.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 19)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
             {
                 Window.DecorView.SystemUiVisibility = (StatusBarVisibility)(Android.Views.SystemUiFlags.ImmersiveSticky | Android.Views.SystemUiFlags.LayoutFullscreen | Android.Views.SystemUiFlags.LayoutHideNavigation | Android.Views.SystemUiFlags.Fullscreen | Android.Views.SystemUiFlags.HideNavigation);
             }
@@ -367,18 +367,18 @@ namespace MentalAid.Activities
         {
             Console.WriteLine("[{1}] CURRENT LOC: {0}", mCurrentLocation, DateTime.Now.ToString("HH:mm:ss"));
 
-            var scan = GetAudioFileDescriptor(mCurrentLocation);
+            var descriptor = GetAudioFileDescriptor(mCurrentLocation);
             // A null result means the location has no clip, which is only End. In that case the
             // player is left untouched.
-            if (scan == null)
+            if (descriptor == null)
                 return;
 
             // Stop and Reset are both needed before SetDataSource. Calling SetDataSource on a
             // player that has already been prepared throws.
             mMediaPlayer.Stop();
             mMediaPlayer.Reset();
-            mMediaPlayer.SetDataSource(scan.FileDescriptor, scan.StartOffset, scan.Length);
-            scan.Close();
+            mMediaPlayer.SetDataSource(descriptor.FileDescriptor, descriptor.StartOffset, descriptor.Length);
+            descriptor.Close();
 
             // The previous clip's timer must not unlock this clip's answers.
             mClickableTimer?.Dispose();
@@ -406,37 +406,37 @@ namespace MentalAid.Activities
         {
             // The flag is true only when the current culture equals da-DK. Any other culture gets
             // the second value.
-            var isChinese = object.Equals(Lib.Localization.TextManager.Current.CurrentCulture, System.Globalization.CultureInfo.CreateSpecificCulture("da-DK"));
+            var isDk = object.Equals(Lib.Localization.TextManager.Current.CurrentCulture, System.Globalization.CultureInfo.CreateSpecificCulture("da-DK"));
 
             switch (j)
             {
                 case Journey.One:
-                    return (isChinese ? new TimeSpan(0, 1, 8) : TimeSpan.FromSeconds(87));
+                    return (isDk ? new TimeSpan(0, 1, 8) : TimeSpan.FromSeconds(87));
                 case Journey.OneA:
-                    return (isChinese ? new TimeSpan(0, 0, 51) : new TimeSpan(0, 0, 51));
+                    return (isDk ? new TimeSpan(0, 0, 51) : new TimeSpan(0, 0, 51));
                 case Journey.Two:
-                    return (isChinese ? new TimeSpan(0, 1, 50) : TimeSpan.FromSeconds(130));
+                    return (isDk ? new TimeSpan(0, 1, 50) : TimeSpan.FromSeconds(130));
 
                 case Journey.Three:
-                    return (isChinese ? new TimeSpan(0, 3, 53) : TimeSpan.FromSeconds(268));
+                    return (isDk ? new TimeSpan(0, 3, 53) : TimeSpan.FromSeconds(268));
 
                 case Journey.Four:
-                    return (isChinese ? new TimeSpan(0, 1, 55) : TimeSpan.FromSeconds(135));
+                    return (isDk ? new TimeSpan(0, 1, 55) : TimeSpan.FromSeconds(135));
 
                 case Journey.Five:
-                    return (isChinese ? new TimeSpan(0, 1, 51) : TimeSpan.FromSeconds(150));
+                    return (isDk ? new TimeSpan(0, 1, 51) : TimeSpan.FromSeconds(150));
                 case Journey.FiveA:
                     // The non-da-DK FiveA delay is 31 + 6 = 37 seconds.
-                    return (isChinese ? new TimeSpan(0, 0, 31) : new TimeSpan(0, 0, 31 + 6));
+                    return (isDk ? new TimeSpan(0, 0, 31) : new TimeSpan(0, 0, 31 + 6));
 
                 case Journey.Six:
-                    return (isChinese ? new TimeSpan(0, 1, 1) : TimeSpan.FromSeconds(70));
+                    return (isDk ? new TimeSpan(0, 1, 1) : TimeSpan.FromSeconds(70));
 
                 case Journey.Nine:
-                    return (isChinese ? new TimeSpan(0, 1, 21) : TimeSpan.FromSeconds(107));
+                    return (isDk ? new TimeSpan(0, 1, 21) : TimeSpan.FromSeconds(107));
 
                 case Journey.Ten:
-                    return (isChinese ? new TimeSpan(0, 1, 57) : TimeSpan.FromSeconds(151));
+                    return (isDk ? new TimeSpan(0, 1, 57) : TimeSpan.FromSeconds(151));
             }
 
             // Seven, Eight, Eleven and End have no delay and unlock only on completion.
@@ -458,52 +458,52 @@ namespace MentalAid.Activities
         {
             var culture = Lib.Localization.TextManager.Current.CurrentCulture;
             var baseName = string.Format("Audio/{0}/maerk/", culture.TwoLetterISOLanguageName);
-            AssetFileDescriptor scan = null;
+            AssetFileDescriptor descriptor = null;
 
             switch (j)
             {
                 case Journey.One:
-                    scan = this.Assets.OpenFd(baseName + "1.mp3");
+                    descriptor = this.Assets.OpenFd(baseName + "1.mp3");
                     break;
                 case Journey.OneA:
-                    scan = this.Assets.OpenFd(baseName + "1a.mp3");
+                    descriptor = this.Assets.OpenFd(baseName + "1a.mp3");
                     break;
                 case Journey.Two:
-                    scan = this.Assets.OpenFd(baseName + "2.mp3");
+                    descriptor = this.Assets.OpenFd(baseName + "2.mp3");
                     break;
                 case Journey.Three:
-                    scan = this.Assets.OpenFd(baseName + "3.mp3");
+                    descriptor = this.Assets.OpenFd(baseName + "3.mp3");
                     break;
                 case Journey.Four:
-                    scan = this.Assets.OpenFd(baseName + "4.mp3");
+                    descriptor = this.Assets.OpenFd(baseName + "4.mp3");
                     break;
                 case Journey.Five:
-                    scan = this.Assets.OpenFd(baseName + "5.mp3");
+                    descriptor = this.Assets.OpenFd(baseName + "5.mp3");
                     break;
                 case Journey.FiveA:
-                    scan = this.Assets.OpenFd(baseName + "5a.mp3");
+                    descriptor = this.Assets.OpenFd(baseName + "5a.mp3");
                     break;
                 case Journey.Six:
-                    scan = this.Assets.OpenFd(baseName + "6.mp3");
+                    descriptor = this.Assets.OpenFd(baseName + "6.mp3");
                     break;
                 case Journey.Seven:
-                    scan = this.Assets.OpenFd(baseName + "7.mp3");
+                    descriptor = this.Assets.OpenFd(baseName + "7.mp3");
                     break;
                 case Journey.Eight:
-                    scan = this.Assets.OpenFd(baseName + "8.mp3");
+                    descriptor = this.Assets.OpenFd(baseName + "8.mp3");
                     break;
                 case Journey.Nine:
-                    scan = this.Assets.OpenFd(baseName + "9.mp3");
+                    descriptor = this.Assets.OpenFd(baseName + "9.mp3");
                     break;
                 case Journey.Ten:
-                    scan = this.Assets.OpenFd(baseName + "10.mp3");
+                    descriptor = this.Assets.OpenFd(baseName + "10.mp3");
                     break;
                 case Journey.Eleven:
-                    scan = this.Assets.OpenFd(baseName + "11.mp3");
+                    descriptor = this.Assets.OpenFd(baseName + "11.mp3");
                     break;
             }
 
-            return scan;
+            return descriptor;
         }
     }
 }
