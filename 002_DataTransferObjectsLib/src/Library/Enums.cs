@@ -7,12 +7,11 @@ namespace Library
     public enum OfferType
     {
         None = 0, Any = None, Random = None, NotSpecified = None,
-        Like = 1, Likes = Like, FavoriteMarkLike = Like, VkVideo = Like,
-        Friend = 2, Friends = Friend, AddFriend = Friend, DzenVideo = Friend, Subscription = Friend,
-        Group = 3, Groups = Group, JoinGroup = Group, SubscribeVkGroup = Group, Member = Group,
-        Subscriber = Group, TwitchStreamer = Group,
-        Comment = 4, Comments = Comment, Commentary = Comment, FavoriteMarkComment = Comment, InstagramVideo = Comment,
-        Repost = 5, FavoriteMarkRepost = Repost, VkGroup = Repost
+        Like = 1, Likes = Like, FavoriteMarkLike = Like,
+        Friend = 2, Friends = Friend, AddFriend = Friend, Subscription = Friend,
+        Group = 3, Groups = Group, JoinGroup = Group, SubscribeVkGroup = Group, Member = Group, Subscriber = Group,
+        Comment = 4, Comments = Comment, Commentary = Comment, FavoriteMarkComment = Comment,
+        Repost = 5, FavoriteMarkRepost = Repost
     }
 
     /// <summary>

@@ -123,7 +123,7 @@ namespace AndroidApp.Pages
                 // Only the first 17 characters are shown, followed by an arrow marker. A
                 // 40-character description shows 17 characters and then "   ↴"; shorter ones
                 // appear whole.
-                OfferComment.Text = $"{new string(OfferConstructor.OfferComment.Take(17).ToArray())}{"   ↴"}";
+                OfferComment.Text = $"{new string(OfferConstructor.OfferComment.Take(17).ToArray())}   ↴";
                 OfferComment.TextColor = OfferConstructor.OfferCommentColor.ToHex();
             }
             else
@@ -158,11 +158,11 @@ namespace AndroidApp.Pages
         }
 
         /// <summary>
-        /// VkVideo gets its own color, and every other type, including None, shares the second one.
+        /// Like gets its own color, and every other type, including None, shares the second one.
         /// </summary>
         private Color GetOfferIconColor()
         {
-            if (App.OfferConstructor.OfferType == Library.OfferType.VkVideo)
+            if (App.OfferConstructor.OfferType == Library.OfferType.Like)
             {
                 return Color.FromHex("#D80027");
             }
@@ -179,15 +179,15 @@ namespace AndroidApp.Pages
             // the property still holds that object.
             switch (App.OfferConstructor.OfferType)
             {
-                case Library.OfferType.VkVideo:
+                case Library.OfferType.Like:
                     return "\uF004";
-                case Library.OfferType.TwitchStreamer:
+                case Library.OfferType.Group:
                     return "\uF0C0";
-                case Library.OfferType.DzenVideo:
+                case Library.OfferType.Friend:
                     return "\uF500";
-                case Library.OfferType.InstagramVideo:
+                case Library.OfferType.Comment:
                     return "\uF075";
-                case Library.OfferType.VkGroup:
+                case Library.OfferType.Repost:
                     return "\uF064";
                 default:
                     return string.Empty;
