@@ -51,11 +51,6 @@ namespace AndroidApp
         bool IsAvailable { get; }
         Task<AppleAccount> SignInAsync();
     }
-
-    public partial class SimpleOfferViewModel
-    {
-        public Xamarin.Forms.Color TextColor { get; set; }
-    }
 }
 
 namespace AndroidApp.PlatformDepended

@@ -38,6 +38,7 @@ namespace AndroidApp
         public string StatusAndProgress { get; set; }
         public string? IconSource { get; set; }
         public OfferDto OfferDto { get; set; }
+        public Color TextColor { get; set; }
         /// <summary>
         /// An unknown type name returns null, so the row shows no icon.
         /// </summary>
