@@ -29,7 +29,7 @@ namespace AndroidApp
         {
             InitializeComponent();
             
-            Chat = new Chat(MainMdp.MainUri + "api/chat/");
+            Chat = new Chat(MainMdp.BASECHATADDRESS);
             ReceivedMessages = new RangeObservableCollection<Message>();
 
             ListOfMessages = MessList;
@@ -168,10 +168,10 @@ namespace AndroidApp
             });
         }
 
-        private void Chat_MessageReceived(int obj)
+        private void Chat_MessageReceived(int count)
         {
             // Raised on the polling thread: the bound list changes on the main thread.
-            var messages = Chat.GetLatestMessages(obj);
+            var messages = Chat.GetLatestMessages(count);
             MainThread.BeginInvokeOnMainThread(() => ReceivedMessages.AddRange(messages));
             ScrollRequired();
         }

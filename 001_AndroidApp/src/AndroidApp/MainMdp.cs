@@ -130,29 +130,29 @@ namespace AndroidApp
             TryToRestore();
         }
 
-        void MainMdp_ChangeDetailRequested(Type arg1, string arg2)
+        void MainMdp_ChangeDetailRequested(Type pageType, string title)
         {
-            // Only the entry whose TargetType equals arg1 stays highlighted. If no entry matches,
+            // Only the entry whose TargetType equals pageType stays highlighted. If no entry matches,
             // as with SetPassAndEmailPage, nothing is highlighted.
-            foreach (var i in _masterPage.MenuItems)
+            foreach (var menuItem in _masterPage.MenuItems)
             {
-                if (i.TargetType != arg1 && i.IsFrameVisible)
+                if (menuItem.TargetType != pageType && menuItem.IsFrameVisible)
                 {
-                    i.BackingColor = Color.Transparent;
-                    i.IsFrameVisible = false;
+                    menuItem.BackingColor = Color.Transparent;
+                    menuItem.IsFrameVisible = false;
                 }
-                if (i.TargetType == arg1)
+                if (menuItem.TargetType == pageType)
                 {
-                    i.BackingColor = Color.FromHex("#2787F5");
-                    i.IsFrameVisible = true;
+                    menuItem.BackingColor = Color.FromHex("#2787F5");
+                    menuItem.IsFrameVisible = true;
                 }
                 IsPresented = false;
             }
-            // arg1 must be a Page type with a public parameterless constructor, or this line
+            // pageType must be a Page type with a public parameterless constructor, or this line
             // throws. Every call builds a fresh page inside a new NavigationPage, so the previous
             // detail stack is dropped.
-            var page = (Page)Activator.CreateInstance(arg1);
-            page.Title = arg2;
+            var page = (Page)Activator.CreateInstance(pageType);
+            page.Title = title;
             Detail = new NavigationPage(page);
         }
 

@@ -79,12 +79,12 @@ namespace AndroidApp
                 return;
             }
 
-            AuthorizePage _authorizePage = new AuthorizePage(authString, true);
-            await PopupNavigation.Instance.PushAsync(_authorizePage, true);
+            AuthorizePage authorizePage = new AuthorizePage(authString, true);
+            await PopupNavigation.Instance.PushAsync(authorizePage, true);
 
             // Every navigation in the popup passes through this handler, including the redirect
             // that carries the token.
-            _authorizePage.WebView.Navigating += WebView_Navigating1;
+            authorizePage.WebView.Navigating += WebView_Navigating1;
         }
 
         private async void WebView_Navigating1(object sender, WebNavigatingEventArgs e)

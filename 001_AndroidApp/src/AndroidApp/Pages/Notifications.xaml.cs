@@ -37,10 +37,10 @@ namespace AndroidApp.Pages
                 // date appended in brackets, in the current culture's day and month names.
                 List<NotificationViewModel> notificationViewModels = (await GetNotificationsRequest.GetNotifications
                                (MainMdp.Client.JwtToken, MainMdp.MainUri)).Select
-                               (not => new NotificationViewModel
+                               (notification => new NotificationViewModel
                                {
-                                   Detail = not.Detail + " (" + not.DateCreated.ToLocalTime().ToString("dddd, dd MMMM yyyy, HH:mm") + ")",
-                                   Text = not.Text, Title = not.Title, Id = not.Id
+                                   Detail = notification.Detail + " (" + notification.DateCreated.ToLocalTime().ToString("dddd, dd MMMM yyyy, HH:mm") + ")",
+                                   Text = notification.Text, Title = notification.Title, Id = notification.Id
                                }).OrderByDescending(n => n.Id).ToList();
 
                 NotificationsCollection.AddRange(notificationViewModels);
