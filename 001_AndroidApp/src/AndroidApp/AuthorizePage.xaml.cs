@@ -26,7 +26,7 @@ namespace AndroidApp
             WebView.Navigating += WebView_Navigating;
             WebView.Navigated += WebView_Navigated;
             // On iOS the link stays hidden even for sign-in popups.
-            if(Device.RuntimePlatform != "iOS")
+            if(Device.RuntimePlatform != Device.iOS)
             {
                 IsHowItWorksVisible = isAuthorization;
             }
@@ -81,12 +81,10 @@ namespace AndroidApp
 
         protected override async Task OnAppearingAnimationEndAsync()
         {
-            var isAnimated = IsAnimationEnabled;
         }
 
         protected override async Task OnDisappearingAnimationBeginAsync()
         {
-            var isAnimated = IsAnimationEnabled;
         }
         void OnCloseButtonTapped(object sender, EventArgs e)
         {

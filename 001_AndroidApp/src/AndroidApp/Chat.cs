@@ -57,7 +57,6 @@ namespace AndroidApp
                 HttpResponseMessage sendingResult;
                 try { sendingResult = await client.PostAsJsonAsync(BaseChatAddress + "PostMessage/", new ChatMessageDto() { Message = message.MessageText, DateCreated = DateTimeOffset.UtcNow, SenderId = message.SenderId, SenderName = message.SenderName }); }
                 catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException) { return false; }
-                var sendingResultString = await sendingResult.Content.ReadAsStringAsync();
                 if (!sendingResult.IsSuccessStatusCode)
                     return false;
                 return true;

@@ -76,8 +76,7 @@ namespace AndroidApp
 
             using (HttpClient client = new HttpClient())
             {
-                var result = await client.PostAsJsonAsync(MainMdp.MainUri + "api/account/SignInWithApple", userDto);
-                var answ = await result.Content.ReadAsStringAsync();
+                var result = await client.PostAsJsonAsync(MainMdp.BASEACCOUNTADDRESS + "SignInWithApple", userDto);
                 if (result.IsSuccessStatusCode)
                 {
                     var response = JsonConvert.DeserializeObject<AspNetUserDto>(await result.Content.ReadAsStringAsync());
@@ -112,7 +111,7 @@ namespace AndroidApp
             {
                 using (HttpClient client = new HttpClient())
                 {
-                    var response = await client.PostAsJsonAsync(MainMdp.MainUri + "api/account/AddEmailAndPass/",
+                    var response = await client.PostAsJsonAsync(MainMdp.BASEACCOUNTADDRESS + "AddEmailAndPass/",
                         new AspNetUserDto
                         {
                             UserId = Id,
@@ -147,7 +146,7 @@ namespace AndroidApp
         {
             try
             {
-                var vkUserResponse = await MainMdp.VkUser.Users.GetAsync(new[] { Convert.ToInt64(vkId) }, ProfileFields.All);
+                var vkUserResponse = await MainMdp.VkUser.Users.GetAsync(new[] { vkId }, ProfileFields.All);
 
                 var vkUser = vkUserResponse.FirstOrDefault();
 
@@ -161,7 +160,7 @@ namespace AndroidApp
                 };
                 using (HttpClient client = new HttpClient())
                 {
-                    var response = await client.PostAsJsonAsync(MainMdp.MainUri + "api/account/SignInWithVk/", user);
+                    var response = await client.PostAsJsonAsync(MainMdp.BASEACCOUNTADDRESS + "SignInWithVk/", user);
                     if (!response.IsSuccessStatusCode) throw new Exception(await response.Content.ReadAsStringAsync());
 
                     var userDto = JsonConvert.DeserializeObject<AspNetUserDto>(await response.Content.ReadAsStringAsync());
@@ -187,7 +186,7 @@ namespace AndroidApp
                 using (HttpClient client = new HttpClient())
                 {
                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + JwtToken); //так надо
-                    var response = await client.GetStringAsync(MainMdp.MainUri + "api/userapi/TouchMe");
+                    var response = await client.GetStringAsync(MainMdp.BASEADDRESS + "TouchMe");
                     if ($"{VkId}" != response) return false;
                     return true;
                 }
@@ -197,7 +196,7 @@ namespace AndroidApp
                 // GetStringAsync throws on a failure status as well, so any failure both shows
                 // this popup and throws to the caller.
                 await PopupNavigation.Instance.PushAsync(new Controls.DisplayAlertPopUpPage("Что-то пошло не так",
-                    "Произошла ошибка получения данных с сервера. Если у вас стабильное подключение к интернету, скорее всего AnyBoost на техническом обслуживании, попробуйте, пожалуйста, повторить через пару минут.\n\nЕсли ошибка сохраняется:\n1 - Убедитесь что на вашем устройстве правильно установлены дата и время;\n2 - Попробуйте переподключиться к интернету или к другой сети;\n3 - Обратитесь в поддержку."));
+                    MainMdp.SERVERERRORMESSAGE));
                 throw new Exception("Не удалось связаться с сервером");
             }
         }
@@ -209,7 +208,7 @@ namespace AndroidApp
         {
             using (HttpClient client = new HttpClient())
             {
-                var response = await client.PostAsJsonAsync(MainMdp.MainUri + "api/account/authorization/",
+                var response = await client.PostAsJsonAsync(MainMdp.BASEACCOUNTADDRESS + "authorization/",
                      new RegisterDto
                      {
                          Email = login,
@@ -258,7 +257,7 @@ namespace AndroidApp
                 using (HttpClient client = new HttpClient())
                 {
                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + JwtToken); //так надо
-                    var response = await client.PostAsJsonAsync(MainMdp.MainUri + "api/userapi/GetDepositsByDate/", userDto);
+                    var response = await client.PostAsJsonAsync(MainMdp.BASEADDRESS + "GetDepositsByDate/", userDto);
                     if (response.IsSuccessStatusCode)
                         return JsonConvert.DeserializeObject<List<DepositDto>>(await response.Content.ReadAsStringAsync());
                     else return null;
@@ -280,7 +279,7 @@ namespace AndroidApp
             {
                 using (HttpClient client = new HttpClient())
                 {
-                    var response = await client.PostAsJsonAsync(MainMdp.MainUri + "api/account/register/",
+                    var response = await client.PostAsJsonAsync(MainMdp.BASEACCOUNTADDRESS + "register/",
                      new RegisterDto
                      {
                          Email = email,
@@ -293,7 +292,7 @@ namespace AndroidApp
             }
             catch (Exception)
             {
-                return "Произошла ошибка получения данных с сервера. Если у вас стабильное подключение к интернету, скорее всего AnyBoost на техническом обслуживании, попробуйте, пожалуйста, повторить через пару минут.\n\nЕсли ошибка сохраняется:\n1 - Убедитесь что на вашем устройстве правильно установлены дата и время;\n2 - Попробуйте переподключиться к интернету или к другой сети;\n3 - Обратитесь в поддержку.";
+                return MainMdp.SERVERERRORMESSAGE;
             }
         }
 
@@ -308,7 +307,7 @@ namespace AndroidApp
                 using (HttpClient client = new HttpClient())
                 {
                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + JwtToken); //так надо
-                    var response = await client.PostAsJsonAsync(MainMdp.MainUri + "api/userapi/GetDailyBonus/",
+                    var response = await client.PostAsJsonAsync(MainMdp.BASEADDRESS + "GetDailyBonus/",
                         new AspNetUserDto
                         {
                             UserId = Id
@@ -335,7 +334,7 @@ namespace AndroidApp
                 using (HttpClient client = new HttpClient())
                 {
                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + JwtToken); //так надо
-                    var response = await client.PostAsJsonAsync(MainMdp.MainUri + "api/userapi/ForgetVk/",
+                    var response = await client.PostAsJsonAsync(MainMdp.BASEADDRESS + "ForgetVk/",
                         new AspNetUserDto
                         {
                             UserId = Id,
@@ -366,7 +365,7 @@ namespace AndroidApp
                 using (HttpClient client = new HttpClient())
                 {
                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + JwtToken); //так надо
-                    var response = await client.PostAsJsonAsync(MainMdp.MainUri + "api/userapi/IsVkAccountAssociatedWithAnotherAppAccount/",
+                    var response = await client.PostAsJsonAsync(MainMdp.BASEADDRESS + "IsVkAccountAssociatedWithAnotherAppAccount/",
                         new AspNetUserDto
                         {
                             VkId = vkId,
@@ -400,7 +399,7 @@ namespace AndroidApp
             try
             {
                 VkId = vkId;
-                var vkUserResponse = await MainMdp.VkUser.Users.GetAsync(new[] { Convert.ToInt64(vkId) }, ProfileFields.All);
+                var vkUserResponse = await MainMdp.VkUser.Users.GetAsync(new[] { vkId }, ProfileFields.All);
 
                 var vkUser = vkUserResponse.FirstOrDefault();
                 if (vkUser != null)
@@ -414,7 +413,7 @@ namespace AndroidApp
                     using (HttpClient client = new HttpClient())
                     {
                         client.DefaultRequestHeaders.Add("Authorization", "Bearer " + JwtToken); //так надо
-                        var response = await client.PostAsJsonAsync(MainMdp.MainUri + "api/userapi/SyncVkAccount/",
+                        var response = await client.PostAsJsonAsync(MainMdp.BASEADDRESS + "SyncVkAccount/",
                             new AspNetUserDto
                             {
                                 UserId = Id,
@@ -501,7 +500,7 @@ namespace AndroidApp
                 using (HttpClient client = new HttpClient())
                 {
                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + JwtToken); //так надо
-                    var response = await client.PostAsJsonAsync(MainMdp.MainUri + "api/userapi/GetBalanceWithReserved/",
+                    var response = await client.PostAsJsonAsync(MainMdp.BASEADDRESS + "GetBalanceWithReserved/",
                         new AspNetUserDto
                         {
                             UserId = Id,
@@ -531,9 +530,7 @@ namespace AndroidApp
         {
             string path = System.IO.Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "UserInfo");
-            var strToSave = JsonConvert.SerializeObject(this);
-            System.IO.File.WriteAllText(path, strToSave);
-            return;
+            System.IO.File.WriteAllText(path, JsonConvert.SerializeObject(this));
         }
     }
 }

@@ -57,7 +57,7 @@ namespace AndroidApp {
                 }
                 // On Android the text explains how to earn coins inside the app. On other
                 // platforms it points to the home page instead.
-                var text = Device.RuntimePlatform == "Android"
+                var text = Device.RuntimePlatform == Device.Android
                     ? "Вы можете получать монеты выполняя задания на страничке \"Заработать монеты\", забирая ежедневные бонусы и приглашая друзей по вашему промокоду. Монеты можно потратить на создание заказов на страничке \"Заказать\"."
                     : "Вы можете приобрести монеты на главной страничке.";
 

@@ -13,8 +13,6 @@ namespace AndroidApp
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class VkCreateTask : ContentPage
     {
-        private static string UserApiBaseUrl => MainMdp.MainUri + "api/userapi/";
-
         #region XAML
 
         public List<string> OfferTypes { get; set; }
@@ -133,7 +131,7 @@ namespace AndroidApp
             // nothing is selected.
             PricesPicker.SelectedIndex = PricesPicker.Items.IndexOf(((int) pricePerExe).ToString());
             LinkEntry.Text = link;
-            IntervalSlider.Value = Convert.ToInt32(intervals);
+            IntervalSlider.Value = intervals;
             CommentEntry.Text = comment;
             TargetingPicker.SelectedIndex = (int) gender;
         }
@@ -228,7 +226,7 @@ namespace AndroidApp
                 using (var client = new HttpClient())
                 {
                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + MainMdp.Client.JwtToken);
-                    var response = await client.PostAsJsonAsync($"{UserApiBaseUrl}CreateTask/", offerDto);
+                    var response = await client.PostAsJsonAsync($"{MainMdp.BASEADDRESS}CreateTask/", offerDto);
                     if (response.IsSuccessStatusCode)
                     {
                         MainMdp.BalanceChanged.Invoke();
@@ -237,7 +235,7 @@ namespace AndroidApp
                     }
                     else
                         await DisplayAlert("Создание заказа",
-                            "Произошла ошибка получения данных с сервера. Если у вас стабильное подключение к интернету, скорее всего AnyBoost на техническом обслуживании, попробуйте, пожалуйста, повторить через пару минут.\n\nЕсли ошибка сохраняется:\n1 - Убедитесь что на вашем устройстве правильно установлены дата и время;\n2 - Попробуйте переподключиться к интернету или к другой сети;\n3 - Обратитесь в поддержку.",
+                            MainMdp.SERVERERRORMESSAGE,
                             "Ок");
                 }
                 // Runs whether or not the request succeeded. It offers a top-up once fewer than 10
@@ -250,7 +248,7 @@ namespace AndroidApp
             }
             catch
             {
-                await DisplayAlert("Возникли трудности", "Произошла ошибка получения данных с сервера. Если у вас стабильное подключение к интернету, скорее всего AnyBoost на техническом обслуживании, попробуйте, пожалуйста, повторить через пару минут.\n\nЕсли ошибка сохраняется:\n1 - Убедитесь что на вашем устройстве правильно установлены дата и время;\n2 - Попробуйте переподключиться к интернету или к другой сети;\n3 - Обратитесь в поддержку.", "Ок");
+                await DisplayAlert("Возникли трудности", MainMdp.SERVERERRORMESSAGE, "Ок");
             }
             finally
             {

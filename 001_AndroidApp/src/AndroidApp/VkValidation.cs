@@ -111,8 +111,7 @@ namespace AndroidApp
             try
             {
                 var vkInfoString = File.ReadAllText(pathWithFileName);
-                ApiAuthParams apiAuthParams;
-                apiAuthParams = JsonConvert.DeserializeObject<ApiAuthParams>(vkInfoString);
+                var apiAuthParams = JsonConvert.DeserializeObject<ApiAuthParams>(vkInfoString);
                 if (!await clientFor.CanAuthorizeThisVkForTheClient(apiAuthParams.UserId))
                 {
                     throw new Exception("Нельзя использовать этот VK с этим AnyBoost аккаунтом");
