@@ -2,7 +2,7 @@ namespace Library
 {
     /// <summary>
     /// The kind of VK action an order asks for. The files name each kind in several generations;
-    /// every alias shares its kind's value (the XAML triggers and pickers rely on 0..5).
+    /// every alias shares its kind's value (the pickers rely on 0..5).
     /// </summary>
     public enum OfferType
     {

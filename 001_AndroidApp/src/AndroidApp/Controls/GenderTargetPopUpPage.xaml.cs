@@ -26,8 +26,7 @@ namespace AndroidApp.Controls
         {
             Gender = Gender.ALL;
             // The auto-property raises no change notice itself, so each tap handler must call
-            // this, or the check marks stay put. The XAML triggers match Gender against 0, 2 and
-            // 1.
+            // this, or the check marks stay put.
             OnPropertyChanged(nameof(Gender));
         }
 

@@ -28,7 +28,7 @@ namespace AndroidApp.Controls {
         void AllTypes_Tapped(System.Object sender, System.EventArgs e) {
             OfferType = OfferType.None;
             // The property raises no change event itself, so without this the XAML check-mark
-            // triggers never move. Those triggers match OfferType against 0–5.
+            // triggers never move.
             OnPropertyChanged ("OfferType");
         }
 
