@@ -32,7 +32,7 @@ namespace Helpers
                         // An outgoing friend request still waiting for approval counts as done.
                         if (friendsResult.FriendStatus == FriendStatus.Friend || friendsResult.FriendStatus == FriendStatus.OutputRequest) return true;
                         return false;
-                    case OfferType.FavoriteMarkComment:
+                    case OfferType.Comment:
                         var comments = new List<Comment>();
                         // A link with a wall post id is checked as a post; any other link is
                         // checked as a photo.
@@ -134,12 +134,12 @@ namespace Helpers
                             if (i > 300) return false;
                         }
                         return false;
-                    case OfferType.SubscribeVkGroup:
+                    case OfferType.Group:
                         var areMembers = (await vkUser.Groups.IsMemberAsync(task.VkItemId, vkUser.UserId, null, true));
                         var isMember = areMembers.FirstOrDefault();
                         // A pending join request counts as done.
                         return isMember.Member || isMember.Request == true;
-                    case OfferType.FavoriteMarkLike:
+                    case OfferType.Like:
                         if (Regex.IsMatch(task.VkItemLink, "wall([\\d-]*)_([\\d-]*)"))
                         {
                             // A link with "?reply=" targets a comment, not the post itself.
@@ -180,7 +180,7 @@ namespace Helpers
                         // Only the first returned comment is checked, taken to be the one at
                         // StartCommentId.
                         return (photoPostWithComment.FirstOrDefault() as Comment).Likes.UserLikes;
-                    case OfferType.FavoriteMarkRepost:
+                    case OfferType.Repost:
                         if (Regex.IsMatch(task.VkItemLink, "wall([\\d-]*)_([\\d-]*)"))
                         {
                             var post = await vkUser.Wall.GetByIdAsync(new[] { task.VkItemId }, null);

@@ -144,7 +144,7 @@ namespace AndroidApp.Client.Tests
             WaitFor("Прочитано");
             Assert.Contains("Заказ №1 запущен! В резерв переведено 50 монет.", Screen);
             var order = Locked(s => s.Offers.Single());
-            Assert.Equal((OfferType.Like, $"https://vk.com/wall{vkId}_{post}", 10, 5m, 10, Gender.Female, "Поставьте лайк, пожалуйста"),
+            Assert.Equal((OfferType.Like, $"https://vk.com/wall{vkId}_{post}", 10, 5m, 10, Gender.WOMAN, "Поставьте лайк, пожалуйста"),
                 (order.Type, order.Link, order.RequestedCount, order.PricePerExe, order.IntervalRules, order.GenderTargeting, order.Comment));
             Assert.Equal((70m, 50m), Locked(s => (account.InApp, account.Reserved)));
         }

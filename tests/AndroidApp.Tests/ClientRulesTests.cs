@@ -73,9 +73,9 @@ namespace AndroidApp.Tests
             var signIn = JObject.Parse(backend.Requests.Single().Body);
             Assert.Equal("tok-9", (string)signIn["VkAccessToken"]);
             Assert.Equal("Ivan", (string)signIn["FirstName"]);
-            Assert.Equal((int)Gender.Man, (int)signIn["Sex"]);
+            Assert.Equal((int)Gender.MAN, (int)signIn["Sex"]);
             Assert.Equal("jwt-1", client.JwtToken);
-            Assert.Equal(Gender.Man, client.Sex);
+            Assert.Equal(Gender.MAN, client.Sex);
         }
 
         [Fact]
@@ -88,7 +88,7 @@ namespace AndroidApp.Tests
             order.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
 
             view.LastName = "Петрова";
-            order.Gender = Gender.Female;
+            order.Gender = Gender.WOMAN;
 
             Assert.Equal("Анна Петрова", view.Name);
             Assert.Contains(nameof(ClientViewModel.Name), changed);
@@ -105,13 +105,13 @@ namespace AndroidApp.Tests
             backend.Answers["/api/userapi/IsVkAccountAssociatedWithAnotherAppAccount/"] = "true";
             MainMdp.MainUri = backend.Url;
             MainMdp.VkUser = new VkApi();
-            var client = new Client_Xamarin { Name = "Анна", LastName = "Петрова", Sex = Gender.Woman };
+            var client = new Client_Xamarin { Name = "Анна", LastName = "Петрова", Sex = Gender.WOMAN };
 
             // The server answers no SyncVkAccount, so the link is not confirmed.
             Assert.False(await VkValidation.CheckIfTheUserCanUseThisVkAccountAndAuthorize(
                 "https://oauth.example/blank.html#access_token=tok-9&expires_in=0&user_id=42", client, MainMdp.VkUser));
 
-            Assert.Equal((0L, "Анна", "Петрова", Gender.Woman), (client.VkId, client.Name, client.LastName, client.Sex));
+            Assert.Equal((0L, "Анна", "Петрова", Gender.WOMAN), (client.VkId, client.Name, client.LastName, client.Sex));
         }
 
         [Fact]

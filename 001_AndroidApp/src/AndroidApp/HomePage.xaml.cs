@@ -108,7 +108,7 @@ namespace AndroidApp
             });
 
             // Each tile captures the Client instance present at construction time.
-            MenuItemsFlexLayout.Children.Add(new Controls.MenuTile("Заработать монеты", "\uf51e", typeof(VkGetTaskDone), MainMdp.Client, OfferType.Any, true, "#F7B906"));
+            MenuItemsFlexLayout.Children.Add(new Controls.MenuTile("Заработать монеты", "\uf51e", typeof(VkGetTaskDone), MainMdp.Client, OfferType.None, true, "#F7B906"));
             MenuItemsFlexLayout.Children.Add(new Controls.MenuTile("Лайки", "\uF004", typeof(VkCreateTask), MainMdp.Client, OfferType.Like, true, "#D80027"));
             MenuItemsFlexLayout.Children.Add(new Controls.MenuTile("Друзья", "\uF500", typeof(VkCreateTask), MainMdp.Client, OfferType.Friend, true, "#4044FC"));
             MenuItemsFlexLayout.Children.Add(new Controls.MenuTile("Подписчики", "\uF0C0", typeof(VkCreateTask), MainMdp.Client, OfferType.Group, true, "#2787F5"));

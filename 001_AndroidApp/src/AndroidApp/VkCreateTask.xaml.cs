@@ -216,7 +216,7 @@ namespace AndroidApp
                     Type = (OfferType)(TypesPicker.SelectedIndex + 1),
                     Budget = Convert.ToDecimal(PricesPicker.SelectedItem) * Convert.ToDecimal(CountEntry.Text),
                     DateCompleted = null,
-                    GenderTargeting = TargetingPicker.SelectedIndex == 1 ? Gender.Woman : TargetingPicker.SelectedIndex == 2 ? Gender.Man : Gender.Both,
+                    GenderTargeting = TargetingPicker.SelectedIndex == 1 ? Gender.WOMAN : TargetingPicker.SelectedIndex == 2 ? Gender.MAN : Gender.ALL,
                     IntervalRules = IntervalMinutes
                 };
                 // Runs after the DTO is built because it needs the resolved Type and PricePerExe.
@@ -258,7 +258,7 @@ namespace AndroidApp
 
         private async Task<bool> CheckMinPrices(OfferDto offerDto)
         {
-            if ((offerDto.Type == OfferType.AddFriend && offerDto.PricePerExe < 5) || offerDto.Type == OfferType.Commentary && offerDto.PricePerExe < 4 || offerDto.Type == OfferType.JoinGroup && offerDto.PricePerExe < 5 || offerDto.Type == OfferType.Like && offerDto.PricePerExe < 2 || offerDto.Type == OfferType.Repost && offerDto.PricePerExe < 4)
+            if ((offerDto.Type == OfferType.Friend && offerDto.PricePerExe < 5) || offerDto.Type == OfferType.Comment && offerDto.PricePerExe < 4 || offerDto.Type == OfferType.Group && offerDto.PricePerExe < 5 || offerDto.Type == OfferType.Like && offerDto.PricePerExe < 2 || offerDto.Type == OfferType.Repost && offerDto.PricePerExe < 4)
             {
                 await DisplayAlert("Минимальные награды", "Вы поставили слишком низкую награду." +
                                                           "\nМинимальные значения:" +

@@ -57,7 +57,7 @@ namespace AndroidApp
 
         private void Instance_Popped(object sender, PopupNavigationEventArgs e)
         {
-            if (App.OfferType == OfferType.Random)
+            if (App.OfferType == OfferType.None)
             {
                 TaskSelectorDropList.Text = "Любые задания";
             }

@@ -1,17 +1,17 @@
 namespace Library
 {
     /// <summary>
-    /// The kind of VK action an order asks for. The files name each kind in several generations;
-    /// every alias shares its kind's value (the pickers rely on 0..5).
+    /// The kind of VK action an order asks for; None is no kind (any task). The pickers rely on
+    /// the values 0..5.
     /// </summary>
     public enum OfferType
     {
-        None = 0, Any = None, Random = None, NotSpecified = None,
-        Like = 1, Likes = Like, FavoriteMarkLike = Like,
-        Friend = 2, Friends = Friend, AddFriend = Friend, Subscription = Friend,
-        Group = 3, Groups = Group, JoinGroup = Group, SubscribeVkGroup = Group, Member = Group, Subscriber = Group,
-        Comment = 4, Comments = Comment, Commentary = Comment, FavoriteMarkComment = Comment,
-        Repost = 5, FavoriteMarkRepost = Repost
+        None = 0,
+        Like = 1,
+        Friend = 2,
+        Group = 3,
+        Comment = 4,
+        Repost = 5
     }
 
     /// <summary>
@@ -19,9 +19,9 @@ namespace Library
     /// </summary>
     public enum Gender
     {
-        ALL = 0, Both = ALL,
-        WOMAN = 1, Woman = WOMAN, Female = WOMAN,
-        MAN = 2, Man = MAN, Male = MAN
+        ALL = 0,
+        WOMAN = 1,
+        MAN = 2
     }
 
     public enum PaymentCurrency

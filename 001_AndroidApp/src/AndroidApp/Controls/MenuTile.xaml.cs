@@ -42,8 +42,8 @@ namespace AndroidApp.Controls
                 // nor closes popups. Any other value navigates to order creation.
                 switch (type)
                 {
-                    case OfferType.Subscription:
-                        App.OfferConstructor.OfferType = OfferType.Subscription; break;
+                    case OfferType.Friend:
+                        App.OfferConstructor.OfferType = OfferType.Friend; break;
                     case OfferType.Like:
                         App.OfferConstructor.OfferType = OfferType.Like; break;
                     case OfferType.Repost:

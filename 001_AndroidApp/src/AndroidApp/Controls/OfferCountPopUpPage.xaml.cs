@@ -46,7 +46,7 @@ namespace AndroidApp.Controls
                     CountDiscrLabel.Text = "Сколько нужно лайков?"; PriceDiscrLabel.Text = "Сколько монет вы готовы заплатить за 1 лайк?";
                     PricesPerExe = new List<int>(GetArrayOfPrices(2));
                     break;
-                case OfferType.Subscriber:
+                case OfferType.Group:
                     CountDiscrLabel.Text = "Сколько нужно подписчиков?"; PriceDiscrLabel.Text = "Сколько монет вы готовы заплатить за 1 подписчика?";
                     PricesPerExe = new List<int>(GetArrayOfPrices(5));
                     break;

@@ -33,22 +33,22 @@ namespace AndroidApp.Controls {
         }
 
         void Likes_Tapped(System.Object sender, System.EventArgs e) {
-            OfferType = OfferType.Likes;
+            OfferType = OfferType.Like;
             OnPropertyChanged ("OfferType");
         }
 
         void Friends_Tapped(System.Object sender, System.EventArgs e) {
-            OfferType = OfferType.Friends;
+            OfferType = OfferType.Friend;
             OnPropertyChanged ("OfferType");
         }
 
         void Comments_Tapped(System.Object sender, System.EventArgs e) {
-            OfferType = OfferType.Comments;
+            OfferType = OfferType.Comment;
             OnPropertyChanged ("OfferType");
         }
 
         void Groups_Tapped(System.Object sender, System.EventArgs e) {
-            OfferType = OfferType.Groups;
+            OfferType = OfferType.Group;
             OnPropertyChanged ("OfferType");
         }
 

@@ -87,7 +87,7 @@ namespace AndroidApp.Utils
         }
 
         /// <summary>
-        /// Any value other than Female or Male shows the "for everyone" text.
+        /// Any value other than WOMAN or MAN shows the "for everyone" text.
         /// </summary>
         public string GenderName
         {
@@ -95,8 +95,8 @@ namespace AndroidApp.Utils
             {
                 return Gender switch
                 {
-                    Gender.Female => "Мой контент для женщин",
-                    Gender.Male => "Мой контент для мужчин",
+                    Gender.WOMAN => "Мой контент для женщин",
+                    Gender.MAN => "Мой контент для мужчин",
                     _ => "Мой контент для всех",
                 };
             }
@@ -164,8 +164,8 @@ namespace AndroidApp.Utils
         {
             get
             {
-                // NotSpecified shows a prompt to pick a type instead of a type name.
-                return OfferType != OfferType.NotSpecified ? EnumsToNames.GetNameOfOfferType(_offerType) : "Укажите тип заказа";
+                // None shows a prompt to pick a type instead of a type name.
+                return OfferType != OfferType.None ? EnumsToNames.GetNameOfOfferType(_offerType) : "Укажите тип заказа";
             }
         }
 
@@ -173,7 +173,7 @@ namespace AndroidApp.Utils
         {
             get
             {
-                return _offerType == OfferType.NotSpecified ? (Color)Application.Current.Resources["HintTextColor"] : (Color)Application.Current.Resources["TextColor"];
+                return _offerType == OfferType.None ? (Color)Application.Current.Resources["HintTextColor"] : (Color)Application.Current.Resources["TextColor"];
             }
         }
 
