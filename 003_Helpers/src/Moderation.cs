@@ -62,11 +62,10 @@ namespace Helpers
                                     // Spaces out the page requests.
                                     await Task.Delay(TimeSpan.FromMilliseconds(50));
                                 }
-                                catch (Exception ex)
+                                catch (Exception)
                                 {
                                     // A failed page is skipped. The check below still runs on the
                                     // comments gathered so far.
-                                    var j = ex.Message;
                                 }
                                 
                                 // Runs after each page so a match stops paging early. A comment
@@ -110,9 +109,8 @@ namespace Helpers
                                 })).ToList());
                                 await Task.Delay(TimeSpan.FromMilliseconds(50));
                             }
-                            catch (Exception ex)
+                            catch (Exception)
                             {
-                                var j = ex.Message;
                             }
                             
                             if (comments.Any(comment => comment.FromId == vkUser.UserId && !string.IsNullOrWhiteSpace(comment.Text)))
@@ -179,7 +177,7 @@ namespace Helpers
                         });
                         // Only the first returned comment is checked, taken to be the one at
                         // StartCommentId.
-                        return (photoPostWithComment.FirstOrDefault() as Comment).Likes.UserLikes;
+                        return photoPostWithComment.FirstOrDefault().Likes.UserLikes;
                     case OfferType.Repost:
                         if (Regex.IsMatch(task.VkItemLink, "wall([\\d-]*)_([\\d-]*)"))
                         {
@@ -202,10 +200,9 @@ namespace Helpers
                 }
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // moderation exception 
-                ex.ToString();
                 return false;
             }
         }
